@@ -1,0 +1,11 @@
+namespace Calvodor2.Logging.Model
+{
+    public enum PptMode
+    {
+        /// <summary>
+        /// Logged through ToString as the "pptMode" tag, so renaming a member changes the reported
+        /// tag values.
+        /// </summary>
+        Edit, SlideShow, Configuration, Logging, Others
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace CalvoDor2.UpdateApp
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            try
+            {
+                WaitForPptToClose();
+                // Get the install location
+                string installFolersLocation = GetInstallFolderLocation();
+                if (installFolersLocation == null)
+                    return; // No install found                
+                string myCurrentFolder = "";
+                myCurrentFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fendelix CalvoDor\\Updater\\Fendelix CalvoDor 2");
+                
+                Console.WriteLine("Working dir: " + myCurrentFolder + "\nInstall Path: " + installFolersLocation);
+                Console.WriteLine("Updating files");
+                try
+                {
+                    CopyDirectory(new DirectoryInfo(myCurrentFolder), new DirectoryInfo(installFolersLocation));
+                } 
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.ToString());
+                }
+                Console.WriteLine("Finished");
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.ToString());
+            }
+            Environment.Exit(0);
+        }
+
+
+        private static void WaitForPptToClose()
+        {
+            Console.WriteLine("Waiting for PPT");
+            bool keepChecking = true;
+            while (keepChecking)
+            {
+                var processlist = Process.GetProcesses();
+                bool found = false;
+                foreach (var process in processlist)
+                {
+                    if (process.ProcessName.ToUpper().Contains("POWERPNT"))
+                    {
+                        found = true;
+                    }
+                }
+                if (!found)
+                {
+                    keepChecking = false;
+                }
+                if (keepChecking)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            Console.WriteLine("PPT Closed");
+        }
+
+        public static void CopyDirectory(DirectoryInfo source, DirectoryInfo target, bool overWriteFiles = true)
+        {
+            if (!source.Exists)
+            {
+                return;
+            }
+
+            if (!target.Exists)
+            {
+                target.Create();
+            }
+
+            Parallel.ForEach(source.GetDirectories(), sourceChildDirectory => {
+                try
+                {
+                    Console.WriteLine("Source Dir: " + sourceChildDirectory.FullName + ", Target Dir: " + target.FullName);
+                    CopyDirectory(sourceChildDirectory, new DirectoryInfo(Path.Combine(target.FullName, sourceChildDirectory.Name)));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.ToString());
+                }
+            });
+
+            Parallel.ForEach(source.GetFiles(), sourceFile => {
+                if (!sourceFile.Name.Equals("CalvoDor2.UpdateApp.exe"))
+                {
+                    try
+                    {
+                        Console.WriteLine("Source File: " + sourceFile.FullName + ", Target File: " + target.FullName);
+                        sourceFile.CopyTo(Path.Combine(target.FullName, sourceFile.Name), overWriteFiles);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.ToString());
+                    }
+                }
+            });
+        }
+
+        public static string GetInstallFolderLocation()
+        {
+            try
+            {
+                Assembly ex = Assembly.GetExecutingAssembly();
+                string myInstallLocation = ex.Location;
+                return Path.GetDirectoryName(new Uri(ex.CodeBase).LocalPath.ToString());
+            }
+            catch (Exception)
+            {
+            }
+
+            return null;
+        }
+    }
+}
