@@ -80,7 +80,7 @@ namespace Calvodor2.Logging
         {
             if (_isSentryEnabled)
             {
-                SentrySdk.ConfigureScope(scope => { scope.User = new User() { Email = email }; });
+                SentrySdk.ConfigureScope(scope => { scope.User = new SentryUser() { Email = email }; });
             }
         }
 
