@@ -57,6 +57,7 @@ namespace CalvoDor2.Controls.ViewModel
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<TimerControlViewModel>(true);
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ActivitySlideShowControlViewModel>();
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<SignInPanelControlViewModel>();
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ToolbarViewModel>();
         }
 
         /// <summary>

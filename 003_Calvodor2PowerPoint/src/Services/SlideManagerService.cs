@@ -593,7 +593,7 @@ namespace Calvodor2.PowerPoint.Services
                 ActivityManager.Instance.CloseSubmission += CloseSubmission;
                 ActivityManager.Instance.RestartActivity += RestartActivity;
                 MessengerHelper.BroadcastMessage(new SlideShowMessage());
-                MessengerHelper.BroadcastMessage(new ResetControlsMessage());
+                MessengerHelper.BroadcastMessage(new ResetControlsMessage(), _pptName);
                 // A failure while locking must not stop the SwapShapes reset that follows, so any
                 // exception is swallowed here.
                 try

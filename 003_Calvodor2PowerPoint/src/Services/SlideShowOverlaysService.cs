@@ -212,6 +212,7 @@ namespace Calvodor2.PowerPoint.Services
 
                         // Create view models
                         ClassCodeVeiwModel classCodeVeiwModel = new ClassCodeVeiwModel(_showWebViewService, _iTimerWebViewService, currentDispatcher, _showClassCode);
+                        classCodeVeiwModel.SetChildViewModel(SimpleIoc.Default.GetInstance<CalvoDor2.Controls.ViewModel.TimerControlViewModel>());
 
                         // Create services
                         this._pptStateService = new PptStateService(currentDispatcher, _slideShowWindow, slideShowWindowHandle);
@@ -1107,6 +1108,7 @@ namespace Calvodor2.PowerPoint.Services
                     {
                         LogService.LogInfo("[S] Class code label disappeared");
                     }
+                    (_classCodeView?.DataContext as ClassCodeVeiwModel)?.UnRegisterMessages();
                     _classCodeView?.Close();
 
                     LogService.LogDebug("Disposing toolbar view");

@@ -70,6 +70,57 @@ namespace Calvodor2.PowerPoint.ViewModel
         public bool IsOtherInstancesIntialized { get; set; } = false;
         public event EventHandler OnAutoSignInSuccess;
         public event EventHandler EditModeWebViewOnlineMessageReceivedEvent;
+
+        /// <summary>
+        /// One per presentation: the edit-mode and tutorial web views start here, and the slide
+        /// show web view is kept for reloading it.
+        /// </summary>
+        public PowerPointMain(string pptName, PptEventsWrapper pptEventsWrapper, IShowWebViewService webViewService, IShowWebViewService tutorialWebviewService, IShowWebViewService slideShowWebviewService)
+        {
+            LogService.LogDebug("Ctor: PowerPointMain()");
+            _webViewService = webViewService;
+            _tutorialWebviewService = tutorialWebviewService;
+            _slideShowWebviewService = slideShowWebviewService;
+            _messageBoxService = SimpleIoc.Default.GetInstance<IMessageBoxService>();
+            _configService = SimpleIoc.Default.GetInstance<IConfigService>();
+            _activityService = SimpleIoc.Default.GetInstance<IActivityService>();
+            _iTaskPaneService = SimpleIoc.Default.GetInstance<ITaskpaneService>();
+            _insertSlideService = SimpleIoc.Default.GetInstance<IInsertSlideService>();
+            _generateCsvService = SimpleIoc.Default.GetInstance<IGenerateCsvService>();
+            _pptEventsWrapper = pptEventsWrapper;
+            _indicatorDispatcher = new DispatcherTimer { Interval = TimeSpan.FromSeconds(2) };
+
+            UpdateName(pptName);
+            _activityService.RegisterWebview(_webViewService);
+
+            _webViewService.WebMessageReceived += WebMessageReceived;
+            _webViewService.WebViewCoreInitialized += WebViewCoreInitialized;
+            _pptEventsWrapper.WindowSelectionChange += Application_WindowSelectionChange;
+            _pptEventsWrapper.SlideShowBegin += PptEventsWrapper_SlideShowBegin;
+            Messenger.Default.Register<CloseHelpDeskMessage>(this, OnCloseHelpDeskMessageReceived);
+            Messenger.Default.Register<UseCurrentSelectedShapeMessage>(this, OnUseCurrentSelectedShapeMessageReceived);
+            Messenger.Default.Register<InsertMoveableObjectAsShapeMessage>(this, OnInsertMoveableObjectAsShapeMessageReceived);
+            Messenger.Default.Register<WebView2RuntimeNotFoundMessage>(this, OnWebView2RuntimeNotFoundMessage);
+            UpdateManager.OnDownloadCompleted += UpdateManager_OnDownloadCompleted;
+
+            CheckCachedUser();
+
+            try
+            {
+                var owner = PowerpointUtility.GetDocumentWindowHandler();
+                var size = PowerpointUtility.GetDocumentWindowSize();
+                _ = _webViewService.Initialize(owner, size, PptMode.Edit, pptName, "EditModeWebviewInstance");
+                _webViewService.RegisterEvent();
+                InitializeWebView(Dispatcher.CurrentDispatcher);
+                _ = _tutorialWebviewService.Initialize(owner, size, PptMode.Edit, pptName, "TutorialWebViewInstance");
+                RegiterTutorialWebviewMessages();
+            }
+            catch (Exception ex)
+            {
+                LogService.LogError("Failed to initialize the web views", ex, nameof(PowerPointMain), PptMode.Edit, CpModule.CpWebviewControl);
+            }
+        }
+
         private void UpdateName(string name)
         {
             if (!string.IsNullOrEmpty(_pptName))

@@ -7,6 +7,7 @@ using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using Calvodor2.Logging;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using System;
@@ -31,6 +32,8 @@ namespace Calvodor2.PowerPoint.Services.Activities
             // The subscription keeps this instance alive for as long as the panel service lives,
             // so Dispose must be called to detach it.
             _showWebViewService.WebMessageReceived += WebMessageReceived;
+            _showWebViewService.RegisterEvent();
+            Messenger.Default.Register<LeaderboardMessage>(this, obj => ShowLeaderboard(false));
         }
 
         public string PptName => _pptName;
@@ -313,6 +316,7 @@ namespace Calvodor2.PowerPoint.Services.Activities
         public void Dispose()
         {
             _showWebViewService.WebMessageReceived -= WebMessageReceived;
+            Messenger.Default.Unregister<LeaderboardMessage>(this);
         }
 
         internal async Task ShowEmbeddedBrowser(IntPtr handle)

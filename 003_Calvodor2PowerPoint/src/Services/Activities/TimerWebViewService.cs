@@ -33,6 +33,7 @@ namespace Calvodor2.PowerPoint.Services.Activities
             _showWebViewService = showWebViewService;
             _pptName = pptName;
             _showWebViewService.WebMessageReceived += WebMessageReceived;
+            _showWebViewService.RegisterEvent();
         }
         
         private void WebMessageReceived(CoreWebView2WebMessageReceivedEventArgs e)
