@@ -1,6 +1,6 @@
 // Stands in for PowerPoint's SlideShowSettings, SlideShowWindow and SlideShowView
-// (Microsoft.Office.Interop.PowerPoint). Run starts a show (SlideShowBegin, then SlideShowNextSlide
-// for its first slide); Next and Previous move over the slides in range that are not hidden
+// (Microsoft.Office.Interop.PowerPoint). Run starts a show on its first slide (SlideShowBegin, then
+// SlideShowNextSlide); Next and Previous move over the slides in range that are not hidden
 // (SlideShowOnNext or SlideShowOnPrevious, then SlideShowNextSlide), Next past the last slide ends
 // the show, GotoSlide moves to any slide (SlideShowNextSlide), and Exit ends it (SlideShowEnd).
 using System.Linq;
@@ -31,8 +31,14 @@ namespace Microsoft.Office.Interop.PowerPoint
             var last = all || EndingSlide < first ? _presentation.Slides.Count : EndingSlide;
             var window = new SlideShowWindow(_presentation, first, last);
             _presentation.SlideShowWindow = window;
+            var firstShown = window.View.FirstShown();
+            if (firstShown == null)
+            {
+                throw new System.Runtime.InteropServices.COMException("There are no slides to show.");
+            }
+            window.View.Show(firstShown, false);
             _presentation.Application.OnSlideShowBegin(window);
-            window.View.Show(window.View.FirstShown());
+            _presentation.Application.OnSlideShowNextSlide(window);
             return window;
         }
     }
@@ -125,15 +131,13 @@ namespace Microsoft.Office.Interop.PowerPoint
             return Shown().FirstOrDefault();
         }
 
-        internal void Show(Slide slide)
+        internal void Show(Slide slide, bool raise = true)
         {
-            if (slide == null)
-            {
-                Exit();
-                return;
-            }
             Slide = slide;
-            _window.Presentation.Application.OnSlideShowNextSlide(_window);
+            if (raise)
+            {
+                _window.Presentation.Application.OnSlideShowNextSlide(_window);
+            }
         }
 
         private System.Collections.Generic.IEnumerable<Slide> Shown()

@@ -3,7 +3,6 @@
 // makes a new Selection and raises the application's selection events.
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.PowerPoint
 {
@@ -73,9 +72,12 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// The slide the window shows: the first selected slide, or null when none is.
+        /// The slide the window shows: the first selected slide still in the presentation, else
+        /// the first slide; null when the presentation has none.
         /// </summary>
-        public Slide Slide => _window.Selection.SlideRange?.FirstOrDefault(s => s.SlideIndex > 0);
+        public Slide Slide =>
+            _window.Selection.SlideRange?.FirstOrDefault(s => s.SlideIndex > 0)
+            ?? _window.Presentation.Slides.FirstOrDefault();
 
         public void GotoSlide(int Index)
         {
