@@ -258,11 +258,19 @@ namespace Calvodor2.Logging
             }
         }
 
-        public static void LogInfo(string log,bool isUsageLog=false)
+        /// <summary>
+        /// appInsights also sends the entry to the usage log; noUsageLogging or logInteraction
+        /// false keep it out of there; console also writes it to the console.
+        /// </summary>
+        public static void LogInfo(string log,bool isUsageLog=false, bool console = false, bool noUsageLogging = false, bool logInteraction = true, bool appInsights = false)
         {
             if (!ShouldAllowLog(LogLevelL4N.INFO)) { return; }
             
-            if (isUsageLog)
+            if (console)
+            {
+                Console.WriteLine(log);
+            }
+            if ((isUsageLog || appInsights) && logInteraction && !noUsageLogging)
             {
                 logger = LogManager.GetLogger("UsageLogger");
             }
@@ -315,6 +323,11 @@ namespace Calvodor2.Logging
                 });
             }
             WriteLog(LogLevelL4N.ERROR, log, ex);
+        }
+
+        public static void LogError(string log, Exception ex = null, string transactionName = null)
+        {
+            LogError(log, ex, transactionName, PptMode.Unknown, CpModule.Unknown);
         }
 
         public static void LogError(string log, Exception ex, string transactionName, PptMode mode, CpModule cPmodule, object details=null)

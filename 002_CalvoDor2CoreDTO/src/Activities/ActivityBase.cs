@@ -113,7 +113,7 @@ namespace CalvoDor2.Core.DTO.Activities
 
     public class QuickPollActivity : ActivityBase
     {
-        [JsonProperty("qpChoices")]
+        [JsonProperty("qpChoices", ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<string> Choices { get; set; }
 
         /// <summary>

@@ -6,6 +6,8 @@ namespace Calvodor2.Logging.Model
         /// Logged through ToString as the "module" tag, so renaming a member changes the reported
         /// values.
         /// </summary>
-        Taskpane, Webview, Overlay, PptEvents, Ribbon, Config,   Localization, Update, SignIn, Others
+        Taskpane, Webview, Overlay, PptEvents, Ribbon, Config,   Localization, Update, SignIn, Others,
+        Activity, Annotations, Application, Backend, CPPowerPoint, CpWebviewControl, Draggable, Draw, Editor,
+        FendeLix, General, Logging, PPT_TO_STROKE, PowerPoint, PptGeneral, PptOverlays, SlideShow, Tasks, UI, Unknown
     }
 }

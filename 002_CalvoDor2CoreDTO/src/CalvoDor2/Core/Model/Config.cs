@@ -1,0 +1,52 @@
+using CalvoDor2.Core.DTO;
+using System;
+
+namespace CalvoDor2.Core.Model
+{
+    /// <summary>
+    /// The add-in's settings, kept as JSON in the user's app-data folder by ConfigService.
+    /// </summary>
+    public class Config
+    {
+        public UserInfo UserInfo { get; set; }
+
+        public string Language { get; set; }
+
+        public DateTime? LastManualSignIn { get; set; }
+
+        public ToolbarState ToolbarState { get; set; }
+
+        public int QnACount { get; set; }
+
+        public bool IsDialogShowing { get; set; }
+
+        public bool IsWebview2RuntimeInstalled { get; set; }
+
+        public UrlConfig UrlConfig { get; set; }
+    }
+
+    /// <summary>
+    /// Addresses of the services the add-in talks to.
+    /// </summary>
+    public class UrlConfig
+    {
+        /// <summary>
+        /// The web app shown in the web views.
+        /// </summary>
+        public string WebView { get; set; }
+
+        public string ApiApp { get; set; }
+
+        /// <summary>
+        /// The file service uploads go to.
+        /// </summary>
+        public string FileApp { get; set; }
+
+        /// <summary>
+        /// The S3-compatible object storage AwsStorageService writes to, and its bucket.
+        /// </summary>
+        public string StorageApp { get; set; }
+
+        public string StorageBucket { get; set; }
+    }
+}

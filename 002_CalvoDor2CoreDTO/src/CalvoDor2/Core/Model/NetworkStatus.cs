@@ -1,0 +1,9 @@
+namespace CalvoDor2.Core.Model
+{
+    public enum NetworkStatus
+    {
+        Online,
+        Available = Online,
+        Offline,
+    }
+}

@@ -1,0 +1,8 @@
+using CalvoDor2.Core.Services.Interfaces;
+
+namespace CalvoDor2.Core.Services
+{
+    public class GlobalDataService : IGlobalDataService
+    {
+    }
+}

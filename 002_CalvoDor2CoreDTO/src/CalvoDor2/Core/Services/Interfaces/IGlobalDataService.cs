@@ -1,0 +1,6 @@
+namespace CalvoDor2.Core.Services.Interfaces
+{
+    public interface IGlobalDataService
+    {
+    }
+}
