@@ -10,11 +10,16 @@ namespace CalvoDor2.Core.Model
     {
         public UserInfo UserInfo { get; set; }
 
+        public string DeviceId { get; set; }
+
         public string Language { get; set; }
 
         public DateTime? LastManualSignIn { get; set; }
 
-        public ToolbarState ToolbarState { get; set; }
+        /// <summary>
+        /// The slide show toolbar's last pens and shapes; read when a show starts.
+        /// </summary>
+        public ToolbarState ToolbarState { get; set; } = new ToolbarState();
 
         public int QnACount { get; set; }
 

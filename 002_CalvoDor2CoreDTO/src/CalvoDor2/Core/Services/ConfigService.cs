@@ -1,3 +1,4 @@
+using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
@@ -85,6 +86,7 @@ namespace CalvoDor2.Core.Services
             }
 
             config = config ?? new Config();
+            config.ToolbarState = config.ToolbarState ?? new ToolbarState();
             var urls = config.UrlConfig = config.UrlConfig ?? new UrlConfig();
             urls.WebView = urls.WebView ?? DefaultServerUrl;
             urls.ApiApp = urls.ApiApp ?? DefaultServerUrl;
