@@ -18,6 +18,7 @@ namespace CalvoDor2.Tests.Core
             config.Language = "de";
             config.LastManualSignIn = new DateTime(2026, 1, 2, 3, 4, 5);
             service.GetUrlConfig().FileApp = "http://127.0.0.1:6000/";
+            config.IsDialogShowing = true;
             service.SaveConfig();
 
             var read = new ConfigService(path);
@@ -27,6 +28,7 @@ namespace CalvoDor2.Tests.Core
             Assert.Equal(new DateTime(2026, 1, 2, 3, 4, 5), read.GetConfig().LastManualSignIn);
             Assert.Equal("http://127.0.0.1:6000/", read.GetUrlConfig().FileApp);
             Assert.Equal(ConfigService.DefaultServerUrl, read.GetUrlConfig().WebView);
+            Assert.False(read.GetConfig().IsDialogShowing);
         }
 
         [Fact]

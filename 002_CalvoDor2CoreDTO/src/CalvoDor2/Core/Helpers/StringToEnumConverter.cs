@@ -41,8 +41,8 @@ namespace CalvoDor2.Core.Helpers
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             // Where two names share a value, the one declared first is written.
-            var field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).First(f => f.GetValue(null).Equals(value));
-            writer.WriteValue(field.Name);
+            var field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.GetValue(null).Equals(value));
+            writer.WriteValue(field?.Name ?? value.ToString());
         }
     }
 }

@@ -1,4 +1,5 @@
 using CalvoDor2.Core.DTO;
+using Newtonsoft.Json;
 using System;
 
 namespace CalvoDor2.Core.Model
@@ -21,11 +22,18 @@ namespace CalvoDor2.Core.Model
         /// </summary>
         public ToolbarState ToolbarState { get; set; } = new ToolbarState();
 
+        // The three below are state of this run, not settings, so they are not saved.
+        [JsonIgnore]
         public int QnACount { get; set; }
 
+        [JsonIgnore]
         public bool IsDialogShowing { get; set; }
 
-        public bool IsWebview2RuntimeInstalled { get; set; }
+        /// <summary>
+        /// Cleared when a web view finds the WebView2 runtime missing.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsWebview2RuntimeInstalled { get; set; } = true;
 
         public UrlConfig UrlConfig { get; set; }
     }
