@@ -325,7 +325,6 @@ namespace Calvodor2.PowerPoint
 
             UpdatePptNameIfRenamed(Pres, parts);
             PresentationStatus.PresentationName = parts.PptName;
-            parts.PowerPointMain.SyncDataFromHostIfNotSyncedAlready();
             parts.PowerPointMain.ShowTaskPaneInIndexMode(PresentationStatus.IsSignedIn);
         }
 
@@ -338,16 +337,23 @@ namespace Calvodor2.PowerPoint
                 return;
             }
 
-            parts.PowerPointMain.SendSelectedSlidesCount();
+            try
+            {
+                parts.PowerPointMain.SendSelectedSlidesCount();
 
-            var slide = PowerpointUtility.GetCurrentSlide();
-            var activity = slide != null ? parts.SlideManagerService.GetTaskpaneActivity(slide) : null;
-            var activityButton = slide?.GetActivityButton();
-            var isActivityButtonSelected = activityButton != null
-                && Sel.Type == PpSelectionType.ppSelectionShapes
-                && Sel.ShapeRange.Cast<Shape>().Any(t => t.Id == activityButton.Id);
+                var slide = PowerpointUtility.GetCurrentSlide();
+                var activity = slide != null ? parts.SlideManagerService.GetTaskpaneActivity(slide) : null;
+                var activityButton = slide?.GetActivityButton();
+                var isActivityButtonSelected = activityButton != null
+                    && Sel.Type == PpSelectionType.ppSelectionShapes
+                    && Sel.ShapeRange.Cast<Shape>().Any(t => t.Id == activityButton.Id);
 
-            parts.PowerPointMain.BroadcastActivityToTaskpane(activity, isActivityButtonSelected);
+                parts.PowerPointMain.BroadcastActivityToTaskpane(activity, isActivityButtonSelected);
+            }
+            catch (Exception ex)
+            {
+                LogService.LogError("Failed to update the task pane for the selection", ex, nameof(PptEventsWrapper_WindowSelectionChange), PptMode.Edit, CpModule.UI);
+            }
         }
 
         private void Application_PresentationSave(Presentation Pres)
@@ -404,28 +410,28 @@ namespace Calvodor2.PowerPoint
             PresentationStatus.IsInSlideShow = true;
             PresentationStatus.SlideShowWindow = Wn;
 
-            var settings = _configService.GetConfig().UserInfo?.WebviewSettings;
-            parts.SlideManagerService.SlideShowBegin();
-            parts.SlideManagerService.RegisterWebViewService(parts.SlideShowWebviewService, _pptEventsWrapper, Wn);
-
-            var timerWebViewService = SimpleIoc.Default.GetInstanceWithoutCaching<IShowWebViewService>();
-            var slideShowInstance = new SlideShowInstance(
-                Wn,
-                _pptEventsWrapper,
-                parts.SlideShowWebviewService,
-                timerWebViewService,
-                parts.PptName,
-                settings?.IsShowClassCodeLabelInSlideshow ?? true,
-                settings?.IsShowToolbarInSlideshow ?? true,
-                settings?.DisableInkOverlay ?? false,
-                Guid.NewGuid().ToString());
-            parts.SlideShowInstance = slideShowInstance;
-            Messenger.Default.Register<SyncWebviewInstanceMessage>(slideShowInstance, parts.PptName, slideShowInstance.SyncWebviewState);
-
-            slideShowInstance.Init(parts.SlideManagerService, settings?.IsShowAudienceSlideViewer ?? false);
-
             try
             {
+                var settings = _configService.GetConfig().UserInfo?.WebviewSettings;
+                parts.SlideManagerService.SlideShowBegin();
+                parts.SlideManagerService.RegisterWebViewService(parts.SlideShowWebviewService, _pptEventsWrapper, Wn);
+
+                var timerWebViewService = SimpleIoc.Default.GetInstanceWithoutCaching<IShowWebViewService>();
+                var slideShowInstance = new SlideShowInstance(
+                    Wn,
+                    _pptEventsWrapper,
+                    parts.SlideShowWebviewService,
+                    timerWebViewService,
+                    parts.PptName,
+                    settings?.IsShowClassCodeLabelInSlideshow ?? true,
+                    settings?.IsShowToolbarInSlideshow ?? true,
+                    settings?.DisableInkOverlay ?? false,
+                    Guid.NewGuid().ToString());
+                parts.SlideShowInstance = slideShowInstance;
+                Messenger.Default.Register<SyncWebviewInstanceMessage>(slideShowInstance, parts.PptName, slideShowInstance.SyncWebviewState);
+
+                slideShowInstance.Init(parts.SlideManagerService, settings?.IsShowAudienceSlideViewer ?? false);
+
                 _ = timerWebViewService.Initialize(
                     PptComSafe.GetSlideShowWindowHandleSafe(Wn, nameof(PptEventsWrapper_SlideShowBegin)),
                     PowerpointUtility.GetDocumentWindowSize(),
@@ -452,21 +458,21 @@ namespace Calvodor2.PowerPoint
             parts.SlideShowInstance = null;
             PresentationStatus.SlideShowWindow = null;
 
-            SimpleIoc.Default.GetInstance<ISlideShowBackendService>().EndSlideShow();
-            await parts.SlideManagerService.EndSlideShow(Pres);
-
-            if (slideShowInstance != null)
+            try
             {
-                Messenger.Default.Unregister<SyncWebviewInstanceMessage>(slideShowInstance);
-                await slideShowInstance.DisposeAll(Pres);
-                try
+                SimpleIoc.Default.GetInstance<ISlideShowBackendService>().EndSlideShow();
+                await parts.SlideManagerService.EndSlideShow(Pres);
+
+                if (slideShowInstance != null)
                 {
+                    Messenger.Default.Unregister<SyncWebviewInstanceMessage>(slideShowInstance);
+                    await slideShowInstance.DisposeAll(Pres);
                     slideShowInstance.DisposeWebview();
                 }
-                catch (Exception ex)
-                {
-                    LogService.LogDebug(ex.ToString());
-                }
+            }
+            catch (Exception ex)
+            {
+                LogService.LogError("Failed to end the slide show", ex, nameof(PptEventsWrapper_SlideShowEnd), PptMode.SlideShow, CpModule.SlideShow);
             }
         }
 
