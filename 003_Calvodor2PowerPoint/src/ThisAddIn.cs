@@ -91,7 +91,16 @@ namespace Calvodor2.PowerPoint
             LogService.LogDebug("ThisAddIn_Startup");
 
             DispatcherHelper.Initialize();
-            ViewModelLocator.Init();
+            try
+            {
+                ViewModelLocator.Init();
+            }
+            catch (TypeInitializationException ex)
+            {
+                // Where WPF can't be loaded, the view models that start at once fail; the services
+                // registered before them stay.
+                LogService.LogError("Failed to register the view models", ex, nameof(ThisAddIn_Startup), PptMode.Edit, CpModule.UI);
+            }
             RegisterServices();
 
             _configService = SimpleIoc.Default.GetInstance<IConfigService>();

@@ -9,6 +9,7 @@ using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
@@ -29,6 +30,15 @@ namespace ExampleHost
         private static void Main()
         {
             var application = new Application();
+            var addIn = new ThisAddIn(application);
+            addIn.OnStartup();
+            Console.WriteLine("Add-in started: IActivityService, ITaskpaneService, ISlideShowBackendService registered: "
+                + (SimpleIoc.Default.IsRegistered<IActivityService>() && SimpleIoc.Default.IsRegistered<ITaskpaneService>() && SimpleIoc.Default.IsRegistered<ISlideShowBackendService>()));
+
+            // The web views need WPF and WebView2; here each keeps what the add-in posts to it.
+            SimpleIoc.Default.Unregister<IShowWebViewService>();
+            SimpleIoc.Default.Register<IShowWebViewService, WebViewStandIn>();
+
             var presentation = application.Presentations.Add();
             for (int i = 0; i < ButtonTypes.Length; i++)
             {
@@ -38,11 +48,6 @@ namespace ExampleHost
             }
             presentation.Slides.Add(ButtonTypes.Length + 1, PpSlideLayout.ppLayoutBlank);
             Console.WriteLine($"PowerPoint: {presentation.FullName} with {presentation.Slides.Count} slides, {ButtonTypes.Length} with an activity button");
-
-            var addIn = new ThisAddIn(application);
-            addIn.OnStartup();
-            Console.WriteLine("Add-in started: IActivityService, ITaskpaneService, ISlideShowBackendService registered: "
-                + (SimpleIoc.Default.IsRegistered<IActivityService>() && SimpleIoc.Default.IsRegistered<ITaskpaneService>() && SimpleIoc.Default.IsRegistered<ISlideShowBackendService>()));
             Console.WriteLine($"Add-in: PowerPointMain for {presentation.FullName}: {addIn.GetPowerPointMain(presentation) != null}, SlideManagerService: {addIn.GetSlideManagerService(presentation) != null}");
 
             // What a sign-in leaves in the settings: a user on the Basic plan.
@@ -65,6 +70,12 @@ namespace ExampleHost
             SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000);
             Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, SlideShowInstance: {addIn.GetSlideShowInstance(presentation) != null}");
             PrintButtons(presentation);
+
+            Console.WriteLine("Add-in posted to its web views:");
+            lock (WebViewStandIn.Posted)
+            {
+                foreach (var posted in WebViewStandIn.Posted) Console.WriteLine("  " + posted);
+            }
 
             addIn.OnShutdown();
             Console.WriteLine("PowerPoint: add-in unloaded");
