@@ -11,11 +11,13 @@ using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
 using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
+using CalvoDor2.Core.DTO.Activities;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace ExampleHost
 {

@@ -739,7 +739,7 @@ namespace Calvodor2.PowerPoint.Services
                         _slideProcessingService.StopProcessing();
                         Messenger.Default.Unregister<UploadedSlideInfoMessage>(this, _pptName, OnUploadedSlideInfoMessageReceived);
                     });
-                    await shutdownTask;
+                    await shutdownTask.Task;
 
                     LogService.LogDebug("ProcessingSlideSTA shutdown invoke");
                     _staHelper.Dispatcher.InvokeShutdown();
