@@ -52,6 +52,9 @@ namespace ExampleHost
             Console.WriteLine($"PowerPoint: {presentation.FullName} with {presentation.Slides.Count} slides, {ButtonTypes.Length} with an activity button");
             Console.WriteLine($"Add-in: PowerPointMain for {presentation.FullName}: {addIn.GetPowerPointMain(presentation) != null}, SlideManagerService: {addIn.GetSlideManagerService(presentation) != null}");
 
+            Console.WriteLine("PowerPoint: the user clicks Sign in on the ribbon");
+            addIn.Ribbon.SignIn();
+
             // What a sign-in leaves in the settings: a user on the Basic plan.
             var config = SimpleIoc.Default.GetInstance<IConfigService>().GetConfig();
             config.UserInfo = new UserInfo { WebviewSettings = new WebviewSettings(), User = new User { Email = "teacher@example.org", UserSubscription = new UserSubscription { PlanType = PlanType.Basic } } };

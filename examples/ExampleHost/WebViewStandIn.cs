@@ -33,7 +33,7 @@ namespace ExampleHost
         {
             lock (Posted)
             {
-                Posted.Add($"{WebViewName ?? "(not started)"}: {(payload as RootPayload)?.Type.ToString() ?? payload}");
+                Posted.Add($"{WebViewName ?? "(not started)"}: {(payload as RootPayload)?.Type.ToString() ?? (payload as string == "" ? "(empty)" : payload)}");
             }
         }
 
