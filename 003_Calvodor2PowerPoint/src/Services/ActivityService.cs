@@ -442,7 +442,7 @@ internal class ActivityService : IActivityService
 
     public void PopulateSlidesList(string guid, Presentation pres)
     {
-        pres.PopulateActivities();
+        pres.PopulateActivities(MsoTriState.msoTrue);
     }
 
     /// <summary>

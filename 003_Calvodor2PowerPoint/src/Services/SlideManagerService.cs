@@ -228,14 +228,14 @@ namespace Calvodor2.PowerPoint.Services
                     LogService.LogWarning("InsertSlide for AiQuiz failed after retries. Skipping insertion.");
                     return;
                 }
-                CalvoDor2.Controls.Enums.ActivityType activityType = CalvoDor2.Controls.Enums.ActivityType.MULTIPLE_CHOICE;
+                CalvoDor2.Controls.Enums.ActivityType activityType = CalvoDor2.Controls.Enums.ActivityType.MultipleChoice;
                 if (aiQuizSlideInfo.QuestionType == QuestionType.FIB)
                 {
-                    activityType = CalvoDor2.Controls.Enums.ActivityType.FIB;
+                    activityType = CalvoDor2.Controls.Enums.ActivityType.FillinBlanks;
                 }
                 else if (aiQuizSlideInfo.QuestionType == QuestionType.ShortAnswer)
                 {
-                    activityType = CalvoDor2.Controls.Enums.ActivityType.SHORT_ANSWER;
+                    activityType = CalvoDor2.Controls.Enums.ActivityType.ShortAnswers;
                 }
 
                 // This broadcast happens only after the slide was inserted, so listeners see the

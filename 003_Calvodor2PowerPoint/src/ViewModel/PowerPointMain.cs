@@ -38,6 +38,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Forms;
+using ActivityType = CalvoDor2.Core.Model.ActivityType;
 using Color = System.Drawing.Color;
 using System.Windows.Threading;
 using Dispatcher = System.Windows.Threading.Dispatcher;

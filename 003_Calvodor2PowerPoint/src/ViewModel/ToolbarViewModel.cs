@@ -456,7 +456,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         public void ExecuteLeaderBoardCommand()
         {
             LogService.LogInfo("[S] Clicked \"Leaderboard\" toolbar button");
-            _activitiesWebViewService.ShowLeaderboard();
+            _activitiesWebViewService.ShowLeaderboard(false);
         }
 
         ///<summary>

@@ -44,7 +44,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         public PptViews Views { get; set; }
         public CustomLayout GetCustomLayout(Presentation presentation, FendelixCustomLayouts layouts)
         {
-            if (layouts == FendelixCustomLayouts.WhiteHeading)
+            if (layouts == FendelixCustomLayouts.WhiteHeader)
             {
                 return this.CreateCutomLayout(
                     presentation,

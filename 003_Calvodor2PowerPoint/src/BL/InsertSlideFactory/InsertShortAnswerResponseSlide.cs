@@ -116,9 +116,9 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
 
 
             // Back cards go on first so the front card, added last, sits on top in z-order.
-            _ = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card2Pos.Width, card2Pos.Height).Init("rect2", card2Pos.Left, card2Pos.Top, 356.16235f, 0.0507f, darkBackcolor);
-            _ = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card3Pos.Width, card3Pos.Height).Init("rect3", card3Pos.Left, card3Pos.Top, 356.16235f, 0.04501f, darkBackcolor);
-            _ = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card1Pos.Width, card1Pos.Height).Init("rect1", card1Pos.Left, card1Pos.Top, null, 0.0338f, card1Backcolor);
+            slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card2Pos.Width, card2Pos.Height).Init("rect2", card2Pos.Left, card2Pos.Top, 356.16235f, 0.0507f, darkBackcolor);
+            slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card3Pos.Width, card3Pos.Height).Init("rect3", card3Pos.Left, card3Pos.Top, 356.16235f, 0.04501f, darkBackcolor);
+            slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRoundedRectangle, 0, 0, card1Pos.Width, card1Pos.Height).Init("rect1", card1Pos.Left, card1Pos.Top, null, 0.0338f, card1Backcolor);
 
             var text1 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, 61.6f, 113.9f);
             text1.Name = "text1";

@@ -3,11 +3,11 @@ using System.Threading.Tasks;
 namespace Calvodor2.PowerPoint.Services.Interfaces
 {
     /// <summary>
-    /// Resolves the localization folder for a culture and reports whether preview features are
-    /// enabled.
+    /// Resolves the localization folder for a culture and reports whether that culture's file was
+    /// refreshed.
     /// </summary>
     interface ILocalizationService
     {
-        Task<(string localizationFolderPath, bool isPreviewFeatureEnabled)> GetLocalizationBasePath(string culture);
+        Task<(string libPath, bool isSuccess)> GetLocalizationBasePath(string culture);
     }
 }

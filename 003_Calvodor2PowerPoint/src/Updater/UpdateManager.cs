@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Calvodor2.Logging;
+using CalvoDor2.Core.Helpers;
+using CalvoDor2.Core.Services.Interfaces;
+using GalaSoft.MvvmLight.Ioc;
+using Newtonsoft.Json;
+
+namespace CalvoDor2.Updater
+{
+    /// <summary>
+    /// Looks on the server for a newer add-in and downloads its files into the Updater folder, from
+    /// where the update program copies them over the install folder once PowerPoint has closed.
+    /// The server names the latest version and its files in updates/latest.json, for example
+    /// {"LatestVersion": "2.1.0", "Files": ["Calvodor2.PowerPoint.dll"]}, and serves each file
+    /// under updates/{version}/.
+    /// </summary>
+    public static class UpdateManager
+    {
+        /// <summary>
+        /// Raised with the version once all its files are in the Updater folder.
+        /// </summary>
+        public static event EventHandler<string> OnDownloadCompleted;
+
+        public static bool IsNewVersionFound { get; private set; }
+        public static bool NewVersionDownloaded { get; private set; }
+        public static UpdateVersion Version { get; private set; } = new UpdateVersion();
+
+        public static string UpdaterFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fendelix CalvoDor", "Updater", "Fendelix CalvoDor 2");
+
+        /// <summary>
+        /// Does nothing when the server's version is not newer than the running one; a failure is
+        /// logged and leaves the flags as they were.
+        /// </summary>
+        public static async Task CheckForUpdate()
+        {
+            try
+            {
+                var baseUri = new Uri(SimpleIoc.Default.GetInstance<IConfigService>().GetUrlConfig().WebView.TrimEnd('/') + "/updates/");
+                using (var client = new HttpClient())
+                {
+                    var latest = JsonConvert.DeserializeObject<UpdateVersion>(await client.GetStringAsync(new Uri(baseUri, "latest.json")));
+                    if (!System.Version.TryParse(latest?.LatestVersion, out var latestVersion)
+                        || !System.Version.TryParse(Utility.GetCalvoDorVersion(), out var currentVersion)
+                        || latestVersion <= currentVersion)
+                    {
+                        return;
+                    }
+
+                    Version = latest;
+                    IsNewVersionFound = true;
+                    foreach (var file in latest.Files)
+                    {
+                        var bytes = await client.GetByteArrayAsync(new Uri(baseUri, Uri.EscapeDataString(latest.LatestVersion) + "/" + file));
+                        var path = Path.Combine(UpdaterFolder, file);
+                        Directory.CreateDirectory(Path.GetDirectoryName(path));
+                        File.WriteAllBytes(path, bytes);
+                    }
+
+                    NewVersionDownloaded = true;
+                    OnDownloadCompleted?.Invoke(null, latest.LatestVersion);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogService.LogDebug("CheckForUpdate: " + ex);
+            }
+        }
+    }
+
+    public class UpdateVersion
+    {
+        public string LatestVersion { get; set; }
+        public List<string> Files { get; set; } = new List<string>();
+    }
+}
