@@ -7,6 +7,7 @@ using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Model;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using NextOverlays;
 using Calvodor2.Logging.Model;
 using Newtonsoft.Json;

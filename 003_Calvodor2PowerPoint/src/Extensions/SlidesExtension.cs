@@ -5,6 +5,7 @@ using CalvoDor2.Core.Model;
 using Calvodor2.Logging;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace Calvodor2.PowerPoint.Extensions
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Calvodor2.Logging;
 using Calvodor2.Logging.Model;
-using Calvodor2.Logging.Extensions;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
@@ -19,7 +18,7 @@ using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
-using Microsoft.Office.Tools.Ribbon;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Shape = Microsoft.Office.Interop.PowerPoint.Shape;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Calvodor2.Logging;
 using Calvodor2.Logging.Model;
-using Calvodor2.Logging.Extensions;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;

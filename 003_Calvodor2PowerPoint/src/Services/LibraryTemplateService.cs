@@ -12,7 +12,6 @@ using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;
-using CalvoDor2.Core.Model.POCO;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;

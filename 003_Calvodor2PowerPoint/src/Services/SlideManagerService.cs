@@ -21,6 +21,7 @@ using CalvoDor2.Controls.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Newtonsoft.Json;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Office = Microsoft.Office.Core;

@@ -9,6 +9,7 @@ using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using ColorTranslator = System.Drawing.ColorTranslator;
 
 namespace Calvodor2.PowerPoint.BL.InsertSlideFactory

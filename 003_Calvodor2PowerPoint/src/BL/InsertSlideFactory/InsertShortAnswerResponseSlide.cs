@@ -7,6 +7,7 @@ using CalvoDor2.Core.Model;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Models;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Microsoft.Office.Core;
 using MSPowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;

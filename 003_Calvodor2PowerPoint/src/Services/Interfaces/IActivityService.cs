@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using MSPowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Controls.Services.Interfaces;
 
