@@ -43,8 +43,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var picture = slide.Shapes.AddPicture(filename,
                 MsoTriState.msoTrue,
                 MsoTriState.msoTrue,
-                top:headerSpace,
-                left:0);
+                Top:headerSpace,
+                Left:0);
             picture.AutoShapeType = MsoAutoShapeType.msoShapeRoundedRectangle;
             picture.Adjustments[1] = 0.05752f; // rounded corner amount
             picture.LockAspectRatio = MsoTriState.msoTrue;
