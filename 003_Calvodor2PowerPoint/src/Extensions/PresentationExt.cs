@@ -7,6 +7,7 @@ using Calvodor2.Logging.Model;
 using Calvodor2.PowerPoint.Helpers;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using System.Collections.Generic;
 
 namespace Calvodor2.PowerPoint.Extensions

@@ -10,6 +10,7 @@ using Calvodor2.Logging.Model;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using NextOverlays.Utilities;
+using User32 = NextOverlays.Utilities.User32;
 
 namespace Calvodor2.PowerPoint.Helpers
 {

@@ -15,6 +15,7 @@ using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace Calvodor2.PowerPoint.Services;
 

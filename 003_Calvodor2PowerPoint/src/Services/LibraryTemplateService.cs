@@ -17,6 +17,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 using Newtonsoft.Json.Linq;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Calvodor2.PowerPoint.Helpers;
 using CalvoDor2.Controls.Helpers;
 

@@ -32,6 +32,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Clsmgr = CalvoDor2.Controls.Helpers;
 
 namespace Calvodor2.PowerPoint.Services

@@ -13,7 +13,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Interop.PowerPoint;
-using NextOverlays.Overlays.InkOverlay.Canvas;
 using NextOverlays.Services;
 using System;
 using System.Runtime.InteropServices;
