@@ -12,9 +12,9 @@ using NextOverlays.Location.Trackers;
 namespace Calvodor2.PowerPoint.Views
 {
     /// <summary>
-    /// The window laid over the slide's activity button during a slide show. It shows the
-    /// activity control bound to the shared ActivitySlideShowControlViewModel, which it
-    /// initialises with the show's web view, slide processing and presentation name.
+    /// The window laid over the slide's activity button during a slide show. Its control shows the
+    /// shared ActivitySlideShowControlViewModel, which the view initialises with the show's web
+    /// view, slide processing and presentation name. It follows the show when the window moves.
     /// </summary>
     public partial class ActivityView : Window, IDisposable
     {
@@ -30,10 +30,12 @@ namespace Calvodor2.PowerPoint.Views
             _slideSize = slideSize;
             _pptWindowTracker = pptWindowTracker;
 
-            var viewModel = SimpleIoc.Default.GetInstance<ActivitySlideShowControlViewModel>();
-            viewModel.Initialize(showWebViewService, slideProcessingService, pptName);
-            activitySlideShowControl.DataContext = viewModel;
+            SimpleIoc.Default.GetInstance<ActivitySlideShowControlViewModel>().Initialize(showWebViewService, slideProcessingService, pptName);
 
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged += PptWindowTracker_PptRectChanged;
+            }
             SourceInitialized += (sender, e) => this.HideFromAltTab();
             Closed += (sender, e) => _isClosed = true;
         }
@@ -44,11 +46,23 @@ namespace Calvodor2.PowerPoint.Views
         public void Load(RectangleF rect)
         {
             _buttonRect = rect;
-            OverlayPlacement.Place(this, _slideSize, _buttonRect);
+            OverlayPlacement.Place(this, _pptWindowTracker, _slideSize, _buttonRect);
+        }
+
+        /// <summary>
+        /// The tracker reports on PowerPoint's thread; the view moves on its own.
+        /// </summary>
+        private void PptWindowTracker_PptRectChanged(object sender, PptRect e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => OverlayPlacement.Place(this, _pptWindowTracker, _slideSize, _buttonRect)));
         }
 
         public void Dispose()
         {
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged -= PptWindowTracker_PptRectChanged;
+            }
             if (!_isClosed)
             {
                 Close();

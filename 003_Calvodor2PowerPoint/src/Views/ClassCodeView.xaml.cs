@@ -13,9 +13,9 @@ using NextOverlays.Location.Trackers;
 namespace Calvodor2.PowerPoint.Views
 {
     /// <summary>
-    /// The class-code label at the top right of the slide during a slide show: the class code,
-    /// which opens the class panel, and the running timer, which hands the time over to the timer
-    /// panel. Its DataContext is the ClassCodeVeiwModel.
+    /// The class-code label across the top right of the slide during a slide show: the class
+    /// code, which opens the class panel, and the running timer, which hands its time over to the
+    /// timer panel. Its DataContext is the ClassCodeVeiwModel.
     /// </summary>
     public partial class ClassCodeView : Window, IDisposable
     {
@@ -29,10 +29,12 @@ namespace Calvodor2.PowerPoint.Views
             InitializeComponent();
             _slideSize = slideSize;
             _pptWindowTracker = pptWindowTracker;
-
-            classCodePanel.DataContext = SimpleIoc.Default.GetInstance<ClassCodePanelControlViewModel>();
             timerText.DataContext = SimpleIoc.Default.GetInstance<TimerControlViewModel>();
 
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged += PptWindowTracker_PptRectChanged;
+            }
             DataContextChanged += ClassCodeView_DataContextChanged;
             SourceInitialized += (sender, e) => this.HideFromAltTab();
             IsVisibleChanged += (sender, e) => PlaceOnSlide();
@@ -52,18 +54,30 @@ namespace Calvodor2.PowerPoint.Views
         }
 
         /// <summary>
+        /// The tracker reports on PowerPoint's thread; the label moves on its own.
+        /// </summary>
+        private void PptWindowTracker_PptRectChanged(object sender, PptRect e)
+        {
+            Dispatcher.BeginInvoke(new Action(PlaceOnSlide));
+        }
+
+        /// <summary>
         /// A strip across the top right of the slide, three tenths of its width.
         /// </summary>
         private void PlaceOnSlide()
         {
             if (IsVisible)
             {
-                OverlayPlacement.Place(this, _slideSize, new RectangleF(_slideSize.Width * 0.7f, 0, _slideSize.Width * 0.3f, _slideSize.Height * 0.07f));
+                OverlayPlacement.Place(this, _pptWindowTracker, _slideSize, new RectangleF(_slideSize.Width * 0.7f, 0, _slideSize.Width * 0.3f, _slideSize.Height * 0.07f));
             }
         }
 
         public void Dispose()
         {
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged -= PptWindowTracker_PptRectChanged;
+            }
             (DataContext as ClassCodeVeiwModel)?.UnRegisterMessages();
             if (!_isClosed)
             {

@@ -30,9 +30,10 @@ namespace Calvodor2.PowerPoint.Views
 
             _activityPanelControl = new ActivityPanelControl(showWebViewService, tutorialWebviewService, token, Handle);
             _helpDeskControl = new HelpDeskControl(token);
+            _signInPanelControl = new SignInPanelControl();
             // The sign-in command sends its message on this token, where PowerPointMain listens.
-            _signInPanelControlViewModel = new SignInPanelControlViewModel { Token = token };
-            _signInPanelControl = new SignInPanelControl { DataContext = _signInPanelControlViewModel };
+            _signInPanelControlViewModel = (SignInPanelControlViewModel)_signInPanelControl.DataContext;
+            _signInPanelControlViewModel.Token = token;
 
             UpdateControls(isSignedIn, isHelp);
         }

@@ -12,7 +12,6 @@ using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 using NextOverlays.Location.Trackers;
 using NextOverlays.Services;
-using User32 = CalvoDor2.Controls.Helpers.User32;
 
 namespace Calvodor2.PowerPoint.Views
 {
@@ -41,6 +40,10 @@ namespace Calvodor2.PowerPoint.Views
             };
             DataContext = _viewModel;
 
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged += PptWindowTracker_PptRectChanged;
+            }
             SourceInitialized += (sender, e) => this.HideFromAltTab();
             IsVisibleChanged += (sender, e) => PlaceOnShow();
             Closed += (sender, e) => _isClosed = true;
@@ -80,32 +83,41 @@ namespace Calvodor2.PowerPoint.Views
         }
 
         /// <summary>
+        /// The tracker reports on PowerPoint's thread; the toolbar moves on its own.
+        /// </summary>
+        private void PptWindowTracker_PptRectChanged(object sender, PptRect e)
+        {
+            Dispatcher.BeginInvoke(new Action(PlaceOnShow));
+        }
+
+        /// <summary>
         /// Centred along the bottom of the show, as wide as the toolbar's proportions make it.
         /// </summary>
         private void PlaceOnShow()
         {
-            var owner = new WindowInteropHelper(this).Owner;
-            if (!IsVisible || owner == IntPtr.Zero)
+            var pptRect = IsVisible ? OverlayPlacement.GetPptRect(this, _pptWindowTracker, SizeF.Empty) : null;
+            if (pptRect == null || pptRect.Window.IsEmpty)
             {
                 return;
             }
 
-            var rect = new User32.Rect();
-            User32.GetWindowRect(owner, ref rect);
+            var show = pptRect.Window;
             var dpi = this.GetScalingFactor();
-            double showWidth = rect.right - rect.left;
-            double showHeight = rect.bottom - rect.top;
-            double height = showHeight * _heightShare;
-            double width = Math.Min(height * CalvoDor2.Controls.View.UserControls.Toolbar.SizeRatio, showWidth);
+            double height = show.Height * _heightShare;
+            double width = Math.Min(height * CalvoDor2.Controls.View.UserControls.Toolbar.SizeRatio, show.Width);
 
-            Left = (rect.left + (showWidth - width) / 2) / dpi.Item1;
-            Top = (rect.bottom - height) / dpi.Item2;
+            Left = (show.Left + (show.Width - width) / 2) / dpi.Item1;
+            Top = (show.Bottom - height) / dpi.Item2;
             Width = width / dpi.Item1;
             Height = height / dpi.Item2;
         }
 
         public void Dispose()
         {
+            if (_pptWindowTracker != null)
+            {
+                _pptWindowTracker.PptRectChanged -= PptWindowTracker_PptRectChanged;
+            }
             if (!_isClosed)
             {
                 Close();
