@@ -76,6 +76,8 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
             var size = PictureSize(FileName);
             var shape = New(MsoShapeType.msoPicture, "Picture", Left, Top, Width < 0 ? size.Width : Width, Height < 0 ? size.Height : Height);
+            shape.OriginalWidth = size.Width;
+            shape.OriginalHeight = size.Height;
             shape.Line.Visible = MsoTriState.msoFalse;
             return shape;
         }
@@ -147,8 +149,18 @@ namespace Microsoft.Office.Interop.PowerPoint
             return shape;
         }
 
+        /// <summary>
+        /// An SVG's size is that of its width and height attributes (pixels); other files are read
+        /// as images.
+        /// </summary>
         private static System.Drawing.SizeF PictureSize(string fileName)
         {
+            if (fileName.EndsWith(".svg", StringComparison.OrdinalIgnoreCase))
+            {
+                var svg = System.Xml.Linq.XElement.Load(fileName);
+                Func<string, float> points = name => float.Parse((string)svg.Attribute(name), System.Globalization.CultureInfo.InvariantCulture) * 72f / 96f;
+                return new System.Drawing.SizeF(points("width"), points("height"));
+            }
             using (var image = System.Drawing.Image.FromFile(fileName))
             {
                 return new System.Drawing.SizeF(image.Width * 72f / 96f, image.Height * 72f / 96f);
@@ -257,9 +269,12 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         internal List<Shape> GroupMembers { get; } = new List<Shape>();
 
-        internal float OriginalWidth { get; }
+        /// <summary>
+        /// The size it was added with; for a picture, that of its file.
+        /// </summary>
+        internal float OriginalWidth { get; set; }
 
-        internal float OriginalHeight { get; }
+        internal float OriginalHeight { get; set; }
 
         private bool IsAspectLocked => LockAspectRatio == MsoTriState.msoTrue || LockAspectRatio == MsoTriState.msoCTrue;
 

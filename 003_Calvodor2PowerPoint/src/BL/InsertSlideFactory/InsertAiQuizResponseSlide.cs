@@ -50,9 +50,6 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             quizImgShape.ScaleWidth(1, MsoTriState.msoTrue,
                                        MsoScaleFrom.msoScaleFromTopLeft);
 
-            quizImgShape.Width = baseWidth;
-            quizImgShape.Height = baseHeight;
-
 
 
 

@@ -8,7 +8,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
     internal class InsertSlideResponseFactory
     {
         /// <summary>
-        /// Types not listed here return null, so callers must check the result.
+        /// Types not listed here (a quiz, a browser snapshot, none) get the picture slide, or the
+        /// AI-quiz slide when one is generated.
         /// </summary>
         public InsertResponseSlideBase GetInsertSlideResponse(ActivityType type, bool isGenerateAiQuizContentSlide = false)
         {
@@ -20,6 +21,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 case ActivityType.SORTING:
                 case ActivityType.CARDSORTING:
                 case ActivityType.PREFERENCERANKING:
+                default:
                     if (isGenerateAiQuizContentSlide)
                     {
                         response = new InsertAiQuizResponseSlide();
