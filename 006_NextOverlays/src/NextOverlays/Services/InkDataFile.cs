@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Calvodor2.Logging;
 using Calvodor2.Logging.Model;
 using Microsoft.Office.Interop.PowerPoint;
@@ -18,7 +19,7 @@ namespace NextOverlays.Services
     /// The slide show's ink and annotations as JSON (one InkSlideJsonData a slide) in a file, and
     /// their way onto the slides as native shapes.
     /// </summary>
-    internal static class InkDataFile
+    public static class InkDataFile
     {
         // Elements are stored under their base type, so each carries its own type name.
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
@@ -78,7 +79,7 @@ namespace NextOverlays.Services
                 {
                     try
                     {
-                        data.Ink.AddToSlide(slide, sessionId);
+                        AddInkToSlide(data.Ink, slide, sessionId);
                     }
                     catch (Exception ex)
                     {
@@ -87,6 +88,13 @@ namespace NextOverlays.Services
                     }
                 }
             }
+        }
+
+        // Kept apart because the ink goes through WPF strokes and the clipboard.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void AddInkToSlide(InkJson ink, Slide slide, string sessionId)
+        {
+            ink.AddToSlide(slide, sessionId);
         }
 
         private static void AddToSlide(BaseJson element, Slide slide, string sessionId)
