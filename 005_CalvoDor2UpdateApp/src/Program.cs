@@ -53,9 +53,16 @@ namespace CalvoDor2.UpdateApp
                 bool found = false;
                 foreach (var process in processlist)
                 {
-                    if (process.ProcessName.ToUpper().Contains("POWERPNT"))
+                    try
                     {
-                        found = true;
+                        if (process.ProcessName.ToUpper().Contains("POWERPNT"))
+                        {
+                            found = true;
+                        }
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The process exited while the list was read.
                     }
                 }
                 if (!found)
