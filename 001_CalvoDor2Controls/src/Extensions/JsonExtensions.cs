@@ -76,7 +76,7 @@ namespace CalvoDor2.Controls.Extensions
         /// <param name="value"></param>
         /// <param name="occurence"></param>
         /// <returns></returns>
-        public static JToken FindAndReplace(JToken jToken, string key, JToken value, int? occurence)
+        public static JToken FindAndReplace(this JToken jToken, string key, JToken value, int? occurence = null)
         {
             var jTokens = jToken.FindTokens(key);
             // Returns null when nothing matches; otherwise returns the same jToken, changed in

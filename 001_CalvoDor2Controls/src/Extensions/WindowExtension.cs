@@ -29,7 +29,7 @@ namespace CalvoDor2.Controls.Extensions
         /// <param name="isCenterScreen">Set to center screen</param>
         /// <param name="isTimer">Timer won't be positioned if true</param>
         /// <param name="isSlideShowOnBoarding">Slideshow onboarding window</param>
-        public static void SetWindowSizeAndPosition(this Window window, IntPtr owner, SizeF? size, bool smaller = false, bool isCenterScreen = false, bool isTimer = false, bool isSlideShowOnBoarding = false)
+        public static void SetWindowSizeAndPosition(this Window window, IntPtr owner, SizeF? size = null, bool smaller = false, bool isCenterScreen = false, bool isTimer = false, bool isSlideShowOnBoarding = false)
         {
             // Any exception from measuring or positioning is logged at debug level and swallowed,
             // leaving the window where it was.

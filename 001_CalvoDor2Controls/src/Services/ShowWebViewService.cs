@@ -572,6 +572,27 @@ namespace CalvoDor2.Controls.Services
             }
         }
 
+        public void PostWebMessage(object payload, bool showWebViewWindow, bool shouldReload, NetworkStatus networkStatus = NetworkStatus.Online)
+        {
+            PostWebMessage(payload, showWebViewWindow, status: networkStatus);
+        }
+
+        public void PostWebMessage(object postData)
+        {
+            PostWebMessage(postData, true);
+        }
+
+        public void PostWebMessage(object payload, bool? isHideWebView = null, bool? isInternalUrl = null)
+        {
+            PostWebMessage(payload, !(isHideWebView ?? false));
+        }
+
+        public void PostWebMessage(object payload, WebViewOpenMode openMode, NetworkStatus ignoreCondition, bool isAddPrefix,
+            bool isShowSimpleErrorMessage, bool focusWhenWebviewReady)
+        {
+            PostWebMessage(payload, true, openMode, ignoreCondition, isSlideShowOnBoarding: true);
+        }
+
         /// <summary>
         /// Runs synchronously with showWebViewWindow false, so the text reaches the page without
         /// resizing, showing or raising the window. Nothing happens before Initialize.

@@ -66,7 +66,7 @@ namespace CalvoDor2.Controls.ViewModel
                 if (!CalledOnMessageReceived)
                     MessengerHelper.BroadcastMessage<DraggableMetadataMessage>(new DraggableMetadataMessage()
                     {
-                        Action = _isChecked ? DraggableMetadataAction.Add : DraggableMetadataAction.Remove
+                        Action = _isChecked ? DraggableMetadataAction.Add : DraggableMetadataAction.Revert
                     }, Token);
                 RaisePropertyChanged(() => IsChecked);
             }

@@ -88,7 +88,7 @@ namespace CalvoDor2.Controls.ViewModel
                 MessengerHelper.BroadcastMessage(new ToolbarMessage
                 {
                     Action = ToolbarAction.Annotation,
-                    AnnotationType = AnnotationType.Highligter,
+                    AnnotationType = AnnotationType.Highlighter,
                 });
             }
             else if (tag == "Eraser")

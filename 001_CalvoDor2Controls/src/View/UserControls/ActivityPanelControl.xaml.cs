@@ -10,9 +10,7 @@
 using CalvoDor2.Controls.ViewModel.Activities;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Model;
-using CalvoDor2.Core.Resources;
 using CalvoDor2.Core.Services.Interfaces;
-using CalvoDor2.Core.Utility;
 using GalaSoft.MvvmLight.Ioc;
 using System;
 using System.Globalization;
@@ -23,17 +21,13 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Messages;
-using CalvoDor2.Controls.Services.Concreates;
 using CalvoDor2.Controls.Services.Interfaces;
-using CalvoDor2.Controls.View.Windows;
 using CalvoDor2.Controls.ViewModel;
 using CalvoDor2.Core.Helpers;
 using GalaSoft.MvvmLight.Messaging;
 using Calvodor2.Logging;
-using CalvoDor2.Controls.ViewModel.Popout;
 using CalvoDor2.Controls.View.UserControls.Activities;
 using Microsoft.Web.WebView2.Core;
-using MaterialDesignThemes.Wpf;
 
 namespace CalvoDor2.Controls.View.UserControls
 {
@@ -69,7 +63,7 @@ namespace CalvoDor2.Controls.View.UserControls
             LogService.LogDebug("Ctor: ActivityPanelControl(): " + token);
             InitializeComponent();
             Messenger.Default.Register<ActivityControlMessage>(this,token, OnActivityPanelControlMessageReceived);
-            Messenger.Default.Register<LangaugeChangeMessage>(this, OnLanguageChangeMessageReceived);
+            Messenger.Default.Register<UpdateLocalizationMessage>(this, OnLanguageChangeMessageReceived);
             var viewmodel = DataContext as ActivityPanelControlViewModel;
             viewmodel.RegisterWebviewService(showWebViewService, tutorialWebviewService);
             viewmodel.Token = token;
@@ -90,7 +84,7 @@ namespace CalvoDor2.Controls.View.UserControls
         /// first; the draggable and picker checks run after it, so their titles win when either
         /// view is visible.
         /// </summary>
-        private void OnLanguageChangeMessageReceived(LangaugeChangeMessage obj)
+        private void OnLanguageChangeMessageReceived(UpdateLocalizationMessage obj)
         {
             var viewmodel = DataContext as ActivityPanelControlViewModel;
             if (viewmodel == null)

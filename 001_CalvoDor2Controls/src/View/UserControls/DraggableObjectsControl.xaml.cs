@@ -5,10 +5,8 @@
 using CalvoDor2.Controls.Extensions;
 using CalvoDor2.Controls.ViewModel;
 using CalvoDor2.Core.Model;
-using CalvoDor2.Core.Utility;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using MaterialDesignThemes.Wpf;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -10,7 +10,6 @@
  */
 using Calvodor2.Logging;
 using CalvoDor2.Controls.Helpers;
-using CalvoDor2.Controls.Login.Services;
 using CalvoDor2.Controls.Messages;
 using CalvoDor2.Controls.Navigation;
 using CalvoDor2.Controls.Services.Interfaces;
@@ -253,7 +252,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                 {
                     var rootPayload = new RootPayload
                     {
-                        Type = PayloadStatus.RestoreWebview,
+                        Type = PayloadStatus.RestoreWebView,
                         Data = null
                     };
                     _webViewService.PostWebMessage(rootPayload);
@@ -561,7 +560,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
         {
             // A start makes this control's activity the running one and starts the stopwatch. Any
             // other action clears the shared running state and resets the display.
-            if (obj.VotingAction == VotingAction.Start)
+            if (obj.VotingAction == VotingAction.Started)
             {
                 ActivityManager.Instance.IsActivityInProgress = true;
                 ActivityManager.Instance.ActivityId = Activity.ActivityBase.ActivityId;

@@ -6,14 +6,11 @@
  */
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Core.DTO.Activities;
-using CalvoDor2.Core.DTO.Activities.Results;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Calvodor2.Logging;
-using CalvoDor2.Core.Helpers.PPT;
-using CalvoDor2.Core.Slides.Interactive;
 
 namespace CalvoDor2.Controls.ViewModel.Activities
 {

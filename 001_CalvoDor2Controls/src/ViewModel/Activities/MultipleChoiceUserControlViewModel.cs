@@ -15,18 +15,14 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
     using System.Linq;
     using CalvoDor2.Controls.Helpers;
     using CalvoDor2.Controls.Model;
-    using CalvoDor2.Core.Configuration;
     using CalvoDor2.Core.DTO;
     using CalvoDor2.Core.DTO.Activities;
     using CalvoDor2.Core.Helpers;
     using CalvoDor2.Core.Model;
     using CalvoDor2.Core.Services;
     using CalvoDor2.Core.Services.Interfaces;
-    using CalvoDor2.Core.Win32;
     using Calvodor2.Logging;
     using GalaSoft.MvvmLight.Ioc;
-    using MaterialDesignColors;
-    using MaterialDesignThemes.Wpf;
     using Microsoft.VisualBasic;
 
     public class MultipleChoiceUserControlViewModel : ActivityBaseViewModel {
@@ -563,12 +559,12 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             LogService.LogDebug("ShowTrialWindow: " + id);
             LogService.LogInfo("[C] Clicked \"Try Pro\\Upgrade To Pro\" button", true);
             // The trial request carries the activity data for the given id and opens in its own
-            // window, with no error screen and no second copy.
+            // window.
             RootPayload data = new RootPayload {
                 Type = PayloadStatus.StartTrial,
                 Data = ActivityManager.Instance.ToJson(id)
             };
-            _webviewService.PostWebMessage(data, showLoader: true, webViewOpenMode: WebViewOpenMode.Window, status: NetworkStatus.Online, displayErrorScreen: false, canOpenMultiple: false);
+            _webviewService.PostWebMessage(data, true, WebViewOpenMode.Window, NetworkStatus.Online);
         }
 
         internal bool PromptIfNeeded(bool value = true, bool isCalledbyPoint = false, bool calledByOther = false, bool isCalledByAutoCorrectAnswer = false) {
