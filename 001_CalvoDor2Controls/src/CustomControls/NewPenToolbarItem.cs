@@ -26,7 +26,7 @@ namespace CalvoDor2.Controls.CustomControls
 
         public static readonly DependencyProperty SelectedColorProperty =
             DependencyProperty.Register("SelectedColor", typeof(Color), typeof(NewPenToolbarItem),
-                new PropertyMetadata(Colors.Black, (d, e) => ((NewPenToolbarItem)d).Run(((NewPenToolbarItem)d).ColorChangedCommand, ((NewPenToolbarItem)d).ColorChangedCommandParamter)));
+                new PropertyMetadata(System.Windows.Media.Colors.Black, (d, e) => ((NewPenToolbarItem)d).Run(((NewPenToolbarItem)d).ColorChangedCommand, ((NewPenToolbarItem)d).ColorChangedCommandParamter)));
 
         public static readonly DependencyProperty ThicknessProperty =
             DependencyProperty.Register("Thickness", typeof(double), typeof(NewPenToolbarItem),

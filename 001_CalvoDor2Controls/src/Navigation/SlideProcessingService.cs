@@ -7,6 +7,7 @@
  * known from then on. All work runs on the dispatcher the service was created with.
  */
 using Calvodor2.Logging;
+using Calvodor2.Logging.Model;
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Navigation.Exporters;
 using CalvoDor2.Controls.Services.Interfaces;

@@ -5,6 +5,7 @@
  * SyncWebviewInstance messages are passed on by OnSyncWebviewMessage with their data.
  */
 using Calvodor2.Logging;
+using Calvodor2.Logging.Model;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;

@@ -132,6 +132,16 @@ namespace Microsoft.Office.Interop.PowerPoint
         ppSelectionText = 3
     }
 
+    public enum PpShapeFormat
+    {
+        ppShapeFormatGIF = 0,
+        ppShapeFormatJPG = 1,
+        ppShapeFormatPNG = 2,
+        ppShapeFormatBMP = 3,
+        ppShapeFormatWMF = 4,
+        ppShapeFormatEMF = 5
+    }
+
     public enum PpSlideLayout
     {
         ppLayoutMixed = -2,

@@ -294,6 +294,14 @@ namespace Microsoft.Office.Interop.PowerPoint
             }
         }
 
+        /// <summary>
+        /// Writes a plain file at PathName that names the shape (nothing is rendered).
+        /// </summary>
+        public void Export(string PathName, PpShapeFormat Filter, int ScaleWidth = 0, int ScaleHeight = 0)
+        {
+            System.IO.File.WriteAllText(PathName, $"Shape {Name} ({Filter})");
+        }
+
         public void Delete()
         {
             if (_parent == null) return;

@@ -93,6 +93,14 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public int SlideNumber => SlideIndex;
 
+        /// <summary>
+        /// Writes a plain file at FileName that names the slide (nothing is rendered).
+        /// </summary>
+        public void Export(string FileName, string FilterName, int ScaleWidth = 0, int ScaleHeight = 0)
+        {
+            System.IO.File.WriteAllText(FileName, $"Slide {SlideIndex} (ID {SlideID}) {ScaleWidth}x{ScaleHeight}");
+        }
+
         public Shapes Shapes { get; }
 
         public Tags Tags { get; } = new Tags();

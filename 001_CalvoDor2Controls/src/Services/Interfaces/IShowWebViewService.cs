@@ -4,6 +4,7 @@
  * embedded browser beside it. The PostWebMessage overloads are the call forms the add-in uses;
  * each ends in the first one.
  */
+using Calvodor2.Logging.Model;
 using CalvoDor2.Controls.Events;
 using CalvoDor2.Core.Model;
 using Microsoft.Web.WebView2.Core;

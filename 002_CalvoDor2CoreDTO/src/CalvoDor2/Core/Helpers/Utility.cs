@@ -16,9 +16,13 @@ namespace CalvoDor2.Core.Helpers
     /// </summary>
     public static class Utility
     {
+        /// <summary>
+        /// The folder the assembly was installed in (its code base): the host may run a shadow
+        /// copy from elsewhere, without the files shipped beside it.
+        /// </summary>
         public static string GetInstallFolder()
         {
-            return Path.GetDirectoryName(typeof(Utility).Assembly.Location);
+            return Path.GetDirectoryName(new Uri(typeof(Utility).Assembly.CodeBase).LocalPath);
         }
 
         /// <summary>

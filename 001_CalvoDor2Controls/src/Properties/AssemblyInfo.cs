@@ -1,6 +1,0 @@
-/*
- * Tells WPF that the default styles of this assembly's custom controls are in Themes/Generic.xaml.
- */
-using System.Windows;
-
-[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
