@@ -76,16 +76,23 @@ namespace NextOverlays.Services
             InkDataFile.AddToSlides(slides, presentation, _sessionId);
         }
 
+        /// <summary>
+        /// Queued on the overlay's thread, so PowerPoint's thread that raised the change doesn't
+        /// wait for it.
+        /// </summary>
         private void SlideShowTracker_SlideIdChanged(object sender, int slideId)
         {
-            try
+            _inkingOverlayWindow.Dispatcher.BeginInvoke(new Action(() =>
             {
-                SaveInkDataToFile();
-            }
-            catch (Exception ex)
-            {
-                LogService.LogError("Writing the ink data file failed", ex, nameof(SlideShowTracker_SlideIdChanged), PptMode.SlideShow, CpModule.Annotations);
-            }
+                try
+                {
+                    SaveInkDataToFile();
+                }
+                catch (Exception ex)
+                {
+                    LogService.LogError("Writing the ink data file failed", ex, nameof(SlideShowTracker_SlideIdChanged), PptMode.SlideShow, CpModule.Annotations);
+                }
+            }));
         }
 
         /// <summary>

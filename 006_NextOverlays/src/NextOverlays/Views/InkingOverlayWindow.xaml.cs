@@ -283,6 +283,12 @@ namespace NextOverlays.Views
             {
                 case CursorMode.Shape:
                 case CursorMode.Text:
+                    if (_cursorMode == CursorMode.Text && FindHost(e.OriginalSource as DependencyObject) is TextResizeHost textHost)
+                    {
+                        // Clicking a text box in text mode goes on typing in it.
+                        textHost.BeginEdit();
+                        return;
+                    }
                     if (IsOnSelectionOrHost(e, point)) return;
                     InkCanvas.Select(new StrokeCollection(), new UIElement[0]);
                     if (_cursorMode == CursorMode.Shape) BeginShape(point);
