@@ -162,12 +162,12 @@ namespace NextOverlays.Views
         }
 
         /// <summary>
-        /// A click on empty canvas opens a text box there; a click on an annotation selects it.
+        /// A click on empty canvas opens a text box there; a click in a text box edits it.
         /// </summary>
         public void SetText(TextAttributes textAttributes)
         {
             _textAttributes = textAttributes;
-            SetMode(CursorMode.Text, PointerType.IBeam, InkCanvasEditingMode.Select);
+            SetMode(CursorMode.Text, PointerType.IBeam, InkCanvasEditingMode.None);
         }
 
         public void SetLaser()
@@ -282,17 +282,16 @@ namespace NextOverlays.Views
             switch (_cursorMode)
             {
                 case CursorMode.Shape:
-                case CursorMode.Text:
-                    if (_cursorMode == CursorMode.Text && FindHost(e.OriginalSource as DependencyObject) is TextResizeHost textHost)
-                    {
-                        // Clicking a text box in text mode goes on typing in it.
-                        textHost.BeginEdit();
-                        return;
-                    }
                     if (IsOnSelectionOrHost(e, point)) return;
                     InkCanvas.Select(new StrokeCollection(), new UIElement[0]);
-                    if (_cursorMode == CursorMode.Shape) BeginShape(point);
-                    else AddTextBox(point);
+                    BeginShape(point);
+                    e.Handled = true;
+                    break;
+
+                case CursorMode.Text:
+                    // A click on an annotation goes to it (a text box takes the caret).
+                    if (FindHost(e.OriginalSource as DependencyObject) != null) return;
+                    AddTextBox(point);
                     e.Handled = true;
                     break;
 
