@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Calvodor2.Logging;
 using Calvodor2.Logging.Model;
-using Calvodor2.Logging.Extensions;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
@@ -16,6 +15,7 @@ using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace Calvodor2.PowerPoint.Services;
 
