@@ -1,0 +1,140 @@
+using System.Linq;
+using System.Threading;
+using Calvodor2.PowerPoint;
+using Calvodor2.PowerPoint.Extensions;
+using Calvodor2.PowerPoint.Helpers;
+using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Services;
+using CalvoDor2.Controls.Services.Interfaces;
+using CalvoDor2.Core.DTO;
+using CalvoDor2.Core.DTO.Activities;
+using ExampleHost;
+using CalvoDor2.Core.Model;
+using CalvoDor2.Core.Services;
+using CalvoDor2.Core.Services.Interfaces;
+using GalaSoft.MvvmLight.Ioc;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
+using Xunit;
+
+namespace CalvoDor2.Tests.Start
+{
+    /// <summary>
+    /// The add-in keeps its state in statics (Globals, SimpleIoc, Messenger, PresentationStatus),
+    /// so these run one at a time with the other tests of the add-in.
+    /// </summary>
+    [Collection("PowerPoint add-in")]
+    public class StartTests
+    {
+        /// <summary>
+        /// Loads the add-in as the VSTO runtime would, before any presentation is open. The
+        /// services that hold PowerPoint's Application are dropped first, so they are made again
+        /// for this test's Application; the web views, which need WPF, are stood in for.
+        /// </summary>
+        private static ThisAddIn StartAddIn(Application application)
+        {
+            if (SimpleIoc.Default.IsRegistered<IActivityService>()) SimpleIoc.Default.Unregister<IActivityService>();
+            if (SimpleIoc.Default.IsRegistered<ITaskpaneService>()) SimpleIoc.Default.Unregister<ITaskpaneService>();
+            var addIn = new ThisAddIn(application);
+            addIn.OnStartup();
+            // ViewModelLocator stops at the first registration that fails, e.g. where another test
+            // registered IConfigService first; these two are the ones the start asks for.
+            if (!SimpleIoc.Default.IsRegistered<IMessageBoxService>()) SimpleIoc.Default.Register<IMessageBoxService, MessageBoxService>();
+            if (!SimpleIoc.Default.IsRegistered<ICalvoDorService>()) SimpleIoc.Default.Register<ICalvoDorService, CalvoDorService>();
+            if (SimpleIoc.Default.IsRegistered<IShowWebViewService>()) SimpleIoc.Default.Unregister<IShowWebViewService>();
+            SimpleIoc.Default.Register<IShowWebViewService, WebViewStandIn>();
+            return addIn;
+        }
+
+        private static Presentation PresentationWithButtons(Application application, params ActivityType[] types)
+        {
+            var presentation = application.Presentations.Add();
+            for (int i = 0; i < types.Length; i++)
+            {
+                var button = presentation.Slides.Add(i + 1, PpSlideLayout.ppLayoutBlank).Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 20, 20, 200, 45);
+                button.Name = "btnFendelixActivityCp2";
+                button.InsertActivity(new Activity { ActivityBase = new ActivityBase { ActivityType = types[i] } });
+            }
+            return presentation;
+        }
+
+        [Fact]
+        public void StartUpRegistersTheServicesAndGivesEveryPresentationItsParts()
+        {
+            var application = new Application();
+            var addIn = StartAddIn(application);
+            try
+            {
+                var first = PresentationWithButtons(application, ActivityType.MultipleChoice);
+                Assert.True(SimpleIoc.Default.IsRegistered<IActivityService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<ITaskpaneService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<IInsertSlideService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<IGenerateCsvService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<IExportPdfService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<ILibraryTemplateService>());
+                Assert.True(SimpleIoc.Default.IsRegistered<ISlideShowBackendService>());
+                Assert.NotNull(addIn.Ribbon);
+                Assert.NotNull(addIn.GetPowerPointMain(first));
+                Assert.NotNull(addIn.GetSlideManagerService(first));
+
+                var second = application.Presentations.Add();
+                Assert.NotNull(addIn.GetPowerPointMain(second));
+                Assert.NotSame(addIn.GetPowerPointMain(first), addIn.GetPowerPointMain(second));
+
+                // PowerPoint's events reach the wrapper.
+                int selections = 0;
+                addIn.PptEventsWrapper.WindowSelectionChange += sel => selections++;
+                second.Slides.Add(1, PpSlideLayout.ppLayoutBlank).Select();
+                Assert.Equal(1, selections);
+            }
+            finally
+            {
+                addIn.OnShutdown();
+            }
+        }
+
+        [Fact]
+        public void ASlideShowLocksBasicPlanButtonsAndItsEndPutsThemBack()
+        {
+            var application = new Application();
+            var addIn = StartAddIn(application);
+            try
+            {
+                var presentation = PresentationWithButtons(application,
+                    ActivityType.MultipleChoice, ActivityType.FillinBlanks, ActivityType.WordCloud, ActivityType.ShortAnswers,
+                    ActivityType.SlideDrawing, ActivityType.MultipleChoice, ActivityType.WordCloud);
+                SimpleIoc.Default.GetInstance<IConfigService>().GetConfig().UserInfo = new UserInfo
+                {
+                    WebviewSettings = new WebviewSettings(),
+                    User = new User { UserSubscription = new UserSubscription { PlanType = PlanType.Basic } }
+                };
+                var buttonIds = presentation.Slides.Cast<Slide>().Select(s => s.GetActivityButton().Id).ToList();
+
+                var window = presentation.SlideShowSettings.Run();
+                Assert.True(PresentationStatus.IsInSlideShow);
+                Assert.Same(window, addIn.GetSlideManagerService(presentation)._Wn);
+                // FIB is locked wherever it is; after the first five activities every one is.
+                Assert.Equal(new[] { false, true, false, false, false, true, true },
+                    presentation.Slides.Cast<Slide>().Select(s => s.GetActivityButton().GetActivity().IsLocked).ToArray());
+
+                window.View.Next();
+                window.View.Exit();
+                Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
+                Assert.Null(addIn.GetSlideManagerService(presentation)._Wn);
+                foreach (Slide slide in presentation.Slides)
+                {
+                    // Each button is swapped for a fresh, unlocked and visible one.
+                    var button = slide.GetActivityButton();
+                    Assert.DoesNotContain(button.Id, buttonIds);
+                    Assert.False(button.GetActivity().IsLocked);
+                    Assert.NotEqual(MsoTriState.msoFalse, button.Visible);
+                }
+            }
+            finally
+            {
+                addIn.OnShutdown();
+            }
+        }
+    }
+}
