@@ -46,6 +46,11 @@ namespace CalvoDor2.Controls.View.UserControls
         public Toolbar()
         {
             InitializeComponent();
+            // A change made in an option panel reaches the view model through its tool's command.
+            penSecondaryToolbar.PenAttrsChanged += (sender, e) => penToolbarItem.Command?.Execute(e);
+            highlighterSecondaryToolbar.HighlighterAttrsChanged += (sender, e) => highlighterToolbarItem.Command?.Execute(e);
+            shapesSecondaryToolbar.ShapeAttrsChanged += (sender, e) => shapesToolbarItem.Command?.Execute(e);
+            textSecondaryToolbar.TextAttrsChanged += (sender, e) => textToolbarItem.Command?.Execute(e);
         }
 
         /// <summary>
