@@ -34,5 +34,16 @@ namespace CalvoDor2.Tests.PowerPoint
             Assert.Contains("Slide 3 ", pdf);
             Assert.Equal(MsoTriState.msoFalse, presentation.Slides[2].SlideShowTransition.Hidden);
         }
+    
+        [Fact]
+        public void WithSelectedOnlyTheSelectedSlideIsExported()
+        {
+            var presentation = PptFixture.NewPresentation(3);
+            presentation.Slides[2].Select();
+
+            var pdf = Export(new ExportPdf { SelectedOnly = true, IncludeWhiteboard = true, IncludeAnnotations = true });
+
+            Assert.Equal("Slide 2 (ID 257)", pdf.Trim());
+        }
     }
 }
