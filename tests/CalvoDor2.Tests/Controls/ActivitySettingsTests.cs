@@ -111,6 +111,10 @@ namespace CalvoDor2.Tests.Controls
 
             vm.HideParticipantNames = true;
             Assert.Equal(1, edits);
+
+            // The answers as shown are stored as they were, spaces around ";" not included.
+            vm.CorrectAnswers[0].Text = vm.CorrectAnswers[0].Text;
+            Assert.Equal(new List<string> { "[\"cat\",\"kitten\"]" }, fib.CorrectAnswers);
         }
 
         [Fact]

@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Model;
 using CalvoDor2.Controls.Services.Interfaces;
@@ -289,10 +290,10 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                 
                 if (!string.IsNullOrEmpty(correctAnswer.Text))
                 {
-                    // The text is split on ";" alone, so "cat; kitten" is stored as "cat" and "
-                    // kitten" with its leading space.
+                    // The text is split on ";" and each answer trimmed, so "cat; kitten" (the form
+                    // Refresh shows) is stored as "cat" and "kitten".
                     var answer =
-                        correctAnswer.Text.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                        correctAnswer.Text.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).Where(a => a.Length > 0).ToArray();
                     var json = ActivityManager.Instance.ToJson(answer);
                     fillInActivity.CorrectAnswers.Add(json);
                     // A notification is sent once per non-empty row, not once per rebuild.

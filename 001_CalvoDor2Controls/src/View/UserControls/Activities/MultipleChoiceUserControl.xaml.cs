@@ -30,6 +30,19 @@ namespace CalvoDor2.Controls.View.UserControls.Activities
             }
         }
 
+        /// <summary>
+        /// A number of choices the view model refused (the activity has run) is put back, and the
+        /// view model takes changes again.
+        /// </summary>
+        private void ChoiceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is MultipleChoiceUserControlViewModel viewModel && viewModel.CancelModification)
+            {
+                choiceBox.SelectedItem = viewModel.Choice;
+                viewModel.CancelModification = false;
+            }
+        }
+
         private void CorrectChoice_Click(object sender, RoutedEventArgs e)
         {
             if (DataContext is MultipleChoiceUserControlViewModel viewModel && (sender as CheckBox)?.DataContext is CorrectAnswer answer)
