@@ -12,12 +12,12 @@ using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;
-using CalvoDor2.Core.Model.POCO;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 using Newtonsoft.Json.Linq;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Calvodor2.PowerPoint.Helpers;
 using CalvoDor2.Controls.Helpers;
 

@@ -21,6 +21,7 @@ using CalvoDor2.Controls.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using Newtonsoft.Json;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Office = Microsoft.Office.Core;
@@ -228,14 +229,14 @@ namespace Calvodor2.PowerPoint.Services
                     LogService.LogWarning("InsertSlide for AiQuiz failed after retries. Skipping insertion.");
                     return;
                 }
-                CalvoDor2.Controls.Enums.ActivityType activityType = CalvoDor2.Controls.Enums.ActivityType.MULTIPLE_CHOICE;
+                CalvoDor2.Controls.Enums.ActivityType activityType = CalvoDor2.Controls.Enums.ActivityType.MultipleChoice;
                 if (aiQuizSlideInfo.QuestionType == QuestionType.FIB)
                 {
-                    activityType = CalvoDor2.Controls.Enums.ActivityType.FIB;
+                    activityType = CalvoDor2.Controls.Enums.ActivityType.FillinBlanks;
                 }
                 else if (aiQuizSlideInfo.QuestionType == QuestionType.ShortAnswer)
                 {
-                    activityType = CalvoDor2.Controls.Enums.ActivityType.SHORT_ANSWER;
+                    activityType = CalvoDor2.Controls.Enums.ActivityType.ShortAnswers;
                 }
 
                 // This broadcast happens only after the slide was inserted, so listeners see the

@@ -13,7 +13,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Interop.PowerPoint;
-using NextOverlays.Overlays.InkOverlay.Canvas;
 using NextOverlays.Services;
 using System;
 using System.Runtime.InteropServices;
@@ -456,7 +455,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         public void ExecuteLeaderBoardCommand()
         {
             LogService.LogInfo("[S] Clicked \"Leaderboard\" toolbar button");
-            _activitiesWebViewService.ShowLeaderboard();
+            _activitiesWebViewService.ShowLeaderboard(false);
         }
 
         ///<summary>

@@ -9,6 +9,7 @@ using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 using ColorTranslator = System.Drawing.ColorTranslator;
 
 namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
@@ -48,9 +49,6 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                                        MsoScaleFrom.msoScaleFromTopLeft);
             quizImgShape.ScaleWidth(1, MsoTriState.msoTrue,
                                        MsoScaleFrom.msoScaleFromTopLeft);
-
-            quizImgShape.Width = baseWidth;
-            quizImgShape.Height = baseHeight;
 
 
 
