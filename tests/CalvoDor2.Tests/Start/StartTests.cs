@@ -4,6 +4,8 @@ using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Helpers;
+using CalvoDor2.Controls.Messages;
 using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
@@ -87,6 +89,11 @@ namespace CalvoDor2.Tests.Start
                 addIn.PptEventsWrapper.WindowSelectionChange += sel => selections++;
                 second.Slides.Add(1, PpSlideLayout.ppLayoutBlank).Select();
                 Assert.Equal(1, selections);
+
+                // A closed presentation's parts go with it.
+                second.Close();
+                Assert.Null(addIn.GetPowerPointMain(second));
+                Assert.NotNull(addIn.GetPowerPointMain(first));
             }
             finally
             {
@@ -119,7 +126,9 @@ namespace CalvoDor2.Tests.Start
                     presentation.Slides.Cast<Slide>().Select(s => s.GetActivityButton().GetActivity().IsLocked).ToArray());
 
                 window.View.Next();
-                window.View.Exit();
+                // Signed out by the server during the session: the add-in ends the show itself.
+                MessengerHelper.BroadcastMessage(new CloseSlideShowViewMessage { IsKickedOut = true });
+                Assert.Equal(PpSlideShowState.ppSlideShowDone, window.View.State);
                 Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
                 Assert.Null(addIn.GetSlideManagerService(presentation)._Wn);
                 foreach (Slide slide in presentation.Slides)
