@@ -33,6 +33,7 @@ namespace Calvodor2.PowerPoint.Views
             LogService.LogDebug("Ctor: ToolbarView()");
             InitializeComponent();
             _pptWindowTracker = pptWindowTracker;
+            // Whether the show is windowed is known once it is placed (PlaceOnShow).
             _viewModel = new ToolbarViewModel(pptStateService, showWebViewService, activitiesWebViewService, timerWebViewService, inkOverlayStateService, false)
             {
                 ChangeToolbarHeight = ChangeToolbarHeight,
@@ -102,6 +103,8 @@ namespace Calvodor2.PowerPoint.Views
             }
 
             var show = pptRect.Window;
+            var screen = System.Windows.Forms.Screen.FromRectangle(new Rectangle((int)show.Left, (int)show.Top, (int)show.Width, (int)show.Height)).Bounds;
+            _viewModel.IsSlideShowFullMode = show.Width >= screen.Width && show.Height >= screen.Height;
             var dpi = this.GetScalingFactor();
             double height = show.Height * _heightShare;
             double width = Math.Min(height * CalvoDor2.Controls.View.UserControls.Toolbar.SizeRatio, show.Width);

@@ -84,6 +84,26 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void FillInTheBlanksAnswersGetAColumnPerBlank()
+        {
+            var slide = Insert(new InsertActivityAsSlideInfo
+            {
+                ActivityType = ActivityType.FILLINBLANKS,
+                Title = "Capitals",
+                HeaderColumns = new List<string> { "Name", "Blank {{blankNumber}}" },
+                Responses = new List<Response>
+                {
+                    new Response { ParticipantName = "Ann", ResponseData = "[\"Paris\",\"Rome\"]" },
+                    new Response { ParticipantName = "", ResponseData = "[\"Lyon\",\"Milan\"]" },
+                },
+            });
+
+            var table = slide.Shapes.First(s => s.HasTable == MsoTriState.msoTrue).Table;
+            Assert.Equal(new[] { "Name", "Blank 1", "Blank 2", "Ann", "Paris", "Rome", "*******", "Lyon", "Milan" },
+                Enumerable.Range(1, 3).SelectMany(r => Enumerable.Range(1, 3).Select(c => table.Cell(r, c).Shape.TextFrame.TextRange.Text)));
+        }
+
+        [Fact]
         public void AnImageUploadGoesInWithItsCaption()
         {
             var slide = Insert(new InsertActivityAsSlideInfo
