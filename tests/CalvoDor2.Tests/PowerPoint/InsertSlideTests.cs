@@ -64,6 +64,20 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void AShortAnswerAsACardShowsTheAnswer()
+        {
+            var slide = Insert(new InsertActivityAsSlideInfo
+            {
+                ActivityType = ActivityType.WRITTENSHORTANSWER,
+                Title = "Why?",
+                Responses = new List<Response> { new Response { ParticipantName = "Ann", ResponseData = "Because", CardBackground = "#FFE082" } },
+            });
+
+            Assert.Equal("Because", slide.Shapes.First(s => s.Name == "text2").TextFrame.TextRange.Text);
+            Assert.Equal(new[] { "rect2", "rect3", "rect1" }, slide.Shapes.Where(s => s.Name.StartsWith("rect")).Select(s => s.Name));
+        }
+
+        [Fact]
         public void FillInTheBlanksStatsGetOneRowPerBlank()
         {
             var slide = Insert(new InsertActivityAsSlideInfo
