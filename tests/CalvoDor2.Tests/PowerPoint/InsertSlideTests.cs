@@ -64,6 +64,20 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void AShortAnswerAsACardShowsTheAnswer()
+        {
+            var slide = Insert(new InsertActivityAsSlideInfo
+            {
+                ActivityType = ActivityType.WRITTENSHORTANSWER,
+                Title = "Why?",
+                Responses = new List<Response> { new Response { ParticipantName = "Ann", ResponseData = "Because", CardBackground = "#FFE082" } },
+            });
+
+            Assert.Equal("Because", slide.Shapes.First(s => s.Name == "text2").TextFrame.TextRange.Text);
+            Assert.Equal(new[] { "rect2", "rect3", "rect1" }, slide.Shapes.Where(s => s.Name.StartsWith("rect")).Select(s => s.Name));
+        }
+
+        [Fact]
         public void FillInTheBlanksStatsGetOneRowPerBlank()
         {
             var slide = Insert(new InsertActivityAsSlideInfo
@@ -81,6 +95,26 @@ namespace CalvoDor2.Tests.PowerPoint
             var table = slide.Shapes.First(s => s.HasTable == MsoTriState.msoTrue).Table;
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal("Capitals", Title(slide));
+        }
+
+        [Fact]
+        public void FillInTheBlanksAnswersGetAColumnPerBlank()
+        {
+            var slide = Insert(new InsertActivityAsSlideInfo
+            {
+                ActivityType = ActivityType.FILLINBLANKS,
+                Title = "Capitals",
+                HeaderColumns = new List<string> { "Name", "Blank {{blankNumber}}" },
+                Responses = new List<Response>
+                {
+                    new Response { ParticipantName = "Ann", ResponseData = "[\"Paris\",\"Rome\"]" },
+                    new Response { ParticipantName = "", ResponseData = "[\"Lyon\",\"Milan\"]" },
+                },
+            });
+
+            var table = slide.Shapes.First(s => s.HasTable == MsoTriState.msoTrue).Table;
+            Assert.Equal(new[] { "Name", "Blank 1", "Blank 2", "Ann", "Paris", "Rome", "*******", "Lyon", "Milan" },
+                Enumerable.Range(1, 3).SelectMany(r => Enumerable.Range(1, 3).Select(c => table.Cell(r, c).Shape.TextFrame.TextRange.Text)));
         }
 
         [Fact]
