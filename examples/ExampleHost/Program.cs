@@ -9,12 +9,15 @@ using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
+using CalvoDor2.Core.DTO.Activities;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace ExampleHost
 {
@@ -29,6 +32,15 @@ namespace ExampleHost
         private static void Main()
         {
             var application = new Application();
+            var addIn = new ThisAddIn(application);
+            addIn.OnStartup();
+            Console.WriteLine("Add-in started: IActivityService, ITaskpaneService, ISlideShowBackendService registered: "
+                + (SimpleIoc.Default.IsRegistered<IActivityService>() && SimpleIoc.Default.IsRegistered<ITaskpaneService>() && SimpleIoc.Default.IsRegistered<ISlideShowBackendService>()));
+
+            // The web views need WPF and WebView2; here each keeps what the add-in posts to it.
+            SimpleIoc.Default.Unregister<IShowWebViewService>();
+            SimpleIoc.Default.Register<IShowWebViewService, WebViewStandIn>();
+
             var presentation = application.Presentations.Add();
             for (int i = 0; i < ButtonTypes.Length; i++)
             {
@@ -38,12 +50,10 @@ namespace ExampleHost
             }
             presentation.Slides.Add(ButtonTypes.Length + 1, PpSlideLayout.ppLayoutBlank);
             Console.WriteLine($"PowerPoint: {presentation.FullName} with {presentation.Slides.Count} slides, {ButtonTypes.Length} with an activity button");
-
-            var addIn = new ThisAddIn(application);
-            addIn.OnStartup();
-            Console.WriteLine("Add-in started: IActivityService, ITaskpaneService, ISlideShowBackendService registered: "
-                + (SimpleIoc.Default.IsRegistered<IActivityService>() && SimpleIoc.Default.IsRegistered<ITaskpaneService>() && SimpleIoc.Default.IsRegistered<ISlideShowBackendService>()));
             Console.WriteLine($"Add-in: PowerPointMain for {presentation.FullName}: {addIn.GetPowerPointMain(presentation) != null}, SlideManagerService: {addIn.GetSlideManagerService(presentation) != null}");
+
+            Console.WriteLine("PowerPoint: the user clicks Sign in on the ribbon");
+            addIn.Ribbon.SignIn();
 
             // What a sign-in leaves in the settings: a user on the Basic plan.
             var config = SimpleIoc.Default.GetInstance<IConfigService>().GetConfig();
@@ -65,6 +75,12 @@ namespace ExampleHost
             SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000);
             Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, SlideShowInstance: {addIn.GetSlideShowInstance(presentation) != null}");
             PrintButtons(presentation);
+
+            Console.WriteLine("Add-in posted to its web views:");
+            lock (WebViewStandIn.Posted)
+            {
+                foreach (var posted in WebViewStandIn.Posted) Console.WriteLine("  " + posted);
+            }
 
             addIn.OnShutdown();
             Console.WriteLine("PowerPoint: add-in unloaded");
