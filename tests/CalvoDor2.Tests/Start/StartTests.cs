@@ -6,6 +6,7 @@ using Calvodor2.PowerPoint.Helpers;
 using Calvodor2.PowerPoint.Services.Interfaces;
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Messages;
+using CalvoDor2.Controls.Model;
 using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
@@ -94,6 +95,31 @@ namespace CalvoDor2.Tests.Start
                 second.Close();
                 Assert.Null(addIn.GetPowerPointMain(second));
                 Assert.NotNull(addIn.GetPowerPointMain(first));
+            }
+            finally
+            {
+                addIn.OnShutdown();
+            }
+        }
+
+        [Fact]
+        public void TheRibbonsCommandsReachTheActivePresentationAndASignInRefreshesIt()
+        {
+            var application = new Application();
+            var addIn = StartAddIn(application);
+            try
+            {
+                application.Presentations.Add();
+                lock (WebViewStandIn.Posted) WebViewStandIn.Posted.Clear();
+                addIn.Ribbon.ShowLibrary();
+                addIn.Ribbon.Upgrade();
+                Assert.Contains(WebViewStandIn.Posted, p => p.EndsWith(": " + PayloadStatus.ToggleTemplateLibrary));
+                Assert.Contains(WebViewStandIn.Posted, p => p.EndsWith(": " + PayloadStatus.ToggleDialog));
+
+                MessengerHelper.BroadcastMessage(new RibbonInValidateMessage { Info = new LoginInfo { IsSignedIn = true, Name = "Ada Lovelace" } });
+                Assert.False(addIn.Ribbon.IsSignInVisible);
+                Assert.True(addIn.Ribbon.IsUpgradeVisible);
+                Assert.Equal("Ada Lovelace", addIn.Ribbon.UserName);
             }
             finally
             {
