@@ -1,5 +1,6 @@
 // Stands in for 001's ShowWebViewService (a WebView2 page in a WPF window), which can't run under
-// Mono: it shows nothing and keeps, per web view, the payload types the add-in posts to it.
+// Mono: it shows nothing and keeps, per web view, the payload types the add-in posts to it; its
+// snapshot is a blank picture.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -56,7 +57,17 @@ namespace ExampleHost
         public void ReloadPresenter() { }
         public bool RegisterEvent() => true;
         public void UnRegisterEvent() { }
-        public Task SaveAsImage(string filePath) => Task.CompletedTask;
+        /// <summary>
+        /// A blank picture of the page, as the web view's snapshot.
+        /// </summary>
+        public Task SaveAsImage(string filePath)
+        {
+            using (var picture = new Bitmap(64, 48))
+            {
+                picture.Save(filePath, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return Task.CompletedTask;
+        }
         public Task OpenEmbeddedBrowser(IntPtr handle) => Task.CompletedTask;
         public void UpdatePptName(string fullName) { }
     }

@@ -1772,7 +1772,7 @@ namespace Calvodor2.PowerPoint.ViewModel
             {
                 path = Utility.GetInsertSlideImagePath();
 
-                await _webViewService.SaveAsImage(Utility.GetInsertSlideImagePath());
+                await _webViewService.SaveAsImage(path);
 
                 if (File.Exists(path))
                 {
