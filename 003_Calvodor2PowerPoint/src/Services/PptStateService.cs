@@ -11,6 +11,7 @@ using Microsoft.Office.Interop.PowerPoint;
 using WindowsInput;
 using WindowsInput.Native;
 using CalvoDor2.Core.Helpers;
+using GalaSoft.MvvmLight.Messaging;
 
 namespace Calvodor2.PowerPoint.Services
 {
@@ -37,6 +38,19 @@ namespace Calvodor2.PowerPoint.Services
             _slideShowDispatcher = slideShowDispatcher;
             _slideShowWindow = slideShowWindow;
             _slideShowWindowHwnd = slideShowWindowHwnd;
+            Messenger.Default.Register<ToolbarMessage>(this, OnToolbarMessageReceived);
+        }
+
+        /// <summary>
+        /// The toolbar's pen, navigation and end buttons; its panel buttons go to the activities
+        /// web view.
+        /// </summary>
+        private void OnToolbarMessageReceived(ToolbarMessage obj)
+        {
+            if (obj.Action == ToolbarAction.Annotation) HandleAnnotations(obj.AnnotationType, obj.PenType);
+            else if (obj.Action == ToolbarAction.Next) NavigateToNextSlide();
+            else if (obj.Action == ToolbarAction.Previous) NavigateToPreviousSlide();
+            else if (obj.Action == ToolbarAction.EndSlideShow) EndSlideShow();
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Threading;
 using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Helpers;
+using Calvodor2.PowerPoint.Services.Activities;
 using Calvodor2.PowerPoint.Services.Interfaces;
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Messages;
@@ -124,6 +125,25 @@ namespace CalvoDor2.Tests.Start
             finally
             {
                 addIn.OnShutdown();
+            }
+        }
+
+        [Fact]
+        public void TheLeaderboardAndToolbarPanelMessagesReachTheActivitiesWebView()
+        {
+            var webView = new WebViewStandIn { WebViewName = "SlideShowWebviewInstance" };
+            var activitiesWebViewService = new ActivitiesWebViewService(webView, "deck.pptx");
+            try
+            {
+                lock (WebViewStandIn.Posted) WebViewStandIn.Posted.Clear();
+                MessengerHelper.BroadcastMessage(new LeaderboardMessage());
+                MessengerHelper.BroadcastMessage(new ToolbarMessage { Action = ToolbarAction.PickName });
+
+                Assert.Equal(new[] { "SlideShowWebviewInstance: " + PayloadStatus.LeaderboardUpdate, "SlideShowWebviewInstance: " + PayloadStatus.PickName }, WebViewStandIn.Posted);
+            }
+            finally
+            {
+                activitiesWebViewService.Dispose();
             }
         }
 

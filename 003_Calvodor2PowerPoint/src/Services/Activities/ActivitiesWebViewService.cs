@@ -34,6 +34,7 @@ namespace Calvodor2.PowerPoint.Services.Activities
             _showWebViewService.WebMessageReceived += WebMessageReceived;
             _showWebViewService.RegisterEvent();
             Messenger.Default.Register<LeaderboardMessage>(this, obj => ShowLeaderboard(false));
+            Messenger.Default.Register<ToolbarMessage>(this, OnToolbarMessageReceived);
         }
 
         public string PptName => _pptName;
@@ -286,6 +287,13 @@ namespace Calvodor2.PowerPoint.Services.Activities
                 _showWebViewService.PostWebMessage(request, true);
         }
 
+        private void OnToolbarMessageReceived(ToolbarMessage obj)
+        {
+            if (obj.Action == ToolbarAction.Leaderboard) ShowLeaderboard(false);
+            else if (obj.Action == ToolbarAction.QuickPoll) ShowQuickPoll();
+            else if (obj.Action == ToolbarAction.PickName) ShowPickName();
+        }
+
         internal void ShowPickName()
         {
             RootPayload request = new RootPayload
@@ -317,6 +325,7 @@ namespace Calvodor2.PowerPoint.Services.Activities
         {
             _showWebViewService.WebMessageReceived -= WebMessageReceived;
             Messenger.Default.Unregister<LeaderboardMessage>(this);
+            Messenger.Default.Unregister<ToolbarMessage>(this);
         }
 
         internal async Task ShowEmbeddedBrowser(IntPtr handle)
