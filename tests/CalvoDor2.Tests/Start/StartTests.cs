@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Calvodor2.PowerPoint;
@@ -96,6 +98,15 @@ namespace CalvoDor2.Tests.Start
                 second.Close();
                 Assert.Null(addIn.GetPowerPointMain(second));
                 Assert.NotNull(addIn.GetPowerPointMain(first));
+
+                // A file opened again after closing is served by its new parts only.
+                var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pptx");
+                first.SaveCopyAs(path);
+                application.Presentations.Open(path).Close();
+                application.Presentations.Open(path);
+                lock (WebViewStandIn.Posted) WebViewStandIn.Posted.Clear();
+                MessengerHelper.BroadcastMessage(new SignInMessage(), path);
+                Assert.Single(WebViewStandIn.Posted, p => p.EndsWith(": " + PayloadStatus.SignUp));
             }
             finally
             {
