@@ -1,16 +1,9 @@
 namespace NextOverlays.Models
 {
     /// <summary>
-    /// What the mouse pointer shows over the overlay.
+    /// Carried by InkingModeChangedEventArgs, which nothing raises yet.
     /// </summary>
     public enum PointerType
     {
-        Arrow,
-        Pen,
-        Eraser,
-        Cross,
-        IBeam,
-        Laser,
-        Hand
     }
 }

@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Calvodor2.Logging;
-using NextOverlays.Annotations.Elements.Models;
 using NextOverlays.Extensions;
 using NextOverlays.Location.Trackers;
 using NextOverlays.Models;
@@ -71,7 +70,6 @@ namespace NextOverlays.Views
 
             SlideArea.Width = slideWidth;
             SlideArea.Height = slideHeight;
-            InkCanvas.SelectionChanged += InkCanvas_SelectionChanged;
 
             _currentSlide = NewSlideData(ReadCurrentSlideId());
             _slides[_currentSlide.Id] = _currentSlide;
@@ -94,21 +92,16 @@ namespace NextOverlays.Views
         }
 
         public event EventHandler<InkingActionsUpdatedEventArgs> InkingActionsChanged;
-        public event EventHandler<InkingModeChangedEventArgs> InkingModeChanged;
-        public event EventHandler<ElementSelectionChangedEventArgs> ElementSelectionChanged;
-        public event EventHandler<ElementAddedByUserEventArgs> ElementAddedByUser;
 
         public bool IsFreeVersion { get; }
 
         public CursorMode CursorMode => _cursorMode;
 
-        public bool IsDebugMode => _isDebugMode;
-
         #region Modes
 
         public void SetCursorArrow()
         {
-            SetMode(CursorMode.Arrow, PointerType.Arrow, InkCanvasEditingMode.None);
+            SetMode(CursorMode.Arrow, InkCanvasEditingMode.None);
         }
 
         public void SetPen(Color color, double thickness)
@@ -122,7 +115,7 @@ namespace NextOverlays.Views
                 IsHighlighter = false,
                 StylusTip = StylusTip.Ellipse
             };
-            SetMode(CursorMode.Pen, PointerType.Pen, InkCanvasEditingMode.Ink);
+            SetMode(CursorMode.Pen, InkCanvasEditingMode.Ink);
         }
 
         public void SetHighlighter(Color color, double height)
@@ -136,7 +129,7 @@ namespace NextOverlays.Views
                 IsHighlighter = true,
                 StylusTip = StylusTip.Rectangle
             };
-            SetMode(CursorMode.Highlighter, PointerType.Pen, InkCanvasEditingMode.Ink);
+            SetMode(CursorMode.Highlighter, InkCanvasEditingMode.Ink);
         }
 
         /// <summary>
@@ -147,7 +140,7 @@ namespace NextOverlays.Views
         {
             var size = Math.Max(thickness, 1d);
             InkCanvas.EraserShape = new EllipseStylusShape(size, size);
-            SetMode(CursorMode.Eraser, PointerType.Eraser,
+            SetMode(CursorMode.Eraser,
                 isEraseByPoint ? InkCanvasEditingMode.EraseByPoint : InkCanvasEditingMode.EraseByStroke);
         }
 
@@ -158,7 +151,7 @@ namespace NextOverlays.Views
         public void SetShape(ShapeAttributes shapeAttributes)
         {
             _shapeAttributes = shapeAttributes;
-            SetMode(CursorMode.Shape, PointerType.Cross, InkCanvasEditingMode.Select);
+            SetMode(CursorMode.Shape, InkCanvasEditingMode.Select);
         }
 
         /// <summary>
@@ -167,12 +160,12 @@ namespace NextOverlays.Views
         public void SetText(TextAttributes textAttributes)
         {
             _textAttributes = textAttributes;
-            SetMode(CursorMode.Text, PointerType.IBeam, InkCanvasEditingMode.None);
+            SetMode(CursorMode.Text, InkCanvasEditingMode.None);
         }
 
         public void SetLaser()
         {
-            SetMode(CursorMode.Laser, PointerType.Laser, InkCanvasEditingMode.None);
+            SetMode(CursorMode.Laser, InkCanvasEditingMode.None);
         }
 
         /// <summary>
@@ -180,7 +173,7 @@ namespace NextOverlays.Views
         /// </summary>
         public void SetMovableAsset()
         {
-            SetMode(CursorMode.MovableAsset, PointerType.Hand, InkCanvasEditingMode.None);
+            SetMode(CursorMode.MovableAsset, InkCanvasEditingMode.None);
         }
 
         public void ToggleDebugMode()
@@ -213,7 +206,7 @@ namespace NextOverlays.Views
             User32.SetFocus(hWnd);
         }
 
-        private void SetMode(CursorMode cursorMode, PointerType pointerType, InkCanvasEditingMode editingMode)
+        private void SetMode(CursorMode cursorMode, InkCanvasEditingMode editingMode)
         {
             EndDrawing();
             _cursorMode = cursorMode;
@@ -228,17 +221,6 @@ namespace NextOverlays.Views
                 : null;
             LaserPointer.Visibility = Visibility.Collapsed;
             ApplyClickThrough();
-
-            InkingModeChanged?.Invoke(this, new InkingModeChangedEventArgs
-            {
-                CursorMode = cursorMode,
-                PointerType = pointerType,
-                EditingMode = editingMode,
-                DrawingAttributes = InkCanvas.DefaultDrawingAttributes,
-                ShapeAttributes = _shapeAttributes,
-                TextAttributes = _textAttributes,
-                EraserThickness = InkCanvas.EraserShape.Width
-            });
         }
 
         /// <summary>
@@ -373,7 +355,6 @@ namespace NextOverlays.Views
                 {
                     _inkingActionProps.IncrementAddShape();
                     RaiseInkingActionsChanged();
-                    ElementAddedByUser?.Invoke(this, new ElementAddedByUserEventArgs { ElementType = host.GetType() });
                 }
                 e.Handled = true;
             }
@@ -390,20 +371,6 @@ namespace NextOverlays.Views
         private void InkCanvas_MouseLeave(object sender, MouseEventArgs e)
         {
             LaserPointer.Visibility = Visibility.Collapsed;
-        }
-
-        private void InkCanvas_SelectionChanged(object sender, EventArgs e)
-        {
-            var host = InkCanvas.GetSelectedElements().OfType<ResizeHostBase>().FirstOrDefault();
-            var boxHost = host as BoundingBoxHostBase;
-            ElementSelectionChanged?.Invoke(this, new ElementSelectionChangedEventArgs
-            {
-                IsSelectedNone = host == null,
-                ElementType = host?.ElementType ?? ElementType.None,
-                Stroke = host?.StrokeColor ?? Colors.Transparent,
-                Fill = (boxHost?.Fill as SolidColorBrush)?.Color,
-                IsFilled = boxHost?.IsFilled ?? false
-            });
         }
 
         /// <summary>
@@ -515,7 +482,6 @@ namespace NextOverlays.Views
                     isCounted = true;
                     _inkingActionProps.IncrementAddTextbox();
                     RaiseInkingActionsChanged();
-                    ElementAddedByUser?.Invoke(this, new ElementAddedByUserEventArgs { ElementType = typeof(TextResizeHost) });
                 }
             };
             host.Loaded += (s, e) => host.BeginEdit();

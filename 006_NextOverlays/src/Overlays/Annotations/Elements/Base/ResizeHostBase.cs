@@ -22,11 +22,8 @@ namespace Overlays.Annotations.Elements.Base
 
         protected ResizeHostBase(BoundingBoxHandleProperties handleProperties)
         {
-            HandleProperties = handleProperties;
             Id = Guid.NewGuid().ToString();
         }
-
-        public BoundingBoxHandleProperties HandleProperties { get; }
 
         public string Id { get; set; }
 
