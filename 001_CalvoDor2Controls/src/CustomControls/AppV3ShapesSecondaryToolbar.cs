@@ -208,7 +208,7 @@ namespace CalvoDor2.Controls.CustomControls
             else if (_ellipseShapeRadio.IsChecked.GetValueOrDefault())
                 return ToolBarShape.Ellipse;
             else if (_triangleShapeRadio.IsChecked.GetValueOrDefault())
-                return ToolBarShape.Triangle;
+                return ToolBarShape.Trianlge;
             else if (_lineShapeRadio.IsChecked.GetValueOrDefault())
                 return ToolBarShape.Line;
             else if (_arrowShapeRadio.IsChecked.GetValueOrDefault())
@@ -243,7 +243,7 @@ namespace CalvoDor2.Controls.CustomControls
             {
                 case ToolBarShape.Rectangle: _rectShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Ellipse: _ellipseShapeRadio.IsChecked = true; break;
-                case ToolBarShape.Triangle: _triangleShapeRadio.IsChecked = true; break;
+                case ToolBarShape.Trianlge: _triangleShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Line: _lineShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Arrow: _arrowShapeRadio.IsChecked = true; break;
             }
@@ -290,7 +290,7 @@ namespace CalvoDor2.Controls.CustomControls
             {
                 case ToolBarShape.Rectangle: _rectShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Ellipse: _ellipseShapeRadio.IsChecked = true; break;
-                case ToolBarShape.Triangle: _triangleShapeRadio.IsChecked = true; break;
+                case ToolBarShape.Trianlge: _triangleShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Line: _lineShapeRadio.IsChecked = true; break;
                 case ToolBarShape.Arrow: _arrowShapeRadio.IsChecked = true; break;
             }

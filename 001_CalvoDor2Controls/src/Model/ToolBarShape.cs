@@ -8,7 +8,7 @@ namespace CalvoDor2.Controls.Model
     {
         Rectangle,
         Ellipse,
-        Triangle,
+        Trianlge,
         Line,
         Arrow
     }

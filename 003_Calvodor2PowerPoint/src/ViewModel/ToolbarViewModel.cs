@@ -383,7 +383,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                     type = "ellipse";
                     break;
 
-                case ToolBarShape.Triangle:
+                case ToolBarShape.Trianlge:
                     type = "triangle";
                     break;
 
