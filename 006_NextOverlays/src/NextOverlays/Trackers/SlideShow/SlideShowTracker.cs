@@ -40,7 +40,6 @@ namespace NextOverlays.Trackers.SlideShow
         {
             _applicationEvents = applicationEvents;
             SlideShowWindow = slideShowWindow;
-            OfficeVersion = officeVersion;
             _applicationEvents.SlideShowNextSlide += ApplicationEvents_SlideShowNextSlide;
         }
 
@@ -51,10 +50,6 @@ namespace NextOverlays.Trackers.SlideShow
         public event EventHandler<bool> PpOpticalZoomClassExistenseChanged;
 
         public SlideShowWindow SlideShowWindow { get; }
-
-        public string OfficeVersion { get; }
-
-        public int CurrentSlideId => _currentSlideId;
 
         /// <summary>
         /// Starts polling the window. With initializeWindowStateBeforeStart the current slide and
