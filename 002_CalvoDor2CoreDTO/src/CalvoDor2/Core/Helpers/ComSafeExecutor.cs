@@ -60,17 +60,11 @@ namespace CalvoDor2.Core.Helpers
         public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, int maxRetries, Func<bool> precondition, int retryDelay)
             => Run(action, fallback, operationName, mode, module, maxRetries, retryDelay, precondition);
 
-        public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, int maxRetries, Func<bool> precondition, int retryDelay)
-            => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, maxRetries, retryDelay, precondition);
-
         public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, int? maxRetries, int? delayMs, Func<bool> shouldExecute = null)
             => Run(action, fallback, operationName, mode, module, maxRetries ?? DefaultRetries, delayMs ?? DefaultDelayMs, shouldExecute);
 
         public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, int? maxRetries, int? delayMs, Func<bool> shouldExecute = null)
             => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, maxRetries ?? DefaultRetries, delayMs ?? DefaultDelayMs, shouldExecute);
-
-        public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, int? retries, int delayMs, Func<bool> shouldExecute = null)
-            => Run(action, fallback, operationName, mode, module, retries ?? DefaultRetries, delayMs, shouldExecute);
 
         public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, int? retries, int delayMs, Func<bool> shouldExecute = null)
             => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, retries ?? DefaultRetries, delayMs, shouldExecute);
@@ -78,20 +72,11 @@ namespace CalvoDor2.Core.Helpers
         public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, int RecoveryAttempts, int? RecoveryDelayMs, Func<bool> ValidateBeforeCall)
             => Run(action, fallback, operationName, mode, module, RecoveryAttempts, RecoveryDelayMs ?? DefaultDelayMs, ValidateBeforeCall);
 
-        public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, int RecoveryAttempts, int? RecoveryDelayMs, Func<bool> ValidateBeforeCall)
-            => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, RecoveryAttempts, RecoveryDelayMs ?? DefaultDelayMs, ValidateBeforeCall);
-
         public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, Func<bool> additionalValidityCheck, int? retryCount, int? delayMs)
             => Run(action, fallback, operationName, mode, module, retryCount ?? DefaultRetries, delayMs ?? DefaultDelayMs, additionalValidityCheck);
 
-        public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, Func<bool> additionalValidityCheck, int? retryCount, int? delayMs)
-            => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, retryCount ?? DefaultRetries, delayMs ?? DefaultDelayMs, additionalValidityCheck);
-
         public static T Execute<T>(Func<T> action, Func<T> fallback, string operationName, PptMode mode, CpModule module, Func<bool> isWindowValid, int retryCount, int? delayMs)
             => Run(action, fallback, operationName, mode, module, retryCount, delayMs ?? DefaultDelayMs, isWindowValid);
-
-        public static void Execute(Action action, Action fallback, string operationName, PptMode mode, CpModule module, Func<bool> isWindowValid, int retryCount, int? delayMs)
-            => Run(ToFunc(action), ToFunc(fallback), operationName, mode, module, retryCount, delayMs ?? DefaultDelayMs, isWindowValid);
 
         public static T Execute<T>(Func<T> action, Func<T> onRetryFailed, string featureName, CpModule module, PptMode mode, int maxRetries, int delayMs, Func<bool> shouldContinue = null)
             => Run(action, onRetryFailed, featureName, mode, module, maxRetries, delayMs, shouldContinue);
@@ -108,14 +93,8 @@ namespace CalvoDor2.Core.Helpers
         public static T Execute<T>(Func<T> operation, Func<T> fallback, object context, int maxRetries = DefaultRetries, int retryDelayMs = DefaultDelayMs, Func<bool> validation = null)
             => Run(operation, fallback, context?.ToString(), PptMode.Unknown, CpModule.Unknown, maxRetries, retryDelayMs, validation);
 
-        public static void Execute(Action operation, Action fallback, object context, int maxRetries = DefaultRetries, int retryDelayMs = DefaultDelayMs, Func<bool> validation = null)
-            => Run(ToFunc(operation), ToFunc(fallback), context?.ToString(), PptMode.Unknown, CpModule.Unknown, maxRetries, retryDelayMs, validation);
-
         public static T Execute<T>(Func<T> action, Func<T> fallback, string context, int maxRetries, int delayMs, Func<bool> preCondition)
             => Run(action, fallback, context, PptMode.Unknown, CpModule.Unknown, maxRetries, delayMs, preCondition);
-
-        public static void Execute(Action action, Action fallback, string context, int maxRetries, int delayMs, Func<bool> preCondition)
-            => Run(ToFunc(action), ToFunc(fallback), context, PptMode.Unknown, CpModule.Unknown, maxRetries, delayMs, preCondition);
 
         /// <summary>
         /// A synchronous host call made from async code: the delay between attempts does not block
