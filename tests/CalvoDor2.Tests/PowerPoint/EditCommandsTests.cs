@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Calvodor2.PowerPoint;
+using Calvodor2.PowerPoint.Extensions;
+using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Services.Interfaces;
+using CalvoDor2.Core.DTO;
+using CalvoDor2.Core.DTO.Activities;
+using CalvoDor2.Core.Model;
+using CalvoDor2.Core.Services.Interfaces;
+using CalvoDor2.Tests.Start;
+using GalaSoft.MvvmLight.Ioc;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.PowerPoint;
+using NextOverlays.PptTags;
+using Xunit;
+using ControlsActivityType = CalvoDor2.Controls.Enums.ActivityType;
+
+namespace CalvoDor2.Tests.PowerPoint
+{
+    /// <summary>
+    /// The ribbon's edit-mode commands on a started add-in, with every alert answered by the test.
+    /// </summary>
+    [Collection(PptFixture.Collection)]
+    public class EditCommandsTests : IDisposable
+    {
+        private class Alerts : IMessageBoxService
+        {
+            public bool Answer;
+            public readonly List<AlertDialogIcon> Shown = new List<AlertDialogIcon>();
+            public bool ShowAlert(string text, AlertDialogIcon icon, IntPtr owner = default, bool isShowdialog = true)
+            {
+                Shown.Add(icon);
+                return Answer;
+            }
+            public void CloseAlert() { }
+        }
+
+        private readonly Application _application = new Application();
+        private readonly ThisAddIn _addIn;
+        private readonly Alerts _alerts = new Alerts();
+        private readonly Presentation _presentation;
+
+        public EditCommandsTests()
+        {
+            _addIn = StartTests.StartAddIn(_application);
+            SimpleIoc.Default.Unregister<IMessageBoxService>();
+            SimpleIoc.Default.Register<IMessageBoxService>(() => _alerts);
+            SimpleIoc.Default.GetInstance<IConfigService>().GetConfig().UserInfo = new UserInfo
+            {
+                WebviewSettings = new WebviewSettings(),
+                User = new User { IsOnPro = false, UserSubscription = new UserSubscription { PlanType = PlanType.Basic } }
+            };
+            _presentation = _application.Presentations.Add();
+            for (int i = 1; i <= 6; i++)
+            {
+                _presentation.Slides.Add(i, PpSlideLayout.ppLayoutBlank);
+            }
+        }
+
+        public void Dispose() => _addIn.OnShutdown();
+
+        [Fact]
+        public void ABasicUserGetsOneButtonASlideAtMostFiveAndNoAiActivity()
+        {
+            _presentation.Slides[1].Select();
+            _addIn.Ribbon.InsertActivity(ControlsActivityType.WordCloud);
+            var button = _presentation.Slides[1].GetActivityButton();
+            Assert.Equal(MsoShapeType.msoPicture, button.Type);
+            Assert.Equal(ActivityType.WordCloud, button.GetActivity().ActivityType);
+
+            _addIn.Ribbon.InsertActivity(ControlsActivityType.MultipleChoice);
+            Assert.Single(_presentation.Slides[1].Shapes.Cast<Shape>());
+            Assert.Equal(AlertDialogIcon.Warning, Assert.Single(_alerts.Shown));
+
+            _presentation.Slides[2].Select();
+            Assert.Equal((false, true), SimpleIoc.Default.GetInstance<IActivityService>().InsertActivity(ActivityType.GenerateQuestionAIMCQ, false));
+            Assert.Null(_presentation.Slides[2].GetActivityButton());
+
+            for (int i = 2; i <= 6; i++)
+            {
+                _presentation.Slides[i].Select();
+                _addIn.Ribbon.InsertActivity(ControlsActivityType.MultipleChoice);
+            }
+            Assert.Null(_presentation.Slides[6].GetActivityButton());
+            Assert.Equal(AlertDialogIcon.Upgrade, _alerts.Shown.Last());
+        }
+
+        [Fact]
+        public void CleanUpClearsResponsesAnnotationsWhiteboardsAndMovedObjects()
+        {
+            _alerts.Answer = true;
+            var first = _presentation.Slides[1];
+            PptFixture.AddButton(first).InsertActivity(new Activity { ActivityId = "a1", ActivityBase = new ActivityBase { ActivityType = ActivityType.MultipleChoice, ActivityId = "a1" } });
+            first.Shapes.AddShape(MsoAutoShapeType.msoShapeOval, 10, 10, 50, 50).AddAnnotationsTag("session", "ink");
+            var movable = first.Shapes.AddShape(MsoAutoShapeType.msoShapeOval, 300, 200, 50, 50);
+            movable.AddMovableAssetsMeta();
+            movable.Left = 700;
+            _presentation.Slides[2].AddWhitebaordTagMetadata();
+
+            _addIn.Ribbon.DeleteAllResponses();
+            _addIn.Ribbon.DeleteAnnotationsAndWhiteboards();
+            _addIn.Ribbon.ResetMovableObjects();
+
+            Assert.Null(first.GetActivityButton().GetActivity().ActivityBase.ActivityId);
+            Assert.Equal(5, _presentation.Slides.Count);
+            Assert.DoesNotContain(first.Shapes.Cast<Shape>(), s => s.HasAnnotationsTag());
+            Assert.Equal(2, first.Shapes.Count);
+            Assert.Equal(300, movable.Left);
+            Assert.Equal(3, _alerts.Shown.Count);
+        }
+    }
+}
