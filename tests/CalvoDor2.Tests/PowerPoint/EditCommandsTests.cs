@@ -1,15 +1,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Services.Interfaces;
+using Calvodor2.PowerPoint.ViewModel;
+using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.DTO.Activities;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using CalvoDor2.Tests.Start;
+using ExampleHost;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
@@ -59,7 +64,12 @@ namespace CalvoDor2.Tests.PowerPoint
             }
         }
 
-        public void Dispose() => _addIn.OnShutdown();
+        public void Dispose()
+        {
+            _addIn.OnShutdown();
+            SimpleIoc.Default.Unregister<IMessageBoxService>();
+            SimpleIoc.Default.Register<IMessageBoxService, MessageBoxService>();
+        }
 
         [Fact]
         public void ABasicUserGetsOneButtonASlideAtMostFiveAndNoAiActivity()
@@ -109,6 +119,20 @@ namespace CalvoDor2.Tests.PowerPoint
             Assert.Equal(2, first.Shapes.Count);
             Assert.Equal(300, movable.Left);
             Assert.Equal(3, _alerts.Shown.Count);
+        }
+
+        [Fact]
+        public async Task TheCurrentSlideGoesToTheWebViewAsAWhiteboardPicture()
+        {
+            _presentation.Slides[3].Select();
+            lock (WebViewStandIn.Posted) WebViewStandIn.Posted.Clear();
+
+            // What the page's ExportSlideAsImage runs; the message itself can't be made here, its
+            // arguments wrap WebView2's own COM object.
+            var send = typeof(PowerPointMain).GetMethod("SendCurrentSlideAsWhiteboard", BindingFlags.NonPublic | BindingFlags.Instance);
+            await (Task)send.Invoke(_addIn.GetPowerPointMain(_presentation), null);
+
+            Assert.Single(WebViewStandIn.Posted, p => p.EndsWith(": " + PayloadStatus.InsertSlideAsWhiteboard));
         }
     }
 }
