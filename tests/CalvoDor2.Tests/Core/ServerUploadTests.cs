@@ -21,6 +21,11 @@ namespace CalvoDor2.Tests.Core
 
         public string Url { get; }
 
+        /// <summary>
+        /// The folder the stand-in serves its files from.
+        /// </summary>
+        public string Folder { get; }
+
         public ServerStubFixture()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -29,7 +34,7 @@ namespace CalvoDor2.Tests.Core
             listener.Stop();
 
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CalvoDor2.ServerStub.exe");
-            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var folder = Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var onMono = Type.GetType("Mono.Runtime") != null;
             _process = Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, $"{(onMono ? $"\"{exe}\" " : "")}{Url} \"{folder}\"")
             {

@@ -38,7 +38,7 @@ namespace CalvoDor2.Tests.Start
         /// services that hold PowerPoint's Application are dropped first, so they are made again
         /// for this test's Application; the web views, which need WPF, are stood in for.
         /// </summary>
-        private static ThisAddIn StartAddIn(Application application)
+        internal static ThisAddIn StartAddIn(Application application)
         {
             if (SimpleIoc.Default.IsRegistered<IActivityService>()) SimpleIoc.Default.Unregister<IActivityService>();
             if (SimpleIoc.Default.IsRegistered<ITaskpaneService>()) SimpleIoc.Default.Unregister<ITaskpaneService>();
