@@ -14,6 +14,7 @@ using CalvoDor2.Controls.Messages;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Model;
+using CalvoDor2.Core.Services;
 using CalvoDor2.Core.Services.Interfaces;
 using CalvoDor2.Tests.Core;
 using GalaSoft.MvvmLight.Ioc;
@@ -48,6 +49,11 @@ namespace CalvoDor2.Tests.Start
             return (Task)typeof(PowerPointMain).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new[] { argument });
         }
 
+        private static string SavedConfig(IConfigService config)
+        {
+            return File.ReadAllText((string)typeof(ConfigService).GetField("_path", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(config));
+        }
+
         [Fact]
         public async Task SignInLoadsTheServersUserAndSignOutClearsIt()
         {
@@ -69,7 +75,7 @@ namespace CalvoDor2.Tests.Start
                 Assert.True(PresentationStatus.IsSignedIn);
                 Assert.False(main.IsOnPro);
                 Assert.True(addIn.Ribbon.IsUpgradeVisible);
-                Assert.Contains("ada@example.com", File.ReadAllText(Path.Combine(Utility.GetAppDataFolder(), "config.json")));
+                Assert.Contains("ada@example.com", SavedConfig(config));
 
                 // SignOut is handled on the add-in's UI thread: this one.
                 DispatcherHelper.Reset();
@@ -79,7 +85,7 @@ namespace CalvoDor2.Tests.Start
                 Assert.False(PresentationStatus.IsSignedIn);
                 Assert.Null(config.GetConfig().UserInfo.User);
                 Assert.True(addIn.Ribbon.IsSignInVisible);
-                Assert.DoesNotContain("ada@example.com", File.ReadAllText(Path.Combine(Utility.GetAppDataFolder(), "config.json")));
+                Assert.DoesNotContain("ada@example.com", SavedConfig(config));
             }
             finally
             {
@@ -146,11 +152,15 @@ namespace CalvoDor2.Tests.Start
         {
             var application = new Application();
             var addIn = StartTests.StartAddIn(application);
-            // The settings the add-in saves name the stand-in, as the settings file would.
+            // The add-in's settings and its settings file in app data (which the connection check
+            // reads) name the stand-in.
             var config = SimpleIoc.Default.GetInstance<IConfigService>();
             var webView = config.GetUrlConfig().WebView;
             config.GetUrlConfig().WebView = _server.Url;
-            config.SaveConfig();
+            var file = new ConfigService();
+            var fileWebView = file.GetUrlConfig().WebView;
+            file.GetUrlConfig().WebView = _server.Url;
+            file.SaveConfig();
             var culture = Thread.CurrentThread.CurrentUICulture;
             try
             {
@@ -171,8 +181,9 @@ namespace CalvoDor2.Tests.Start
             {
                 Thread.CurrentThread.CurrentUICulture = culture;
                 File.Delete(Utility.GetLocaleAppDataPath("fr"));
+                file.GetUrlConfig().WebView = fileWebView;
+                file.SaveConfig();
                 config.GetUrlConfig().WebView = webView;
-                config.SaveConfig();
                 addIn.OnShutdown();
             }
         }
