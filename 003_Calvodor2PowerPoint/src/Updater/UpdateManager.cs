@@ -29,7 +29,7 @@ namespace CalvoDor2.Updater
         public static bool NewVersionDownloaded { get; private set; }
         public static UpdateVersion Version { get; private set; } = new UpdateVersion();
 
-        public static string UpdaterFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fendelix CalvoDor", "Updater", "Fendelix CalvoDor 2");
+        public static string UpdaterFolder => Path.Combine(Utility.GetAppDataFolder(), "Updater", "Fendelix CalvoDor 2");
 
         /// <summary>
         /// Does nothing when the server's version is not newer than the running one; a failure is
