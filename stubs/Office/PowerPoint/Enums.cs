@@ -4,89 +4,68 @@ namespace Microsoft.Office.Interop.PowerPoint
 {
     public enum MsoAnimEffect
     {
-        msoAnimEffectCustom = 0,
         msoAnimEffectAppear = 1
     }
 
     public enum MsoAnimTriggerType
     {
-        msoAnimTriggerNone = 0,
-        msoAnimTriggerOnPageClick = 1,
-        msoAnimTriggerWithPrevious = 2,
-        msoAnimTriggerAfterPrevious = 3
+        msoAnimTriggerOnPageClick = 1
     }
 
     public enum MsoAnimateByLevel
     {
-        msoAnimateLevelMixed = -1,
         msoAnimateLevelNone = 0
     }
 
     public enum PpAutoSize
     {
-        ppAutoSizeMixed = -2,
         ppAutoSizeNone = 0,
         ppAutoSizeShapeToFitText = 1
     }
 
     public enum PpBorderType
     {
-        ppBorderTop = 1,
-        ppBorderLeft = 2,
-        ppBorderBottom = 3,
-        ppBorderRight = 4
+        ppBorderBottom = 3
     }
 
     public enum PpBulletType
     {
-        ppBulletMixed = -2,
         ppBulletNone = 0,
-        ppBulletUnnumbered = 1,
-        ppBulletNumbered = 2,
-        ppBulletPicture = 3
+        ppBulletNumbered = 2
     }
 
     public enum PpEntryEffect
     {
-        ppEffectMixed = -2,
         ppEffectNone = 0,
         ppEffectPushLeft = 3852
     }
 
     public enum PpFixedFormatIntent
     {
-        ppFixedFormatIntentScreen = 1,
-        ppFixedFormatIntentPrint = 2
+        ppFixedFormatIntentScreen = 1
     }
 
     public enum PpFixedFormatType
     {
-        ppFixedFormatTypeXPS = 1,
         ppFixedFormatTypePDF = 2
     }
 
     public enum PpNumberedBulletStyle
     {
-        ppBulletStyleMixed = -2,
         ppBulletAlphaLCPeriod = 0,
         ppBulletAlphaUCPeriod = 1
     }
 
     public enum PpParagraphAlignment
     {
-        ppAlignmentMixed = -2,
         ppAlignLeft = 1,
-        ppAlignCenter = 2,
-        ppAlignRight = 3,
-        ppAlignJustify = 4
+        ppAlignCenter = 2
     }
 
     public enum PpPasteDataType
     {
         ppPasteDefault = 0,
-        ppPasteText = 2,
-        ppPasteHTML = 8,
-        ppPasteRTF = 9
+        ppPasteHTML = 8
     }
 
     public enum PpPlaceholderType
@@ -99,8 +78,7 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public enum PpPrintHandoutOrder
     {
-        ppPrintHandoutVerticalFirst = 1,
-        ppPrintHandoutHorizontalFirst = 2
+        ppPrintHandoutVerticalFirst = 1
     }
 
     public enum PpPrintOutputType
@@ -113,15 +91,12 @@ namespace Microsoft.Office.Interop.PowerPoint
         ppPrintAll = 1,
         ppPrintSelection = 2,
         ppPrintCurrent = 3,
-        ppPrintSlideRange = 4,
-        ppPrintNamedSlideShow = 5
+        ppPrintSlideRange = 4
     }
 
     public enum PpSaveAsFileType
     {
-        ppSaveAsPresentation = 1,
-        ppSaveAsDefault = 11,
-        ppSaveAsOpenXMLPresentation = 24
+        ppSaveAsDefault = 11
     }
 
     public enum PpSelectionType
@@ -134,21 +109,12 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public enum PpShapeFormat
     {
-        ppShapeFormatGIF = 0,
-        ppShapeFormatJPG = 1,
-        ppShapeFormatPNG = 2,
-        ppShapeFormatBMP = 3,
-        ppShapeFormatWMF = 4,
-        ppShapeFormatEMF = 5
+        ppShapeFormatPNG = 2
     }
 
     public enum PpSlideLayout
     {
-        ppLayoutMixed = -2,
-        ppLayoutTitle = 1,
-        ppLayoutText = 2,
-        ppLayoutBlank = 12,
-        ppLayoutCustom = 32
+        ppLayoutBlank = 12
     }
 
     public enum PpSlideShowPointerType
@@ -156,7 +122,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         ppSlideShowPointerNone = 0,
         ppSlideShowPointerArrow = 1,
         ppSlideShowPointerPen = 2,
-        ppSlideShowPointerAlwaysHidden = 3,
         ppSlideShowPointerAutoArrow = 4,
         ppSlideShowPointerEraser = 5
     }
@@ -164,41 +129,27 @@ namespace Microsoft.Office.Interop.PowerPoint
     public enum PpSlideShowRangeType
     {
         ppShowAll = 1,
-        ppShowSlideRange = 2,
-        ppShowNamedSlideShow = 3
+        ppShowSlideRange = 2
     }
 
     public enum PpSlideShowState
     {
         ppSlideShowRunning = 1,
-        ppSlideShowPaused = 2,
-        ppSlideShowBlackScreen = 3,
-        ppSlideShowWhiteScreen = 4,
         ppSlideShowDone = 5
     }
 
     public enum PpTransitionSpeed
     {
-        ppTransitionSpeedMixed = -2,
-        ppTransitionSpeedSlow = 1,
         ppTransitionSpeedMedium = 2,
         ppTransitionSpeedFast = 3
     }
 
     public enum PpViewType
     {
-        ppViewSlide = 1,
-        ppViewSlideMaster = 2,
-        ppViewNotesPage = 3,
-        ppViewOutline = 6,
-        ppViewSlideSorter = 7,
         ppViewNormal = 9
     }
 
     public enum PpProtectedViewCloseReason
     {
-        ppProtectedViewCloseNormal = 0,
-        ppProtectedViewCloseEdit = 1,
-        ppProtectedViewCloseForced = 2
     }
 }
