@@ -19,21 +19,14 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public float Transparency { get; set; }
 
-        /// <summary>
-        /// The picture file last given to UserTextured, or null.
-        /// </summary>
-        public string TextureFile { get; private set; }
-
         public MsoTriState TextureTile { get; set; } = MsoTriState.msoTrue;
 
         public void Solid()
         {
-            TextureFile = null;
         }
 
         public void UserTextured(string TextureFile)
         {
-            this.TextureFile = TextureFile;
         }
     }
 

@@ -91,8 +91,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         /// </summary>
         public int SlideIndex => _presentation.Slides.Items.IndexOf(this) + 1;
 
-        public int SlideNumber => SlideIndex;
-
         /// <summary>
         /// Writes a plain file at FileName that names the slide (nothing is rendered).
         /// </summary>
@@ -180,8 +178,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         public Shapes Shapes => Item(1).Shapes;
 
         public int SlideIndex => Item(1).SlideIndex;
-
-        public int SlideID => Item(1).SlideID;
 
         /// <summary>
         /// Copies the slides to the host's clipboard, for CommandBars.ExecuteMso("PasteSourceFormatting").
@@ -277,7 +273,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             MsoAnimTriggerType trigger = MsoAnimTriggerType.msoAnimTriggerOnPageClick,
             int Index = -1)
         {
-            var effect = new Effect(Shape, effectId, trigger);
+            var effect = new Effect(Shape);
             if (Index < 1 || Index > Items.Count)
             {
                 Items.Add(effect);
@@ -292,18 +288,12 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class Effect
     {
-        internal Effect(Shape shape, MsoAnimEffect effectType, MsoAnimTriggerType trigger)
+        internal Effect(Shape shape)
         {
             Shape = shape;
-            EffectType = effectType;
-            Trigger = trigger;
         }
 
         public Shape Shape { get; }
-
-        public MsoAnimEffect EffectType { get; }
-
-        public MsoAnimTriggerType Trigger { get; }
     }
 
     /// <summary>

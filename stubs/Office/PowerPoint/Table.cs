@@ -33,11 +33,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public Columns Columns { get; }
 
-        /// <summary>
-        /// The table style last applied, by its style ID.
-        /// </summary>
-        public string StyleID { get; private set; }
-
         public Cell Cell(int Row, int Column)
         {
             if (Row < 1 || Row > Rows.Count || Column < 1 || Column > Columns.Count)
@@ -49,7 +44,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public void ApplyStyle(string StyleID = "", bool SaveFormatting = false)
         {
-            this.StyleID = StyleID;
         }
     }
 

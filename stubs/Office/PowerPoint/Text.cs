@@ -29,8 +29,6 @@ namespace Microsoft.Office.Interop.PowerPoint
         public float MarginRight { get; set; } = 7.2f;
 
         public float MarginTop { get; set; } = 3.6f;
-
-        public float MarginBottom { get; set; } = 3.6f;
     }
 
     public class TextRange

@@ -33,11 +33,6 @@ namespace Microsoft.Office.Interop.PowerPoint
 
         public Selection Selection { get; private set; }
 
-        public void Activate()
-        {
-            _application.Activate(this);
-        }
-
         internal void SelectSlides(SlideRange slides)
         {
             Change(new Selection(PpSelectionType.ppSelectionSlides, slides, null), true);

@@ -11,53 +11,20 @@ namespace Microsoft.Office.Tools
 {
     public class CustomTaskPane : IDisposable
     {
-        private bool _visible;
-        private MsoCTPDockPosition _dockPosition = MsoCTPDockPosition.msoCTPDockPositionRight;
-
-        internal CustomTaskPane(UserControl control, string title, object window)
+        internal CustomTaskPane(UserControl control)
         {
             Control = control;
-            Title = title;
-            Window = window;
         }
 
         public UserControl Control { get; private set; }
 
-        public string Title { get; }
-
-        public object Window { get; }
-
         public int Width { get; set; } = 300;
-
-        public int Height { get; set; }
 
         public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
 
-        public MsoCTPDockPosition DockPosition
-        {
-            get => _dockPosition;
-            set
-            {
-                if (_dockPosition == value) return;
-                _dockPosition = value;
-                DockPositionChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
+        public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
 
-        public bool Visible
-        {
-            get => _visible;
-            set
-            {
-                if (_visible == value) return;
-                _visible = value;
-                VisibleChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        public event EventHandler VisibleChanged;
-
-        public event EventHandler DockPositionChanged;
+        public bool Visible { get; set; }
 
         public void Dispose()
         {
@@ -70,18 +37,9 @@ namespace Microsoft.Office.Tools
     {
         private readonly List<CustomTaskPane> _panes = new List<CustomTaskPane>();
 
-        public int Count => _panes.Count;
-
-        public CustomTaskPane this[int index] => _panes[index];
-
         public CustomTaskPane Add(UserControl control, string title)
         {
-            return Add(control, title, null);
-        }
-
-        public CustomTaskPane Add(UserControl control, string title, object window)
-        {
-            var pane = new CustomTaskPane(control, title, window);
+            var pane = new CustomTaskPane(control);
             _panes.Add(pane);
             return pane;
         }
@@ -89,11 +47,6 @@ namespace Microsoft.Office.Tools
         public bool Remove(CustomTaskPane customTaskPane)
         {
             return _panes.Remove(customTaskPane);
-        }
-
-        public void RemoveAt(int index)
-        {
-            _panes.RemoveAt(index);
         }
 
         public IEnumerator<CustomTaskPane> GetEnumerator()
