@@ -21,6 +21,7 @@ using Microsoft.Office.Interop.PowerPoint;
 using NextOverlays.PptTags;
 using Xunit;
 using ControlsActivityType = CalvoDor2.Controls.Enums.ActivityType;
+using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace CalvoDor2.Tests.PowerPoint
 {
@@ -93,7 +94,7 @@ namespace CalvoDor2.Tests.PowerPoint
                 _presentation.Slides[i].Select();
                 _addIn.Ribbon.InsertActivity(ControlsActivityType.MultipleChoice);
             }
-            Assert.Null(_presentation.Slides[6].GetActivityButton());
+            Assert.Equal(5, _presentation.Slides.Cast<Slide>().Count(s => s.GetActivityButton() != null));
             Assert.Equal(AlertDialogIcon.Upgrade, _alerts.Shown.Last());
         }
 
