@@ -32,7 +32,6 @@ namespace CalvoDor2.Core.Helpers
             var property = base.CreateProperty(member, memberSerialization);
             if (IsIgnored(property.DeclaringType, property.PropertyName))
             {
-                property.ShouldSerialize = _ => false;
                 property.Ignored = true;
             }
             return property;
