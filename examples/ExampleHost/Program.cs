@@ -3,7 +3,6 @@
 // would, runs a slide show through it and ends it, and prints what the add-in did. Paths that
 // need a WPF window (web views, task pane, overlays) fail here and are logged by the add-in.
 using System;
-using System.Linq;
 using System.Threading;
 using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;

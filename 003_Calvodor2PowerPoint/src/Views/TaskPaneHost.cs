@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using Calvodor2.Logging;

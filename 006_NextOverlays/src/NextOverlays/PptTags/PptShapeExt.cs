@@ -1,5 +1,4 @@
 using System;
-using Microsoft.Office.Interop.PowerPoint;
 using Newtonsoft.Json;
 using Shape = Microsoft.Office.Interop.PowerPoint.Shape;
 
