@@ -1,7 +1,6 @@
 /*
  * The task pane shown to a signed-out user: a sign-in button for SignInPanelControlViewModel.
  */
-using CalvoDor2.Controls.ViewModel;
 using System.Windows.Controls;
 
 namespace CalvoDor2.Controls.View.UserControls
@@ -11,14 +10,6 @@ namespace CalvoDor2.Controls.View.UserControls
         public SignInPanelControl()
         {
             InitializeComponent();
-        }
-
-        /// <summary>
-        /// The token the sign-in request is sent with.
-        /// </summary>
-        public void UpdateToken(string token)
-        {
-            (DataContext as SignInPanelControlViewModel).Token = token;
         }
     }
 }

@@ -95,8 +95,6 @@ namespace NextOverlays.Views
 
         public bool IsFreeVersion { get; }
 
-        public CursorMode CursorMode => _cursorMode;
-
         #region Modes
 
         public void SetCursorArrow()
