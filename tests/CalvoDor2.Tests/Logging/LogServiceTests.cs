@@ -1,14 +1,31 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Calvodor2.Logging;
 using Calvodor2.Logging.Utility;
 using Xunit;
 
 namespace CalvoDor2.Tests.Logging
 {
+    [CollectionDefinition("Logging", DisableParallelization = true)]
+    public class LoggingCollection
+    {
+    }
+
+    /// <summary>
+    /// The log folders and the 100-a-second budget are global: these tests run alone, on the
+    /// default folders, after the budget of earlier tests' logging has run out.
+    /// </summary>
+    [Collection("Logging")]
     public class LogServiceTests
     {
+        public LogServiceTests()
+        {
+            LogService.ReSetConfiguredLogsFolder();
+            Thread.Sleep(1100);
+        }
+
         private static string ReadLogs(string folder)
         {
             LogManagerFlush();
