@@ -212,9 +212,9 @@ namespace Calvodor2.PowerPoint.Services
             }
             else if (annotationType == AnnotationType.Pen)
             {
-                // These are the RGB integers passed to PointerColor.RGB and are used as given.
-                var white = 255;
-                var red = 12611584;
+                // PointerColor.RGB takes colours as 0x00BBGGRR.
+                var white = 16777215;
+                var red = 255;
                 var black = 0;
                 if (penType == PenType.White)
                 {
