@@ -400,9 +400,9 @@ namespace Calvodor2.PowerPoint.ViewModel
             if (dummyShape != null)
             {
                 dummyShape.Line.Weight = 2;
-                dummyShape.Line.ForeColor.RGB = Color.FromArgb(255, 120, 99).ToArgb();
+                dummyShape.Line.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
                 dummyShape.Line.Transparency = 0.3f;
-                dummyShape.Fill.ForeColor.RGB = Color.FromArgb(255, 120, 99).ToArgb();
+                dummyShape.Fill.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
                 dummyShape.Fill.Transparency = 0.7f;
                 dummyShape.Rotation = shape.Rotation;
                 _indicatorShapes.Add(dummyShape);

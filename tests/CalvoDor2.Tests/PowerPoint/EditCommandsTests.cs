@@ -99,6 +99,24 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void DraggableObjectsAreOutlinedInTheIndicatorColour()
+        {
+            var slide = _presentation.Slides[2];
+            slide.Select();
+            var movable = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 100, 100, 50, 50);
+            movable.AddMovableAssetsMeta();
+
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new CalvoDor2.Controls.Messages.ShowDragableObjectsMessage(), _presentation.FullName);
+
+            var indicator = slide.Shapes[slide.Shapes.Count];
+            Assert.NotSame(movable, indicator);
+            // PowerPoint reads .RGB as 0x00BBGGRR, the order ColorTranslator.ToOle gives.
+            var coral = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.FromArgb(255, 120, 99));
+            Assert.Equal(coral, indicator.Line.ForeColor.RGB);
+            Assert.Equal(coral, indicator.Fill.ForeColor.RGB);
+        }
+
+        [Fact]
         public void CleanUpClearsResponsesAnnotationsWhiteboardsAndMovedObjects()
         {
             _alerts.Answer = true;
