@@ -7,8 +7,10 @@ using Calvodor2.PowerPoint;
 using Calvodor2.PowerPoint.Extensions;
 using Calvodor2.PowerPoint.Services.Interfaces;
 using Calvodor2.PowerPoint.ViewModel;
+using CalvoDor2.Controls.Messages;
 using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
+using CalvoDor2.Controls.ViewModel.Activities;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.DTO.Activities;
 using CalvoDor2.Core.Model;
@@ -16,6 +18,7 @@ using CalvoDor2.Core.Services.Interfaces;
 using CalvoDor2.Tests.Start;
 using ExampleHost;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using NextOverlays.PptTags;
@@ -96,6 +99,21 @@ namespace CalvoDor2.Tests.PowerPoint
             }
             Assert.Equal(5, _presentation.Slides.Cast<Slide>().Count(s => s.GetActivityButton() != null));
             Assert.Equal(AlertDialogIcon.Upgrade, _alerts.Shown.Last());
+        }
+
+        [Fact]
+        public void APlayOptionChangedInThePanelIsOnTheButtonsTag()
+        {
+            var button = PptFixture.AddButton(_presentation.Slides[1]);
+            button.InsertActivity(Activity.GetActivity(ActivityType.MultipleChoice));
+            ActivityControlMessage shown = null;
+            Messenger.Default.Register<ActivityControlMessage>(this, _presentation.FullName, m => shown = m);
+            button.Select();
+            Messenger.Default.Unregister(this);
+
+            new MultipleChoiceUserControlViewModel(shown.Activity, true, null, IntPtr.Zero).StartWithSlide = true;
+
+            Assert.True(_presentation.Slides[1].GetActivityButton().GetActivity().ActivityBase.StartWithSlide);
         }
 
         [Fact]

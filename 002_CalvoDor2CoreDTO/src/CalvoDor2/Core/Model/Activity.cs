@@ -36,7 +36,7 @@ namespace CalvoDor2.Core.Model
         /// <summary>
         /// Raises ActivityUpdated; returns false when nobody listens.
         /// </summary>
-        public bool NotifyActivityChanged(ActivityUpdateAction action = ActivityUpdateAction.Both, bool isSubmissionClosed = false, ChangedProperty changedProperty = ChangedProperty.Default)
+        public bool NotifyActivityChanged(ActivityUpdateAction action = ActivityUpdateAction.UI, bool isSubmissionClosed = false, ChangedProperty changedProperty = ChangedProperty.Default)
         {
             var handler = ActivityUpdated;
             if (handler == null)
