@@ -62,7 +62,7 @@ namespace Calvodor2.PowerPoint.Services
 
             // The aspect lock has to be set before the size checks below. With it set, changing
             // one side rescales the other. An 800x400 picture set to width 200 becomes 200x100, so
-            // the height check then reads the stale 400 and does nothing more.
+            // the height check, which reads the height after that, does nothing more.
             ComSafeExecutor.Execute(() => { shape.LockAspectRatio = MsoTriState.msoTrue; },
                 () => { },
                 "LockAspectRatio (InsertAsset)",
@@ -72,10 +72,10 @@ namespace Calvodor2.PowerPoint.Services
             // If a read fails, the fallback is 0. A 0 value never exceeds the cap, so that
             // dimension is left unchanged.
             float shapeWidth = ComSafeExecutor.Execute(() => shape.Width, () => 0f, "Shape.Width (InsertAsset)", PptMode.Unknown, CpModule.PowerPoint, maxRetries: 1, delayMs: 200, shouldExecute: () => shape != null);
-            float shapeHeight = ComSafeExecutor.Execute(() => shape.Height, () => 0f, "Shape.Height (InsertAsset)", PptMode.Unknown, CpModule.PowerPoint, maxRetries: 1, delayMs: 200, shouldExecute: () => shape != null);
 
             if (shapeWidth > MaxObjectWidth)
                 ComSafeExecutor.Execute(() => { shape.Width = MaxObjectWidth; }, () => { }, "Shape.Width set (InsertAsset)", PptMode.Unknown, CpModule.PowerPoint, maxRetries: 1, delayMs: 200, shouldExecute: () => shape != null);
+            float shapeHeight = ComSafeExecutor.Execute(() => shape.Height, () => 0f, "Shape.Height (InsertAsset)", PptMode.Unknown, CpModule.PowerPoint, maxRetries: 1, delayMs: 200, shouldExecute: () => shape != null);
             if (shapeHeight > MaxObjectHeight)
                 ComSafeExecutor.Execute(() => { shape.Height = MaxObjectHeight; }, () => { }, "Shape.Height set (InsertAsset)", PptMode.Unknown, CpModule.PowerPoint, maxRetries: 1, delayMs: 200, shouldExecute: () => shape != null);
 

@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using Calvodor2.PowerPoint.Services;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
@@ -20,11 +23,16 @@ namespace CalvoDor2.Tests.PowerPoint
         {
             var presentation = PptFixture.NewPresentation(2);
 
-            MovableAssetsHelper.InsertAsset(PptFixture.Png4x2);
+            var png = new MemoryStream();
+            new Bitmap(400, 300).Save(png, ImageFormat.Png);
+
+            MovableAssetsHelper.InsertAsset(Convert.ToBase64String(png.ToArray()));
 
             var asset = presentation.Slides[1].Shapes[1];
             Assert.Equal(MsoShapeType.msoPicture, asset.Type);
             Assert.True(asset.HasMovableTag());
+            // 400x300 px is 300x225 pt; a width of 200 keeps it within the height cap.
+            Assert.Equal(new SizeF(200, 150), new SizeF(asset.Width, asset.Height));
             Assert.Equal(480, asset.Left + asset.Width / 2, 1);
             Assert.Equal(270, asset.Top + asset.Height / 2, 1);
             Assert.Equal(0, presentation.Slides[2].Shapes.Count);
