@@ -38,7 +38,20 @@ namespace CalvoDor2.Controls.Helpers
         }
 
         /// <summary>
-        /// Reads the file again whenever the UI language has changed since the last read.
+        /// Drops the texts read, so the next lookup reads the file again: a language file has
+        /// just been downloaded.
+        /// </summary>
+        public static void Reload()
+        {
+            lock (_lock)
+            {
+                _texts = null;
+            }
+        }
+
+        /// <summary>
+        /// Reads the file again whenever the UI language has changed since the last read, or
+        /// after Reload.
         /// </summary>
         private static JObject GetTexts()
         {

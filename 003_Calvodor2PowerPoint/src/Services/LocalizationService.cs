@@ -1,4 +1,5 @@
 using Calvodor2.PowerPoint.Services.Interfaces;
+using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
@@ -85,6 +86,7 @@ namespace Calvodor2.PowerPoint.Services
                         // The local file is only replaced once the download succeeded with
                         // content, so a failed sync never truncates it.
                         System.IO.File.WriteAllText(path, json);
+                        TranslationHelper.Reload();
                     }
                 }
                 catch(TaskCanceledException e)

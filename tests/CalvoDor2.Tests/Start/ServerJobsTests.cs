@@ -168,8 +168,10 @@ namespace CalvoDor2.Tests.Start
                 File.WriteAllText(Path.Combine(_server.Folder, "locales", "fr", "translation-dotnet.json"), "{\"lang_common\":{\"btn_ok\":\"D'accord\"}}");
                 var localization = SimpleIoc.Default.GetInstance<ILocalizationService>();
 
-                Assert.Equal((Utility.GetBaseLocaleAppDataPath(), true), localization.GetLocalizationBasePath("fr").Result);
+                // The task pane looks texts up before the download has landed.
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr");
+                Assert.Equal("OK", TranslationHelper.Translate("lang_common.btn_ok"));
+                Assert.Equal((Utility.GetBaseLocaleAppDataPath(), true), localization.GetLocalizationBasePath("fr").Result);
                 Assert.Equal("D'accord", TranslationHelper.Translate("lang_common.btn_ok"));
 
                 // No German file on the server: the installed English one is copied in.
