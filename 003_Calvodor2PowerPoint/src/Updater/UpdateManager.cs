@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Calvodor2.Logging;
+using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Core.Helpers;
 using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
@@ -32,8 +33,14 @@ namespace CalvoDor2.Updater
         public static string UpdaterFolder => Path.Combine(Utility.GetAppDataFolder(), "Updater", "Fendelix CalvoDor 2");
 
         /// <summary>
+        /// The update program shipped beside the add-in; it copies the Updater folder over its own folder.
+        /// </summary>
+        internal static string UpdateAppPath { get; set; } = Path.Combine(Utility.GetInstallFolder(), "CalvoDor2.UpdateApp.exe");
+
+        /// <summary>
         /// Does nothing when the server's version is not newer than the running one; a failure is
-        /// logged and leaves the flags as they were.
+        /// logged and leaves the flags as they were. Once a version's files have all arrived, the
+        /// update program is started: it waits for PowerPoint to close.
         /// </summary>
         public static async Task CheckForUpdate()
         {
@@ -62,6 +69,7 @@ namespace CalvoDor2.Updater
 
                     NewVersionDownloaded = true;
                     OnDownloadCompleted?.Invoke(null, latest.LatestVersion);
+                    ProcessHelper.Start(UpdateAppPath);
                 }
             }
             catch (Exception ex)

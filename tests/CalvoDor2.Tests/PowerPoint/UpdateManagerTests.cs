@@ -22,39 +22,61 @@ namespace CalvoDor2.Tests.PowerPoint
             _server = server;
         }
 
-        [Fact]
-        public async Task ANewerVersionIsDownloadedIntoTheUpdaterFolder()
+        private async Task Put(string path, string content)
         {
             using (var client = new HttpClient())
             {
-                (await client.PutAsync(_server.Url + "updates/latest.json", new StringContent("{\"LatestVersion\": \"99.0.0\", \"Files\": [\"CalvoDor2.Test.dll\"]}"))).EnsureSuccessStatusCode();
-                (await client.PutAsync(_server.Url + "updates/99.0.0/CalvoDor2.Test.dll", new StringContent("new add-in"))).EnsureSuccessStatusCode();
+                (await client.PutAsync(_server.Url + path, new StringContent(content))).EnsureSuccessStatusCode();
             }
+        }
+
+        /// <summary>
+        /// Runs the add-in's check against the stand-in and returns the version it announced. The
+        /// update program it starts is not there, so nothing is copied over the tests' folder.
+        /// </summary>
+        private async Task<string> CheckForUpdate()
+        {
             if (!SimpleIoc.Default.IsRegistered<IConfigService>())
             {
                 SimpleIoc.Default.Register<IConfigService, ConfigService>();
             }
             var urls = SimpleIoc.Default.GetInstance<IConfigService>().GetUrlConfig();
             var webView = urls.WebView;
+            var updateApp = UpdateManager.UpdateAppPath;
             string downloaded = null;
             EventHandler<string> completed = (sender, version) => downloaded = version;
-            var file = Path.Combine(UpdateManager.UpdaterFolder, "CalvoDor2.Test.dll");
             try
             {
                 urls.WebView = _server.Url;
+                UpdateManager.UpdateAppPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "CalvoDor2.UpdateApp.exe");
                 UpdateManager.OnDownloadCompleted += completed;
 
                 await UpdateManager.CheckForUpdate();
+                return downloaded;
+            }
+            finally
+            {
+                urls.WebView = webView;
+                UpdateManager.UpdateAppPath = updateApp;
+                UpdateManager.OnDownloadCompleted -= completed;
+            }
+        }
 
-                Assert.Equal("99.0.0", downloaded);
+        [Fact]
+        public async Task ANewerVersionIsDownloadedIntoTheUpdaterFolder()
+        {
+            await Put("updates/latest.json", "{\"LatestVersion\": \"99.0.0\", \"Files\": [\"CalvoDor2.Test.dll\"]}");
+            await Put("updates/99.0.0/CalvoDor2.Test.dll", "new add-in");
+            var file = Path.Combine(UpdateManager.UpdaterFolder, "CalvoDor2.Test.dll");
+            try
+            {
+                Assert.Equal("99.0.0", await CheckForUpdate());
                 Assert.True(UpdateManager.IsNewVersionFound && UpdateManager.NewVersionDownloaded);
                 Assert.Equal("99.0.0", UpdateManager.Version.LatestVersion);
                 Assert.Equal("new add-in", File.ReadAllText(file, Encoding.UTF8));
             }
             finally
             {
-                urls.WebView = webView;
-                UpdateManager.OnDownloadCompleted -= completed;
                 File.Delete(file);
             }
         }
