@@ -39,8 +39,8 @@ namespace CalvoDor2.Updater
 
         /// <summary>
         /// Does nothing when the server's version is not newer than the running one; a failure is
-        /// logged and leaves the flags as they were. Once a version's files have all arrived, the
-        /// update program is started: it waits for PowerPoint to close.
+        /// logged, and a version whose files did not all arrive is not announced. Once they have,
+        /// the update program is started: it waits for PowerPoint to close.
         /// </summary>
         public static async Task CheckForUpdate()
         {
@@ -57,8 +57,7 @@ namespace CalvoDor2.Updater
                         return;
                     }
 
-                    Version = latest;
-                    IsNewVersionFound = true;
+                    NewVersionDownloaded = false;
                     foreach (var file in latest.Files)
                     {
                         var bytes = await client.GetByteArrayAsync(new Uri(baseUri, Uri.EscapeDataString(latest.LatestVersion) + "/" + file));
@@ -67,6 +66,8 @@ namespace CalvoDor2.Updater
                         File.WriteAllBytes(path, bytes);
                     }
 
+                    Version = latest;
+                    IsNewVersionFound = true;
                     NewVersionDownloaded = true;
                     OnDownloadCompleted?.Invoke(null, latest.LatestVersion);
                     ProcessHelper.Start(UpdateAppPath);

@@ -80,5 +80,17 @@ namespace CalvoDor2.Tests.PowerPoint
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public async Task AVersionWhoseFilesDidNotAllArriveIsNotAnnounced()
+        {
+            await ANewerVersionIsDownloadedIntoTheUpdaterFolder();
+            await Put("updates/latest.json", "{\"LatestVersion\": \"99.1.0\", \"Files\": [\"Missing.dll\"]}");
+
+            Assert.Null(await CheckForUpdate());
+            // What a sign-in announces (PowerPointMain.OnUserLoadedMessageReceived).
+            Assert.False(UpdateManager.NewVersionDownloaded);
+            Assert.NotEqual("99.1.0", UpdateManager.Version.LatestVersion);
+        }
     }
 }
