@@ -312,6 +312,7 @@ namespace Calvodor2.PowerPoint
 
             LogService.LogDebug($"Remove add-in parts for {parts.PptName}");
             _presentations.Remove(presentation);
+            UpdateManager.OnDownloadCompleted -= parts.PowerPointMain.UpdateManager_OnDownloadCompleted;
             // A presentation opened again under the same name must not find these still listening
             // on its token.
             Messenger.Default.Unregister(parts.PowerPointMain);

@@ -1895,7 +1895,7 @@ namespace Calvodor2.PowerPoint.ViewModel
             }
         }
 
-        private void UpdateManager_OnDownloadCompleted(object sender, string version)
+        internal void UpdateManager_OnDownloadCompleted(object sender, string version)
         {
             LogService.LogDebug(nameof(UpdateManager_OnDownloadCompleted));
             SendVersionToWebview(version);
