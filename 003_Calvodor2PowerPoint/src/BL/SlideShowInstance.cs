@@ -215,11 +215,7 @@ namespace Calvodor2.PowerPoint.BL
 		public async Task DisposeAll(Presentation Pres)
 		{
 			LogService.LogDebug("DisposeAll");
-			// Once these fields are null, a later DisposeWebview skips the activities and timer
-			// services, including the OnShowTimer unsubscribe.
 			_slideManagerService = null;
-			_activitiesWebViewService = null;
-			_timerWebViewService = null;
 			SaveExitTimeSettings();
 			
 			try
@@ -302,8 +298,6 @@ namespace Calvodor2.PowerPoint.BL
 				_timerWebViewService = null;
 			}
 
-			// The timer web view is closed even when the timer service was already released by
-			// DisposeAll.
 			_iTimerWebViewService?.CloseWebView();
 			_iTimerWebViewService = null;
 		}

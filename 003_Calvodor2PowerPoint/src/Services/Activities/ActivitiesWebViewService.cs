@@ -324,6 +324,7 @@ namespace Calvodor2.PowerPoint.Services.Activities
         public void Dispose()
         {
             _showWebViewService.WebMessageReceived -= WebMessageReceived;
+            _showWebViewService.UnRegisterEvent();
             Messenger.Default.Unregister<LeaderboardMessage>(this);
             Messenger.Default.Unregister<ToolbarMessage>(this);
         }
