@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -12,6 +13,7 @@ using CalvoDor2.Controls.Messages;
 using CalvoDor2.Controls.Model;
 using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
+using CalvoDor2.Controls.ViewModel.Activities;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.DTO.Activities;
 using ExampleHost;
@@ -155,6 +157,37 @@ namespace CalvoDor2.Tests.Start
             finally
             {
                 activitiesWebViewService.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// ActivityView, a WPF window, initialises the shared view model at each show with the show's
+        /// web view and presentation; ActivitiesWebViewService passes the page's participant count on
+        /// under that name.
+        /// </summary>
+        [Fact]
+        public void AfterAShowHasEndedASecondShowHandlesEachSlideShowMessageOnce()
+        {
+            var addIn = StartAddIn(new Application());
+            if (!SimpleIoc.Default.IsRegistered<ActivitySlideShowControlViewModel>()) SimpleIoc.Default.Register<ActivitySlideShowControlViewModel>();
+            var viewModel = SimpleIoc.Default.GetInstance<ActivitySlideShowControlViewModel>();
+            int changes = 0;
+            PropertyChangedEventHandler counted = (s, e) => changes += e.PropertyName == nameof(viewModel.SubmissionCount) ? 1 : 0;
+            viewModel.PropertyChanged += counted;
+            try
+            {
+                for (int show = 1; show <= 2; show++)
+                {
+                    viewModel.Initialize(new WebViewStandIn(), null, "deck.pptx");
+                    changes = 0;
+                    MessengerHelper.BroadcastMessage(new UpdateParticipantCountMessage { Count = 3 }, "deck.pptx");
+                    Assert.Equal(1, changes);
+                }
+            }
+            finally
+            {
+                viewModel.PropertyChanged -= counted;
+                addIn.OnShutdown();
             }
         }
 

@@ -159,6 +159,9 @@ namespace CalvoDor2.Controls.ViewModel.Activities
         /// <param name="pptName"></param>
         public void Initialize(IShowWebViewService webViewService, SlideProcessingService slideProcessingService, string pptName)
         {
+            // The last show's subscriptions go first, under the name they were made with, so each
+            // show registers this shared instance once.
+            UnRegisterMessages();
             _webViewService = webViewService;
             _pptName = pptName;
             _slideProcessingService = slideProcessingService;
