@@ -473,15 +473,15 @@ namespace Calvodor2.PowerPoint
 
             try
             {
-                SimpleIoc.Default.GetInstance<ISlideShowBackendService>().EndSlideShow();
-                await parts.SlideManagerService.EndSlideShow(Pres);
-
                 if (slideShowInstance != null)
                 {
                     Messenger.Default.Unregister<SyncWebviewInstanceMessage>(slideShowInstance);
                     await slideShowInstance.DisposeAll(Pres);
-                    slideShowInstance.DisposeWebview();
                 }
+
+                SimpleIoc.Default.GetInstance<ISlideShowBackendService>().EndSlideShow();
+                await parts.SlideManagerService.EndSlideShow(Pres);
+                slideShowInstance?.DisposeWebview();
             }
             catch (Exception ex)
             {
