@@ -16,6 +16,7 @@ using CalvoDor2.Core.Services.Interfaces;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
+using Stubs;
 using Slide = Microsoft.Office.Interop.PowerPoint.Slide;
 
 namespace ExampleHost

@@ -16,7 +16,7 @@ using CalvoDor2.Core.DTO.Activities;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services.Interfaces;
 using CalvoDor2.Tests.Start;
-using ExampleHost;
+using Stubs;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Office.Core;

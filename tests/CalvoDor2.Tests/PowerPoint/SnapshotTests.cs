@@ -7,7 +7,7 @@ using CalvoDor2.Controls.Services;
 using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.Services;
 using CalvoDor2.Core.Services.Interfaces;
-using ExampleHost;
+using Stubs;
 using GalaSoft.MvvmLight.Ioc;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;

@@ -16,7 +16,7 @@ using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Controls.ViewModel.Activities;
 using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.DTO.Activities;
-using ExampleHost;
+using Stubs;
 using CalvoDor2.Core.Model;
 using CalvoDor2.Core.Services;
 using CalvoDor2.Core.Services.Interfaces;

@@ -12,7 +12,7 @@ using CalvoDor2.Core.DTO;
 using CalvoDor2.Core.Model;
 using Microsoft.Web.WebView2.Core;
 
-namespace ExampleHost
+namespace Stubs
 {
     public class WebViewStandIn : IShowWebViewService
     {
