@@ -52,7 +52,11 @@ namespace Calvodor2.PowerPoint
 
         public void InsertActivity(ActivityType type) => Main?.InsertActivity(type.ToCoreType());
 
-        public void ShowActivityPane() => Main?.ShowTaskPane(true, PresentationStatus.IsSignedIn);
+        public void ShowActivityPane()
+        {
+            Main?.SetTaskpaneToActivityType();
+            Main?.ShowTaskPane(true, PresentationStatus.IsSignedIn);
+        }
 
         public void ShowDraggableObjects() => Main?.ShowDraggableTaskpane();
 

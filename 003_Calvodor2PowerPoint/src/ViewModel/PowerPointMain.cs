@@ -85,7 +85,7 @@ namespace Calvodor2.PowerPoint.ViewModel
             _messageBoxService = SimpleIoc.Default.GetInstance<IMessageBoxService>();
             _configService = SimpleIoc.Default.GetInstance<IConfigService>();
             _activityService = SimpleIoc.Default.GetInstance<IActivityService>();
-            _iTaskPaneService = SimpleIoc.Default.GetInstance<ITaskpaneService>();
+            _iTaskPaneService = SimpleIoc.Default.GetInstanceWithoutCaching<ITaskpaneService>();
             _insertSlideService = SimpleIoc.Default.GetInstance<IInsertSlideService>();
             _generateCsvService = SimpleIoc.Default.GetInstance<IGenerateCsvService>();
             _pptEventsWrapper = pptEventsWrapper;
@@ -1156,7 +1156,10 @@ namespace Calvodor2.PowerPoint.ViewModel
         public void LeaderBoard()
         {
             LogService.LogDebug(nameof(LeaderBoard));
-            MessengerHelper.BroadcastMessage(new LeaderboardMessage());
+            if (PresentationStatus.IsInSlideShow)
+                MessengerHelper.BroadcastMessage(new LeaderboardMessage());
+            else
+                _webViewService.PostWebMessage(new RootPayload { Type = PayloadStatus.LeaderboardUpdate }, true, default, default, true);
         }
 
         public async Task ShowAbout()

@@ -117,6 +117,44 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void TheActivityPaneComesBackAfterTheDraggablePane()
+        {
+            var button = PptFixture.AddButton(_presentation.Slides[1]);
+            button.InsertActivity(Activity.GetActivity(ActivityType.MultipleChoice));
+            _addIn.Ribbon.ShowDraggableObjects();
+            _addIn.Ribbon.ShowActivityPane();
+            ActivityControlMessage shown = null;
+            Messenger.Default.Register<ActivityControlMessage>(this, _presentation.FullName, m => shown = m);
+            button.Select();
+            Messenger.Default.Unregister(this);
+
+            Assert.Equal(ActivityType.MultipleChoice, shown?.Activity?.ActivityType);
+        }
+
+        [Fact]
+        public void ThePresentationToolInsertsItsPictureSlideAfterTheCurrentSlide()
+        {
+            _presentation.Slides[2].Select();
+
+            // What the page's FinishPresentationToolLoaded runs before it starts the show.
+            var insert = typeof(PowerPointMain).GetMethod("InsertPresentationToolImageAsSlide", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.Equal(3, insert.Invoke(_addIn.GetPowerPointMain(_presentation), null));
+
+            Assert.Equal(7, _presentation.Slides.Count);
+            Assert.Contains(_presentation.Slides[3].Shapes.Cast<Shape>(), s => s.Type == MsoShapeType.msoPicture);
+        }
+
+        [Fact]
+        public void TheLeaderboardOutsideAShowGoesToTheEditModeWebView()
+        {
+            lock (WebViewStandIn.Posted) WebViewStandIn.Posted.Clear();
+
+            _addIn.Ribbon.LeaderBoard();
+
+            Assert.Equal(new[] { "EditModeWebviewInstance: " + PayloadStatus.LeaderboardUpdate }, WebViewStandIn.Posted);
+        }
+
+        [Fact]
         public void DraggableObjectsAreOutlinedInTheIndicatorColour()
         {
             var slide = _presentation.Slides[2];
