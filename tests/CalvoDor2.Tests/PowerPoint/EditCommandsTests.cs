@@ -104,12 +104,7 @@ namespace CalvoDor2.Tests.PowerPoint
         [Fact]
         public void APlayOptionChangedInThePanelIsOnTheButtonsTag()
         {
-            var button = PptFixture.AddButton(_presentation.Slides[1]);
-            button.InsertActivity(Activity.GetActivity(ActivityType.MultipleChoice));
-            ActivityControlMessage shown = null;
-            Messenger.Default.Register<ActivityControlMessage>(this, _presentation.FullName, m => shown = m);
-            button.Select();
-            Messenger.Default.Unregister(this);
+            var shown = ActivityShownWhenSelected(MultipleChoiceButton());
 
             new MultipleChoiceUserControlViewModel(shown.Activity, true, null, IntPtr.Zero).StartWithSlide = true;
 
@@ -119,16 +114,30 @@ namespace CalvoDor2.Tests.PowerPoint
         [Fact]
         public void TheActivityPaneComesBackAfterTheDraggablePane()
         {
-            var button = PptFixture.AddButton(_presentation.Slides[1]);
-            button.InsertActivity(Activity.GetActivity(ActivityType.MultipleChoice));
+            var button = MultipleChoiceButton();
             _addIn.Ribbon.ShowDraggableObjects();
             _addIn.Ribbon.ShowActivityPane();
+
+            Assert.Equal(ActivityType.MultipleChoice, ActivityShownWhenSelected(button)?.Activity?.ActivityType);
+        }
+
+        private Shape MultipleChoiceButton()
+        {
+            var button = PptFixture.AddButton(_presentation.Slides[1]);
+            button.InsertActivity(Activity.GetActivity(ActivityType.MultipleChoice));
+            return button;
+        }
+
+        /// <summary>
+        /// What the add-in sends the task pane when the user selects the button.
+        /// </summary>
+        private ActivityControlMessage ActivityShownWhenSelected(Shape button)
+        {
             ActivityControlMessage shown = null;
             Messenger.Default.Register<ActivityControlMessage>(this, _presentation.FullName, m => shown = m);
             button.Select();
             Messenger.Default.Unregister(this);
-
-            Assert.Equal(ActivityType.MultipleChoice, shown?.Activity?.ActivityType);
+            return shown;
         }
 
         [Fact]
