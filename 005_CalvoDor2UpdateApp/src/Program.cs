@@ -32,12 +32,14 @@ namespace CalvoDor2.UpdateApp
                 catch (Exception e)
                 {
                     Console.WriteLine(e.ToString());
+                    Environment.Exit(1);
                 }
                 Console.WriteLine("Finished");
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                Environment.Exit(1);
             }
             Environment.Exit(0);
         }
@@ -98,6 +100,7 @@ namespace CalvoDor2.UpdateApp
                 catch (Exception e)
                 {
                     Console.WriteLine(e.ToString());
+                    throw;
                 }
             });
 
@@ -112,6 +115,7 @@ namespace CalvoDor2.UpdateApp
                     catch (Exception e)
                     {
                         Console.WriteLine(e.ToString());
+                        throw;
                     }
                 }
             });
