@@ -22,9 +22,10 @@ namespace Calvodor2.Logging
     public static class LogService
     {
         /// <summary>
-        /// Shared mutable logger: each public method reassigns it before writing, so concurrent
-        /// callers can swap Main and Usage loggers under each other.
+        /// Each thread's own logger: each public method reassigns it before writing, so concurrent
+        /// callers can't swap Main and Usage loggers under each other.
         /// </summary>
+        [ThreadStatic]
         private static ILog logger = LogManager.GetLogger("MainLogger");
         
         // Sentry is disabled, so its background thread is never started
