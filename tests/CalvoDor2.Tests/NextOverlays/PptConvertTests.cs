@@ -103,7 +103,9 @@ namespace CalvoDor2.Tests.NextOverlays
             Assert.Equal("Arial", frame.TextRange.Font.Name);
             Assert.Equal(Red, frame.TextRange.Font.Fill.ForeColor.RGB);
             Assert.Equal(new[] { 5f, 5f, 5f, 5f }, new[] { frame.MarginLeft, frame.MarginTop, frame.MarginRight, frame.MarginBottom });
-            Assert.Equal(Blue, box.Fill.BackColor.RGB);
+            // A solid fill shows its fore colour, and a new text box's fill starts hidden.
+            Assert.Equal(Blue, box.Fill.ForeColor.RGB);
+            Assert.Equal(MsoTriState.msoTrue, box.Fill.Visible);
             Assert.Equal("x1", box.Tags[PptShapeExt.AnnotationsIdTagName]);
         }
     }

@@ -114,17 +114,27 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
                 PptMode.SlideShow, CpModule.Annotations, 1, 200,
                 () => textBoxShape != null);
 
-            if (host.IsFilled)
+            // Both IsFilled and a non-null Fill are required; otherwise the text box's fill stays
+            // hidden.
+            if (host.IsFilled && host.Fill != null)
             {
                 // Fill is only read when IsFilled is set, and like Stroke it must be a
                 // SolidColorBrush or this throws.
                 Color fillColor = (host.Fill as System.Windows.Media.SolidColorBrush).Color;
                 // Same red/blue swap as the font colour, so PowerPoint's BGR layout shows the WPF
-                // fill colour unchanged.
+                // fill colour unchanged. A solid fill shows its fore colour.
                 ComSafeExecutor.Execute(
-                    () => textBoxShape.Fill.BackColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb(),
+                    () => textBoxShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb(),
                     () => { },
-                    "Shape.Fill.BackColor.RGB (TextResizeHost.AddToSlide)",
+                    "Shape.Fill.ForeColor.RGB (TextResizeHost.AddToSlide)",
+                    PptMode.SlideShow, CpModule.Annotations, 1, 200,
+                    () => textBoxShape != null);
+
+                // A new text box's fill starts hidden.
+                ComSafeExecutor.Execute(
+                    () => textBoxShape.Fill.Visible = MsoTriState.msoTrue,
+                    () => { },
+                    "Shape.Fill.Visible (TextResizeHost.AddToSlide)",
                     PptMode.SlideShow, CpModule.Annotations, 1, 200,
                     () => textBoxShape != null);
             }
@@ -223,10 +233,18 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
 
             if (model.IsFilled)
             {
+                // A solid fill shows its fore colour, and a new text box's fill starts hidden.
                 ComSafeExecutor.Execute(
-                    () => textBoxShape.Fill.BackColor.RGB = model.FillColor,
+                    () => textBoxShape.Fill.ForeColor.RGB = model.FillColor,
                     () => { },
-                    "Shape.Fill.BackColor.RGB (TextJson.AddToSlide)",
+                    "Shape.Fill.ForeColor.RGB (TextJson.AddToSlide)",
+                    PptMode.SlideShow, CpModule.Annotations, 1, 200,
+                    () => textBoxShape != null);
+
+                ComSafeExecutor.Execute(
+                    () => textBoxShape.Fill.Visible = MsoTriState.msoTrue,
+                    () => { },
+                    "Shape.Fill.Visible (TextJson.AddToSlide)",
                     PptMode.SlideShow, CpModule.Annotations, 1, 200,
                     () => textBoxShape != null);
             }
