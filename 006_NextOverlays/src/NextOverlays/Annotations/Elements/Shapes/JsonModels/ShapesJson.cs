@@ -144,7 +144,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
                 var bgColor = (hostBase.Fill as System.Windows.Media.SolidColorBrush).Color;
                 // Red and blue are swapped and alpha is dropped, giving the BGR integer Office
                 // uses for RGB. For example, WPF red (255,0,0) becomes 0x0000FF, or 255.
-                this.FillColor = System.Drawing.Color.FromArgb(bgColor.B, bgColor.G, bgColor.R).ToArgb();
+                this.FillColor = System.Drawing.Color.FromArgb(bgColor.B, bgColor.G, bgColor.R).ToArgb() & 0xFFFFFF;
                 this.IsFilled = true;
             }
         }
@@ -172,7 +172,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
             {
                 // Same BGR packing as FillColor, with alpha dropped.
                 this.StrokeColor = System.Drawing.Color.FromArgb(hostBase.StrokeColor.Value.B,
-                    hostBase.StrokeColor.Value.G, hostBase.StrokeColor.Value.R).ToArgb();
+                    hostBase.StrokeColor.Value.G, hostBase.StrokeColor.Value.R).ToArgb() & 0xFFFFFF;
             }
             this.StrokeThickness = (float)hostBase.StrokeThickness;
         }

@@ -69,10 +69,10 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
                 () => textBoxShape != null);
 
             // PowerPoint reads RGB as 0x00BBGGRR, so the WPF colour is passed with red and blue
-            // swapped into FromArgb; ToArgb also sets the alpha byte to 255. Example: pure red
-            // (R=255, G=0, B=0) becomes 0xFF0000FF.
+            // swapped into FromArgb, and the alpha byte ToArgb sets is masked off. Example: pure
+            // red (R=255, G=0, B=0) becomes 0x0000FF.
             ComSafeExecutor.Execute(
-                () => textBoxShape.TextFrame2.TextRange.Font.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb(),
+                () => textBoxShape.TextFrame2.TextRange.Font.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF,
                 () => { },
                 "TextRange.Font.Fill.ForeColor.RGB (TextResizeHost.AddToSlide)",
                 PptMode.SlideShow, CpModule.Annotations, 1, 200,
@@ -124,7 +124,7 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
                 // Same red/blue swap as the font colour, so PowerPoint's BGR layout shows the WPF
                 // fill colour unchanged. A solid fill shows its fore colour.
                 ComSafeExecutor.Execute(
-                    () => textBoxShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb(),
+                    () => textBoxShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF,
                     () => { },
                     "Shape.Fill.ForeColor.RGB (TextResizeHost.AddToSlide)",
                     PptMode.SlideShow, CpModule.Annotations, 1, 200,
