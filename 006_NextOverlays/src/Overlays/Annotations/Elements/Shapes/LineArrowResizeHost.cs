@@ -56,14 +56,14 @@ namespace Overlays.Annotations.Elements.Shapes
                 // four times the thickness, e.g. 3 gives 12.
                 if (doubleValue <= 2)
                 {
-                    return 8;
+                    return 8d;
                 }
 
                 return doubleValue * 4;
             }
 
             // Unparseable or null input yields size 0.
-            return 0;
+            return 0d;
         }
 
         /// <summary>
