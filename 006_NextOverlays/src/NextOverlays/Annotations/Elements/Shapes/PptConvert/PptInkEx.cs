@@ -74,12 +74,14 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
 
         /// <summary>
         /// Copies the strokes to the clipboard as ink and pastes them onto the slide. The clipboard
-        /// and COM calls are tried up to 10 times, 20 ms apart, and the last exception is rethrown
-        /// if every try fails.
+        /// and COM calls are tried up to 10 times, 20 ms apart, also when the clipboard holds no
+        /// ink, and the last exception is rethrown if every try fails.
         /// </summary>
         private static ShapeRange AddPenStrokesToSlide(StrokeCollection strokes, Slide slide)
         {
             Exception ex = null;
+            // Pasted once: a retry after a failed call on the pasted shape works on that shape.
+            ShapeRange shape = null;
             for (int i = 0; i < 10; i++)
             {
                 try
@@ -88,11 +90,9 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                     {
                         var b = strokes.GetBounds();
                         CopyStrokes(strokes);
-                        // If the clipboard lacks ink data, the method returns null with no retry.
-                        // AddToSlide then dereferences that null.
                         if (Clipboard.GetDataObject().GetDataPresent("Ink Serialized Format"))
                         {
-                            var shape = slide.Shapes.Paste();
+                            shape ??= slide.Shapes.Paste();
                             // The pasted shape takes the stroke bounds, so ink coordinates are
                             // used as slide points with no scaling.
                             shape.Left = (float)b.Left;
@@ -101,6 +101,8 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                             shape.Height = (float)b.Height;
                             return shape;
                         }
+                        // Another program may have taken the clipboard; the next try copies again.
+                        throw new InvalidOperationException("The clipboard holds no ink to paste.");
                     }
 
                     return null;
@@ -125,6 +127,8 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
         private static ShapeRange AddHighlighterStrokeToSlide(Stroke stroke, Slide slide)
         {
             Exception ex = null;
+            // Pasted once: a retry after a failed call on the pasted shape works on that shape.
+            ShapeRange shape = null;
             for (int i = 0; i < 10; i++)
             {
                 try
@@ -142,7 +146,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                             var swm = (float)(h / 2.0);
                             var hwm = (float)(h / 5.0);
 
-                            var shape = slide.Shapes.Paste();
+                            shape ??= slide.Shapes.Paste();
                             shape.Left = (float)b.Left + (float)(hwm / 1.2);
                             shape.Top = (float)b.Top;
                             shape.Line.Weight = swm;
@@ -156,6 +160,8 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                             shape.Width = shape.Width - hwm;
                             return shape;
                         }
+                        // Another program may have taken the clipboard; the next try copies again.
+                        throw new InvalidOperationException("The clipboard holds no ink to paste.");
                     }
 
                     return null;
