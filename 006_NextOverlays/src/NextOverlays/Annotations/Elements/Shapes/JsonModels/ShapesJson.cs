@@ -137,9 +137,9 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
             this.Width = (float)hostBase.Width;
             this.Height = (float)hostBase.Height;
 
-            // FillColor stays 0 when unfilled. A non-solid Fill throws NullReferenceException on
-            // this cast.
-            if (hostBase.IsFilled)
+            // FillColor stays 0 when unfilled or without a Fill. A non-solid Fill throws
+            // NullReferenceException on this cast.
+            if (hostBase.IsFilled && hostBase.Fill != null)
             {
                 var bgColor = (hostBase.Fill as System.Windows.Media.SolidColorBrush).Color;
                 // Red and blue are swapped and alpha is dropped, giving the BGR integer Office

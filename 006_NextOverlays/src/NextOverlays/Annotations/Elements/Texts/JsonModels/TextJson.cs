@@ -35,9 +35,9 @@ namespace NextOverlays.Annotations.Elements.Texts.JsonModels
             FontSize = (float)hostBase.FontSize;
             FontName = hostBase.FontFamily.ToString();
             TextPadding = (float)hostBase.TextPadding;
-            // When not filled, FillColor and IsFilled keep whatever the base or defaults gave
-            // them.
-            if (hostBase.IsFilled)
+            // When not filled or without a Fill, FillColor and IsFilled keep whatever the base or
+            // defaults gave them.
+            if (hostBase.IsFilled && hostBase.Fill != null)
             {
                 // The fill must be a SolidColorBrush; any other brush makes the cast null and the
                 // next line throws.
