@@ -137,14 +137,14 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
             this.Width = (float)hostBase.Width;
             this.Height = (float)hostBase.Height;
 
-            // FillColor stays 0 when unfilled. A non-solid Fill throws NullReferenceException on
-            // this cast.
-            if (hostBase.IsFilled)
+            // FillColor stays 0 when unfilled or without a Fill. A non-solid Fill throws
+            // NullReferenceException on this cast.
+            if (hostBase.IsFilled && hostBase.Fill != null)
             {
                 var bgColor = (hostBase.Fill as System.Windows.Media.SolidColorBrush).Color;
                 // Red and blue are swapped and alpha is dropped, giving the BGR integer Office
                 // uses for RGB. For example, WPF red (255,0,0) becomes 0x0000FF, or 255.
-                this.FillColor = System.Drawing.Color.FromArgb(bgColor.B, bgColor.G, bgColor.R).ToArgb();
+                this.FillColor = System.Drawing.Color.FromArgb(bgColor.B, bgColor.G, bgColor.R).ToArgb() & 0xFFFFFF;
                 this.IsFilled = true;
             }
         }
@@ -172,7 +172,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
             {
                 // Same BGR packing as FillColor, with alpha dropped.
                 this.StrokeColor = System.Drawing.Color.FromArgb(hostBase.StrokeColor.Value.B,
-                    hostBase.StrokeColor.Value.G, hostBase.StrokeColor.Value.R).ToArgb();
+                    hostBase.StrokeColor.Value.G, hostBase.StrokeColor.Value.R).ToArgb() & 0xFFFFFF;
             }
             this.StrokeThickness = (float)hostBase.StrokeThickness;
         }

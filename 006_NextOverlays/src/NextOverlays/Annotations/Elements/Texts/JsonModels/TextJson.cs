@@ -35,16 +35,16 @@ namespace NextOverlays.Annotations.Elements.Texts.JsonModels
             FontSize = (float)hostBase.FontSize;
             FontName = hostBase.FontFamily.ToString();
             TextPadding = (float)hostBase.TextPadding;
-            // When not filled, FillColor and IsFilled keep whatever the base or defaults gave
-            // them.
-            if (hostBase.IsFilled)
+            // When not filled or without a Fill, FillColor and IsFilled keep whatever the base or
+            // defaults gave them.
+            if (hostBase.IsFilled && hostBase.Fill != null)
             {
                 // The fill must be a SolidColorBrush; any other brush makes the cast null and the
                 // next line throws.
                 var tempColor = (hostBase.Fill as SolidColorBrush).Color;
-                // Channels go in as B, G, R with alpha fixed at 255, so pure red (255,0,0) is
-                // stored as 0xFF0000FF.
-                FillColor = System.Drawing.Color.FromArgb(tempColor.B, tempColor.G, tempColor.R).ToArgb();
+                // Channels go in as B, G, R and the alpha byte is masked off, so pure red
+                // (255,0,0) is stored as 0x0000FF, the BGR integer Office uses for RGB.
+                FillColor = System.Drawing.Color.FromArgb(tempColor.B, tempColor.G, tempColor.R).ToArgb() & 0xFFFFFF;
                 IsFilled = true;
             }
         }

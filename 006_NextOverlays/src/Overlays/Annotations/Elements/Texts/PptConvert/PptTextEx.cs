@@ -69,10 +69,10 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
                 () => textBoxShape != null);
 
             // PowerPoint reads RGB as 0x00BBGGRR, so the WPF colour is passed with red and blue
-            // swapped into FromArgb; ToArgb also sets the alpha byte to 255. Example: pure red
-            // (R=255, G=0, B=0) becomes 0xFF0000FF.
+            // swapped into FromArgb, and the alpha byte ToArgb sets is masked off. Example: pure
+            // red (R=255, G=0, B=0) becomes 0x0000FF.
             ComSafeExecutor.Execute(
-                () => textBoxShape.TextFrame2.TextRange.Font.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb(),
+                () => textBoxShape.TextFrame2.TextRange.Font.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF,
                 () => { },
                 "TextRange.Font.Fill.ForeColor.RGB (TextResizeHost.AddToSlide)",
                 PptMode.SlideShow, CpModule.Annotations, 1, 200,
@@ -114,17 +114,27 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
                 PptMode.SlideShow, CpModule.Annotations, 1, 200,
                 () => textBoxShape != null);
 
-            if (host.IsFilled)
+            // Both IsFilled and a non-null Fill are required; otherwise the text box's fill stays
+            // hidden.
+            if (host.IsFilled && host.Fill != null)
             {
                 // Fill is only read when IsFilled is set, and like Stroke it must be a
                 // SolidColorBrush or this throws.
                 Color fillColor = (host.Fill as System.Windows.Media.SolidColorBrush).Color;
                 // Same red/blue swap as the font colour, so PowerPoint's BGR layout shows the WPF
-                // fill colour unchanged.
+                // fill colour unchanged. A solid fill shows its fore colour.
                 ComSafeExecutor.Execute(
-                    () => textBoxShape.Fill.BackColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb(),
+                    () => textBoxShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF,
                     () => { },
-                    "Shape.Fill.BackColor.RGB (TextResizeHost.AddToSlide)",
+                    "Shape.Fill.ForeColor.RGB (TextResizeHost.AddToSlide)",
+                    PptMode.SlideShow, CpModule.Annotations, 1, 200,
+                    () => textBoxShape != null);
+
+                // A new text box's fill starts hidden.
+                ComSafeExecutor.Execute(
+                    () => textBoxShape.Fill.Visible = MsoTriState.msoTrue,
+                    () => { },
+                    "Shape.Fill.Visible (TextResizeHost.AddToSlide)",
                     PptMode.SlideShow, CpModule.Annotations, 1, 200,
                     () => textBoxShape != null);
             }
@@ -223,10 +233,18 @@ namespace Overlays.Annotations.Elements.Texts.PptConvert
 
             if (model.IsFilled)
             {
+                // A solid fill shows its fore colour, and a new text box's fill starts hidden.
                 ComSafeExecutor.Execute(
-                    () => textBoxShape.Fill.BackColor.RGB = model.FillColor,
+                    () => textBoxShape.Fill.ForeColor.RGB = model.FillColor,
                     () => { },
-                    "Shape.Fill.BackColor.RGB (TextJson.AddToSlide)",
+                    "Shape.Fill.ForeColor.RGB (TextJson.AddToSlide)",
+                    PptMode.SlideShow, CpModule.Annotations, 1, 200,
+                    () => textBoxShape != null);
+
+                ComSafeExecutor.Execute(
+                    () => textBoxShape.Fill.Visible = MsoTriState.msoTrue,
+                    () => { },
+                    "Shape.Fill.Visible (TextJson.AddToSlide)",
                     PptMode.SlideShow, CpModule.Annotations, 1, 200,
                     () => textBoxShape != null);
             }
