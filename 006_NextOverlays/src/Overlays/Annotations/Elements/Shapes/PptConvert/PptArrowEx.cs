@@ -39,7 +39,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
 
             // Office RGB stores red in the low byte, so swapping R and B before ToArgb yields the
             // BGR value it expects. Red (255,0,0) becomes 0x000000FF.
-            shape.Fill.ForeColor.RGB = Color.FromArgb(solidColor.B, solidColor.G, solidColor.R).ToArgb();
+            shape.Fill.ForeColor.RGB = Color.FromArgb(solidColor.B, solidColor.G, solidColor.R).ToArgb() & 0xFFFFFF;
             shape.Line.Visible = MsoTriState.msoFalse;
             // Rotation is set before Left and Top, so the final position is applied to the already
             // rotated shape.

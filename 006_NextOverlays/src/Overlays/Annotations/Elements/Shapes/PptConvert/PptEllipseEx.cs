@@ -30,14 +30,14 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
 
             var shape = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeOval, left, top, width, height);
             shape.Line.Weight = (float)host.StrokeThickness;
-            shape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb();
+            shape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF;
 
             // Both IsFilled and a non-null Fill are required; otherwise the interior is made
             // transparent instead of keeping the Office default fill.
             if (host.IsFilled && host.Fill != null)
             {
                 var fillColor = (host.Fill as SolidColorBrush)!.Color;
-                shape.Fill.ForeColor.RGB = Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb();
+                shape.Fill.ForeColor.RGB = Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF;
             }
             else
             {

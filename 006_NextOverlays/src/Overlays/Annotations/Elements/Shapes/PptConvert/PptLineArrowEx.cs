@@ -33,7 +33,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
             shape.Fill.Visible = MsoTriState.msoFalse;
 
             shape.Line.Weight = (float)host.StrokeThickness;
-            shape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb();
+            shape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF;
             // The arrowhead goes on the end side, so swapping the two points reverses the arrow's
             // direction.
             shape.Line.EndArrowheadStyle = MsoArrowheadStyle.msoArrowheadTriangle;

@@ -66,7 +66,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
             );
 
             ComSafeExecutor.Execute(
-                () => lineShape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb(),
+                () => lineShape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF,
                 onRetryFailed: () => { },
                 featureName: "Shape.Line.ForeColor.RGB (LineResizeHost.AddToSlide)",
                 mode: PptMode.Slideshow,

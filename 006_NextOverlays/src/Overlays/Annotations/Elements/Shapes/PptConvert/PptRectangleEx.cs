@@ -49,7 +49,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
                 shouldContinue: () => rectShape != null);
 
             ComSafeExecutor.Execute(
-                () => rectShape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb(),
+                () => rectShape.Line.ForeColor.RGB = Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF,
                 onRetryFailed: () => { },
                 featureName: "Shape.Line.ForeColor.RGB (RectangleResizeHost.AddToSlide)",
                 mode: PptMode.Slideshow, module: CpModule.Draw,
@@ -63,7 +63,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
                 // Throws when Fill is set but not a SolidColorBrush.
                 var fillColor = (host.Fill as SolidColorBrush)!.Color;
                 ComSafeExecutor.Execute(
-                    () => rectShape.Fill.ForeColor.RGB = Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb(),
+                    () => rectShape.Fill.ForeColor.RGB = Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF,
                     onRetryFailed: () => { },
                     featureName: "Shape.Fill.ForeColor.RGB (RectangleResizeHost.AddToSlide)",
                     mode: PptMode.Slideshow, module: CpModule.Draw,

@@ -51,7 +51,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert {
                     // FromArgb(B, G, R) puts blue in the high byte and red in the low byte, which
                     // is the order PowerPoint's RGB property reads; e.g. pure red (255,0,0)
                     // becomes 0x0000FF. Passing R, G, B here would swap red and blue on the slide.
-                    triangleShape.Line.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb();
+                    triangleShape.Line.ForeColor.RGB = System.Drawing.Color.FromArgb(elemColor.B, elemColor.G, elemColor.R).ToArgb() & 0xFFFFFF;
                 },
                 () => { },
                 "Shape.Line.ForeColor.RGB (TriangleResizeHost.AddToSlide)",
@@ -69,7 +69,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert {
                     () => {
                         // The fill colour is byte-swapped the same way as the outline colour, so
                         // PowerPoint reads red in the low byte.
-                        triangleShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb();
+                        triangleShape.Fill.ForeColor.RGB = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF;
                     },
                     () => { },
                     "Shape.Fill.ForeColor.RGB (TriangleResizeHost.AddToSlide)",
