@@ -469,8 +469,10 @@ namespace CalvoDor2.Controls.Helpers
         {
             Calvodor2.Logging.LogService.LogDebug($"Remove webview instaces collection per ppt (async): {pptName}");
 
-            // Task.Run moves the disposal onto a thread-pool thread, so the caller's thread is not
-            // blocked, but the same locks are taken and held there as in the synchronous version.
+            // Task.Run moves the walk over the views onto a thread-pool thread, so the caller's
+            // thread is not blocked, but the same locks are taken and held there as in the
+            // synchronous version. Each view is a window of its own thread, so its closing and
+            // disposal are queued to that thread's dispatcher.
             // Every exception is caught inside the lambda, so the returned task always completes
             // without a fault.
             await Task.Run(() =>
@@ -501,7 +503,7 @@ namespace CalvoDor2.Controls.Helpers
                                         // Task.Delay(...).Wait() instead of awaiting. C# does not
                                         // allow await inside a lock statement, so the held locks
                                         // could not span one.
-                                        SafeDisposeWebView(webview, webviewName);
+                                        webview?.Dispatcher.BeginInvoke(new Action(() => SafeDisposeWebView(webview, webviewName)));
 
                                         // Delay between disposal operations
                                         System.Threading.Tasks.Task.Delay(DisposalDelayMs).Wait();

@@ -513,7 +513,7 @@ namespace CalvoDor2.Controls.Services
                     _dispatcher.BeginInvoke(new Action(() =>
                     {
                         if (_nameOfView == "timer"
-                            && _webView.WindowState == WindowState.Minimized)
+                            && _webView?.WindowState == WindowState.Minimized)
                         {
                             RestoreWithOutDispatcher();
                         }
@@ -619,6 +619,13 @@ namespace CalvoDor2.Controls.Services
         private void DipatchWebviewMessage(object payload, bool showWebViewWindow,
             WebViewOpenMode mode, NetworkStatus status, bool isInEditMode, bool isSlideShowOnBoarding = false)
         {
+            // After CloseWebView the dispatcher is kept but the window is gone, so there is
+            // nothing to load, size or post to.
+            if (_webView == null)
+            {
+                return;
+            }
+
             if (!string.IsNullOrEmpty(payload.ToString()) && showWebViewWindow)
             {
                 RootPayload rootPayload = (RootPayload)payload;
@@ -674,7 +681,7 @@ namespace CalvoDor2.Controls.Services
 
             RootPayload currentPayload = !string.IsNullOrEmpty(payload.ToString()) ? (RootPayload)payload : null;
             string jsonMessage = string.Empty;
-            if (currentPayload.Type == PayloadStatus.OpenSignIn)
+            if (currentPayload?.Type == PayloadStatus.OpenSignIn)
             {
                 try
                 {
