@@ -476,13 +476,14 @@ namespace CalvoDor2.Controls.View
         }
 
         /// <summary>
-        /// Stores one callback and subscribes the forwarding handler; a later call replaces the
+        /// Stores one callback and subscribes the forwarding handler once; a later call replaces the
         /// stored callback.
         /// </summary>
         internal void RegisterEvent(Action<CoreWebView2WebMessageReceivedEventArgs> webMessageReceivedAction)
         {
             _webMessageReceivedAction = webMessageReceivedAction;
 
+            webView.WebMessageReceived -= WebView_WebMessageReceived;
             webView.WebMessageReceived += WebView_WebMessageReceived;
         }
 
@@ -650,9 +651,9 @@ namespace CalvoDor2.Controls.View
                     // reaches them.
                     webView.IsEnabled = false;
 
-                    // Close is called only for a visible window; a hidden one stays open but
-                    // disabled.
-                    if (IsVisible)
+                    // Close is called for a window that still has its native handle, shown or
+                    // hidden; one already closed, or never shown, has none.
+                    if (new System.Windows.Interop.WindowInteropHelper(this).Handle != IntPtr.Zero)
                     {
                         Close();
                     }
