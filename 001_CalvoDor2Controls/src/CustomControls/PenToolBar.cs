@@ -254,6 +254,12 @@ namespace CalvoDor2.Controls.CustomControls
 
         private static void InkItemsChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            // The collection replaced, or cleared with null, stops driving this toolbar's flags.
+            if (e.NewValue != e.OldValue && e.OldValue is ObservableCollection<InkItemAttributes> oldItems)
+            {
+                oldItems.CollectionChanged -= ((PenToolBar)d).InkItems_CollectionChanged;
+            }
+
             // Compares the old and new values by reference. A null new value skips binding, and so
             // does a value that is not an ObservableCollection of InkItemAttributes.
             if (e.NewValue != e.OldValue && e.NewValue != null)
@@ -271,6 +277,10 @@ namespace CalvoDor2.Controls.CustomControls
                     // again.
                     inkItems.CollectionChanged -= toolbar.InkItems_CollectionChanged;
                     inkItems.CollectionChanged += toolbar.InkItems_CollectionChanged;
+                    // The add and delete flags that BindCommands turned on are worked out from the
+                    // count, as after any change, so one model can't be deleted and a full set
+                    // can't grow.
+                    toolbar.InkItems_CollectionChanged(inkItems, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
                 }
             }
         }
@@ -280,9 +290,9 @@ namespace CalvoDor2.Controls.CustomControls
         /// </summary>
         private void InkItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only added models are bound here. Models already present were bound when InkItems
-            // was set.
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            // Only added models, and models put in place of others, are bound here. Models already
+            // present were bound when InkItems was set.
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 foreach (var item in e.NewItems)
                 {
@@ -337,8 +347,8 @@ namespace CalvoDor2.Controls.CustomControls
             inkItem.AddCommand = AddCommand;
             inkItem.DeleteCommand = DeleteCommand;
             inkItem.SelectedCommand = SelectedCommand;
-            // Both flags start true. When the bind comes from an Add, the collection-changed
-            // handler recalculates them right after.
+            // Both flags start true. The collection-changed handler recalculates them right after,
+            // whether the bind comes from a change or from setting InkItems.
             inkItem.IsAddEnabled = true;
             inkItem.IsDeleteEnabled = true;
             inkItem.IsSelected = inkItem.IsSelected;
