@@ -118,6 +118,23 @@ namespace CalvoDor2.Tests.Controls
         }
 
         [Fact]
+        public void RefreshShowsAStoredBlankWithoutAnswersAsAnEmptyRow()
+        {
+            var activity = Activity.GetActivity(ActivityType.FillinBlanks);
+            var fib = (FillinBlanksActivity)activity.ActivityBase;
+            fib.NumberOfBlanks = 2;
+            fib.CorrectAnswers.Add("[\"Paris\"]");
+            fib.CorrectAnswers.Add("null");
+            var vm = new FillinBlanksUserControlViewModel(activity, IntPtr.Zero);
+
+            vm.Refresh();
+
+            Assert.Equal(2, vm.CorrectAnswers.Count);
+            Assert.Equal("Paris", vm.CorrectAnswers[0].Text);
+            Assert.Equal("", vm.CorrectAnswers[1].Text);
+        }
+
+        [Fact]
         public void CountdownIsStoredInSeconds()
         {
             var activity = Activity.GetActivity(ActivityType.ImageUpload);
@@ -133,6 +150,22 @@ namespace CalvoDor2.Tests.Controls
             vm.CanCountDown = false;
             Assert.False(activity.ActivityBase.CanCountDown);
             Assert.Equal(0, activity.ActivityBase.CountDown);
+        }
+
+        [Fact]
+        public void TurningTheCountdownOnKeepsATimeAlreadySet()
+        {
+            var activity = Activity.GetActivity(ActivityType.ImageUpload);
+            var vm = new ImageUploadUserControlViewModel(activity);
+            vm.TimeSelectedIndex = 1;
+            vm.CountDownTime = 2;
+
+            vm.CanCountDown = true;
+
+            Assert.True(activity.ActivityBase.CanCountDown);
+            Assert.Equal(120, activity.ActivityBase.CountDown);
+            Assert.Equal(2, vm.CountDownTime);
+            Assert.Equal(1, vm.TimeSelectedIndex);
         }
 
         [Fact]

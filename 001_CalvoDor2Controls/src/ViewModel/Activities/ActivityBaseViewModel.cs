@@ -131,10 +131,10 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                         }
                     }
                 }
-                else
+                else if (!value)
                 {
-                    // Reached when turning the option off, or whenever a nonzero time is already
-                    // set; the time goes back to 0 and the unit to seconds.
+                    // Turning the option off puts the time back to 0 and the unit to seconds;
+                    // turning it on keeps a time already set.
                     CountDownTime = 0;
                     TimeSelectedIndex = 0;
                 }

@@ -197,7 +197,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                     {
                         Text = text
                     };
-                    answer.Answers = new ObservableCollection<string>(answers);
+                    answer.Answers = new ObservableCollection<string>(answers ?? new string[0]);
                     answer.AnswerUpdated += AnswerUpdated;
                     CorrectAnswers.Add(answer);
                 }
