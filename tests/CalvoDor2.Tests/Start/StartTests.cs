@@ -191,6 +191,34 @@ namespace CalvoDor2.Tests.Start
             }
         }
 
+        /// <summary>
+        /// ActivitiesWebViewService passes the page's voting start and stop on under the show's
+        /// presentation name; here no activity was started from the button first.
+        /// </summary>
+        [Fact]
+        public void AVotingStartAfterTheShowsStartRunsTheStopwatch()
+        {
+            var addIn = StartAddIn(new Application());
+            if (!SimpleIoc.Default.IsRegistered<ActivitySlideShowControlViewModel>()) SimpleIoc.Default.Register<ActivitySlideShowControlViewModel>();
+            var viewModel = SimpleIoc.Default.GetInstance<ActivitySlideShowControlViewModel>();
+            try
+            {
+                viewModel.Activity = Activity.GetActivity(ActivityType.MultipleChoice);
+                viewModel.Initialize(new WebViewStandIn(), null, "deck.pptx");
+
+                MessengerHelper.BroadcastMessage(new VotingActionMessage { VotingAction = VotingAction.Started }, "deck.pptx");
+
+                Assert.True(viewModel.ShowTimer);
+                Assert.True(ActivityManager.Instance.IsActivityInProgress);
+            }
+            finally
+            {
+                MessengerHelper.BroadcastMessage(new VotingActionMessage { VotingAction = VotingAction.Stopped }, "deck.pptx");
+                viewModel.Activity = null;
+                addIn.OnShutdown();
+            }
+        }
+
         [Fact]
         public void ASlideShowLocksBasicPlanButtonsAndItsEndPutsThemBack()
         {

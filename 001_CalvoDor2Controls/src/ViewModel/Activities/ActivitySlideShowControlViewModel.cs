@@ -588,9 +588,14 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             LogService.LogDebug("VotingStarted");
             ShowTimer = true;
             _isStopWatch = true;
-            // Subscribes dt_Tick to the existing dispatcherTimer and then starts it as a stopwatch
-            // from one second.
-            dispatcherTimer.Tick += dt_Tick;
+            // After Initialize or Reset there is no timer, so one is made with dt_Tick; a timer a
+            // start already made keeps its one dt_Tick. It then runs as a stopwatch from one
+            // second.
+            if (dispatcherTimer == null)
+            {
+                dispatcherTimer = new DispatcherTimer();
+                dispatcherTimer.Tick += dt_Tick;
+            }
             StartTimer();
         }
 
