@@ -106,6 +106,11 @@ namespace CalvoDor2.Controls.ViewModel
 
         public bool CalledOnMessageReceived { get; internal set; }
 
+        /// <summary>
+        /// Counts the calls to Set, so a delayed update can tell that a later shape has been set.
+        /// </summary>
+        private int _setCount;
+
         public DraggableObjectsControlViewModel()
         {
             IsEnabled = false;
@@ -131,6 +136,7 @@ namespace CalvoDor2.Controls.ViewModel
         /// </summary>
         internal async Task Set(DraggableObjectInfo draggableMetadata)
         {
+            var setNumber = ++_setCount;
             ShowWarning = false;
             ShowAnimationWarning = false;
             IsEnabled = draggableMetadata.IsShapeSelected;
@@ -148,11 +154,16 @@ namespace CalvoDor2.Controls.ViewModel
                 //Edge Case: Draggable object is set with animation, add metadata then set draggable object info by default, which re-selects the shape thus the next draggable object info broadcast
                 Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
                 // The dispatcher is captured before the delay so the updates below run on the
-                // thread that called Set. For the 500 ms the flag stays true, so any IsChecked
-                // change in that window is not broadcast either.
+                // thread that called Set. For the 500 ms, unless a later Set clears it, the flag
+                // stays true, so any IsChecked change in that window is not broadcast either.
                 await Task.Delay(500);
                 await dispatcher.InvokeAsync(() =>
                 {
+                    // A shape set since then has its own state, which this update must not change.
+                    if (setNumber != _setCount)
+                    {
+                        return;
+                    }
                     // The box is unchecked while CalledOnMessageReceived is still true, so no
                     // Remove message is sent. The flag is cleared only afterwards.
                     // ShowAnimationWarning is always true on this path.
