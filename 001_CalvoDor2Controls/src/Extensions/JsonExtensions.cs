@@ -48,13 +48,12 @@ namespace CalvoDor2.Controls.Extensions
             {
                 foreach (JProperty child in containerToken.Children<JProperty>())
                 {
-                    // On a match the value is recorded and the method returns, so later properties
-                    // of the same object and anything nested inside the matched value are not
-                    // searched.
+                    // On a match the value is recorded and the search goes on with the next
+                    // property, so anything nested inside the matched value is not searched.
                     if (child.Name == name)
                     {
                         matches.Add(child.Value);
-                        return;
+                        continue;
                     }
                     FindTokens(child.Value, name, matches);
                 }

@@ -39,8 +39,8 @@ namespace CalvoDor2.Controls.View.Dialog
         private bool _isDialog;
 
         /// <summary>
-        /// Most recent window opened by ShowAlert. Each call replaces this reference, and
-        /// CloseAlertDialog acts only on the window it holds.
+        /// Most recent window opened by ShowAlert. Each call closes the window it holds and
+        /// replaces this reference, and CloseAlertDialog acts only on the window it holds.
         /// </summary>
         private static AlertDialog _alertDialog;
 
@@ -166,6 +166,9 @@ namespace CalvoDor2.Controls.View.Dialog
 
         public static void ShowAlert(string text, AlertDialogIcon icon, IntPtr owner)
         {
+            // An alert still open from an earlier call is closed, so none is left that
+            // CloseAlertDialog can't reach.
+            CloseAlertDialog();
             _alertDialog = new AlertDialog(text, icon);
             _alertDialog._isDialog = false;
             new WindowInteropHelper(_alertDialog).Owner = owner;

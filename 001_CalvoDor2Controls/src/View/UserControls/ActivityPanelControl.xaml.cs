@@ -51,6 +51,11 @@ namespace CalvoDor2.Controls.View.UserControls
         /// models.
         /// </summary>
         private IntPtr _handler;
+        /// <summary>
+        /// Type of the last activity message, so a language change retitles the view it shows,
+        /// a Pro upgrade prompt included.
+        /// </summary>
+        private ActivityType _shownType;
 
         /// <summary>
         /// Registers for activity messages only under the given token, so each panel reacts only to
@@ -94,7 +99,7 @@ namespace CalvoDor2.Controls.View.UserControls
             // try-Pro label otherwise.
             var localUserInfo = SimpleIoc.Default.GetInstance<IConfigService>().GetConfig().UserInfo?.User;
 
-            switch (viewmodel.ActivityViewModel?.Activity?.ActivityType)
+            switch (_shownType)
             {
                 case ActivityType.MultipleChoice:
                     viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_mc");
@@ -170,6 +175,7 @@ namespace CalvoDor2.Controls.View.UserControls
                 return;
             }
             viewmodel.ClearVisible();
+            _shownType = obj.Type;
 
             footer.Visibility = Visibility.Visible;
             footer.IsShowActivityFooter = true;
@@ -434,6 +440,9 @@ namespace CalvoDor2.Controls.View.UserControls
         public void Dispose()
         {
             Messenger.Default.Unregister<ActivityControlMessage>(this, OnActivityPanelControlMessageReceived);
+            Messenger.Default.Unregister<UpdateLocalizationMessage>(this, OnLanguageChangeMessageReceived);
+            if (_currentActivity != null)
+                _currentActivity.ActivityUpdated -= ActivityUpdated;
         }
 
         /// <summary>

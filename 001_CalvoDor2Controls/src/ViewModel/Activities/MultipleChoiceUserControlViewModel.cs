@@ -218,7 +218,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
                 this._activity.IsQuizMode = value;
 
                 if (!this.IsRefresh) {
-                    LogService.LogInfo($"{(IsQuizMode ? "Checked" : "Unchecked")} \"Quiz mode\"", true);
+                    LogService.LogInfo($"{(value ? "Checked" : "Unchecked")} \"Quiz mode\"", true);
                 }
 
                 // Turning quiz mode off resets the point level to 0 and calls ResetRating if a
