@@ -203,7 +203,7 @@ namespace Calvodor2.PowerPoint.Services
                 _slideManagerService.HideActivityButtons(); // hide existed activity button
 
                 // Initialize UI components on the STA thread
-                await _staHelper.Dispatcher.InvokeAsync(new Action(async () =>
+                await _staHelper.Dispatcher.InvokeAsync(new Func<Task>(async () =>
                 {
                     try
                     {
@@ -376,7 +376,7 @@ namespace Calvodor2.PowerPoint.Services
                         LogService.LogError($"Failed to initialize overlays", ex, "InitializeOverlays", PptMode.SlideShow, CpModule.PptOverlays);
                         throw;
                     }
-                }), DispatcherPriority.Send);
+                }), DispatcherPriority.Send).Task.Unwrap();
             }
             catch (COMException cex)
             {
@@ -648,7 +648,7 @@ namespace Calvodor2.PowerPoint.Services
                 return;
             }
 
-            bool isShowAudienceSlideViewer = _configService.GetConfig().UserInfo.WebviewSettings.IsShowAudienceSlideViewer;
+            bool isShowAudienceSlideViewer = _configService.GetConfig()?.UserInfo?.WebviewSettings?.IsShowAudienceSlideViewer ?? false;
 
             // CRITICAL: Wait for _staHelper.Dispatcher to be ready before any COM operations
             // This prevents NullReferenceException when overlay initialization is still pending
@@ -1173,8 +1173,6 @@ namespace Calvodor2.PowerPoint.Services
                 return;
             }
             
-            _isShuttingDown = true;
-            
             try
             {
                 LogService.LogDebug("Disposing overlays...");
@@ -1183,8 +1181,9 @@ namespace Calvodor2.PowerPoint.Services
                 LogService.LogDebug(nameof(SlideShowOverlaysService) + ".DisposeOverlays: ShowOverlays(activityTask)");
                 // Overlays are shown before the ink is saved, possibly so hidden overlays are
                 // visible again; ShowOverlays only queues its work on the STA dispatcher and
-                // returns at once.
+                // returns at once, and it does so only while the flag below is not yet set.
                 ShowOverlays();
+                _isShuttingDown = true;
 
                 try
                 {
@@ -1263,7 +1262,7 @@ namespace Calvodor2.PowerPoint.Services
                 // === PHASE D: UI DISPOSAL (Async) ===
                 // BACKGROUND UI CLEANUP: Don't wait - these are memory freeing operations
                 // The file save is already complete, so these can run in background
-                _ = Task.Run(async () =>
+                var uiCleanupTask = Task.Run(async () =>
                 {
                     try
                     {
@@ -1345,13 +1344,12 @@ namespace Calvodor2.PowerPoint.Services
                 
                 // === PHASE D2: SHUTDOWN STA DISPATCHER ===
                 // Shutdown dispatcher in background so it doesn't block
-                _ = Task.Run(() =>
+                _ = uiCleanupTask.ContinueWith(t =>
                 {
                     try
                     {
-                        // This shutdown is queued in parallel with the background cleanup above
-                        // and is not ordered after it, so the Background-priority dispose may
-                        // never run if the dispatcher stops first.
+                        // The shutdown follows the background cleanup above, so the views are
+                        // disposed and the toolbar state saved before the dispatcher stops.
                         _staHelper.Dispatcher.InvokeShutdown();
                         LogService.LogDebug("[MEMORY_FIX] STAHelper dispatcher shutdown completed");
                     }
@@ -1646,9 +1644,9 @@ namespace Calvodor2.PowerPoint.Services
         /// <returns>True if the overlays are shutting down.</returns>
         private bool CheckAndShutdownIfWindowInvalid()
         {
-            // While a shutdown is in progress the window is treated as lost, so callers stop their
-            // slide work.
-            if (_isShuttingDown)
+            // While a shutdown is in progress or after one, the window is treated as lost, so
+            // callers stop their slide work.
+            if (_isShuttingDown || _isDisposed)
             {
                 return true;
             }
@@ -1686,10 +1684,11 @@ namespace Calvodor2.PowerPoint.Services
         /// </summary>
         private void EmergencyShutdown()
         {
-            if (_isShuttingDown) return;
+            if (_isShuttingDown || _isDisposed) return;
             // The flag is never reset here, so after an emergency shutdown every guarded method
-            // returns early for the rest of this instance.
-            _isShuttingDown = true;          
+            // returns early for the rest of this instance; DisposeOverlays still runs at the show's
+            // end, saving the ink and shutting the dispatcher down.
+            _isDisposed = true;          
             try
             {
                 LogService.LogDebug("[EmergencyShutdown] Stopping and disposing overlays, trackers, and timers.");           
