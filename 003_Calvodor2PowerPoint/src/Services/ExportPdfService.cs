@@ -112,8 +112,6 @@ internal class ExportPdfService : IExportPdfService
                             nameof(ExportPdf),
                             PptMode.Editing,
                             CpModule.Logging);
-                        // This early return, and the two below, skip the restore calls at the end
-                        // of the method. Hidden ink and whiteboard slides stay hidden.
                         return null;
                     }
                     
@@ -173,7 +171,7 @@ internal class ExportPdfService : IExportPdfService
                 return null;
             }
         }
-        catch (Exception ex)
+        finally
         {
             if (!info.IncludeAnnotations)
             {
@@ -184,18 +182,6 @@ internal class ExportPdfService : IExportPdfService
             {
                 ShowHideWhiteboardSlides(MsoTriState.msoFalse);
             }
-
-            throw;
-        }
-
-        if (!info.IncludeAnnotations)
-        {
-            ShowHideAnnotations(MsoTriState.msoTrue);
-        }
-
-        if (!info.IncludeWhiteboard)
-        {
-            ShowHideWhiteboardSlides(MsoTriState.msoFalse);
         }
 
         return path;

@@ -123,7 +123,8 @@ namespace Microsoft.Office.Interop.PowerPoint
         }
 
         /// <summary>
-        /// Writes a plain file at Path that names the slides the range would export.
+        /// Writes a plain file at Path that names the slides the range would export; with no slide
+        /// left to export it fails and writes nothing.
         /// </summary>
         public void ExportAsFixedFormat2(
             string Path,
@@ -158,6 +159,10 @@ namespace Microsoft.Office.Interop.PowerPoint
             if (PrintHiddenSlides == MsoTriState.msoFalse)
             {
                 slides = slides.Where(s => s.SlideShowTransition.Hidden == MsoTriState.msoFalse);
+            }
+            if (!slides.Any())
+            {
+                throw new System.Runtime.InteropServices.COMException("There are no slides to export.");
             }
             File.WriteAllLines(Path, slides.Select(s => $"Slide {s.SlideIndex} (ID {s.SlideID})").ToArray());
         }

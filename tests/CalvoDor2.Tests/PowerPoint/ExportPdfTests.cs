@@ -34,6 +34,19 @@ namespace CalvoDor2.Tests.PowerPoint
             Assert.Contains("Slide 3 ", pdf);
             Assert.Equal(MsoTriState.msoFalse, presentation.Slides[2].SlideShowTransition.Hidden);
         }
+
+        [Fact]
+        public void WhenTheExportFailsTheWhiteboardSlidesAreShownAgain()
+        {
+            var presentation = PptFixture.NewPresentation(1);
+            presentation.Slides[1].AddWhitebaordTagMetadata();
+
+            var path = typeof(ExportPdfService).GetMethod("ExportPdf", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(new ExportPdfService(null), new object[] { new ExportPdf { IncludeWhiteboard = false, IncludeAnnotations = false } });
+
+            Assert.Null(path);
+            Assert.Equal(MsoTriState.msoFalse, presentation.Slides[1].SlideShowTransition.Hidden);
+        }
     
         [Fact]
         public void WithSelectedOnlyTheSelectedSlideIsExported()
