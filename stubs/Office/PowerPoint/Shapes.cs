@@ -79,6 +79,7 @@ namespace Microsoft.Office.Interop.PowerPoint
             shape.OriginalWidth = size.Width;
             shape.OriginalHeight = size.Height;
             shape.Line.Visible = MsoTriState.msoFalse;
+            shape.LinkFormat = LinkToFile == MsoTriState.msoTrue ? new LinkFormat { SourceFullName = FileName } : null;
             return shape;
         }
 
@@ -196,6 +197,11 @@ namespace Microsoft.Office.Interop.PowerPoint
         public string Name { get; set; }
 
         public MsoShapeType Type { get; internal set; }
+
+        /// <summary>
+        /// The file a picture is linked to; null for a picture that is not linked.
+        /// </summary>
+        public LinkFormat LinkFormat { get; internal set; }
 
         public MsoAutoShapeType AutoShapeType { get; set; } = MsoAutoShapeType.msoShapeRectangle;
 
@@ -474,5 +480,10 @@ namespace Microsoft.Office.Interop.PowerPoint
             get => _values.TryGetValue(Index, out var value) ? value : 0f;
             set => _values[Index] = value;
         }
+    }
+
+    public class LinkFormat
+    {
+        public string SourceFullName { get; set; }
     }
 }

@@ -66,17 +66,21 @@ namespace Microsoft.Office.Interop.PowerPoint
         public float BoundHeight => Text.Split('\r', '\n', '\v').Length * Font.Size * 1.2f;
 
         /// <summary>
-        /// Start -1 is the end of the text: setting its Text appends a paragraph's text.
-        /// Otherwise the whole text.
+        /// The defaults (-1) give every paragraph; the stand-in gives the whole text for any
+        /// paragraphs.
         /// </summary>
         public TextRange Paragraphs(int Start = -1, int Length = -1)
         {
-            if (Start >= 0)
-            {
-                return this;
-            }
-            var end = new TextRange(_frame, _shape, () => string.Empty, value => Text += value);
-            return end;
+            return this;
+        }
+
+        /// <summary>
+        /// Appends to the text and gives the appended text's range.
+        /// </summary>
+        public TextRange InsertAfter(string NewText = "")
+        {
+            Text += NewText;
+            return new TextRange(_frame, _shape, () => NewText, value => { });
         }
 
         /// <summary>

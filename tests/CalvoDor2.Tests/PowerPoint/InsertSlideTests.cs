@@ -142,6 +142,8 @@ namespace CalvoDor2.Tests.PowerPoint
             });
 
             Assert.Equal(2, slide.Shapes.Count(s => s.Type == MsoShapeType.msoPicture));
+            // The drawing is embedded: the temporary file it came from is gone.
+            Assert.All(slide.Shapes.Where(s => s.Type == MsoShapeType.msoPicture), s => Assert.Null(s.LinkFormat));
             Assert.Equal("Draw a cat", Title(slide));
         }
     
@@ -167,6 +169,7 @@ namespace CalvoDor2.Tests.PowerPoint
             Assert.Equal(2, show.View.Slide.SlideIndex);
             Assert.Equal("Largest planet?", slide.GetAiQuizSlideMetadata().Question);
             Assert.Contains(slide.Shapes, s => s.TextFrame.TextRange.Text == "Largest planet?");
+            Assert.Contains(slide.Shapes, s => s.TextFrame.TextRange.Text == "Mars\nJupiter");
             var answer = slide.TimeLine.MainSequence[1].Shape;
             Assert.EndsWith(": B", answer.TextFrame.TextRange.Text);
             // The quiz icon keeps its own size above the question.

@@ -133,14 +133,13 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 var index = 0;
                 foreach (var item in qa.Options)
                 {
-                    // Paragraphs(-1, -1) addresses the end of the range, so each item is appended.
-                    // Newlines go only between items, which leaves no empty trailing bullet
-                    // labelled with an extra letter.
-                    textRng.Paragraphs(-1, -1).Text = item;
-                    textRng.Paragraphs(-1, -1).Font.Color.RGB = System.Drawing.Color.Black.ToArgb();
+                    // InsertAfter appends each item to the end of the text. Newlines go only
+                    // between items, which leaves no empty trailing bullet labelled with an extra
+                    // letter.
+                    aOpt.TextFrame.TextRange.InsertAfter(item).Font.Color.RGB = System.Drawing.Color.Black.ToArgb();
                     index++;
                     if (index != qa.Options.Count)
-                        textRng.Paragraphs(-1, -1).Text = "\n";
+                        aOpt.TextFrame.TextRange.InsertAfter("\n");
                 }
 
                 float ebt = height;

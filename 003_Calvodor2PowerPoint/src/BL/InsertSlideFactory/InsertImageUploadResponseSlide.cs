@@ -39,7 +39,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             float width = GetMainSectionWidth(presentation);
 
             Shape imageShape = slide.Shapes.AddPicture(imagePath,
-                MsoTriState.msoTrue, MsoTriState.msoTrue, 0, headerHeight, -1, -1);
+                MsoTriState.msoFalse, MsoTriState.msoTrue, 0, headerHeight, -1, -1);
             // Turns the picture into a rounded rectangle; Adjustments[1] sets the corner rounding.
             imageShape.AutoShapeType = MsoAutoShapeType.msoShapeRoundedRectangle;
 
@@ -72,8 +72,9 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 // Anchors the caption to the bottom margin using its fitted height.
                 captionTextbox.Top = slideHeigth - bottomMargin - captionTextbox.Height;
 
-                // Reduces the image's allowed height so it does not run into the caption.
-                height = height - captionTextbox.TextFrame.TextRange.BoundHeight / 2;
+                // Reduces the image's allowed height by the caption box's so it does not run into
+                // the caption.
+                height = height - captionTextbox.Height;
             }
 
             var imageSize = ImageHelper.GetImageSize(imagePath);

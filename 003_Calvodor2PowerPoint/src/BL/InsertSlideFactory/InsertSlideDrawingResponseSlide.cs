@@ -33,47 +33,53 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             // title
             AddTitle(presentation, slide, ratio, slideInfo.Title, "slide_drawing.png");
 
-            // The base64 data is written to a file because AddPicture needs a path. That file is
-            // deleted once the picture is placed.
+            // The base64 data is written to a file because AddPicture needs a path. The picture is
+            // embedded, not linked, and the file is deleted once the picture is placed, whether or
+            // not placing it succeeds.
             var filename = ConvertBase64StringToImage(userResponse.ResponseData);
-
-            float mainHeight = GetMainSectionHeight(presentation);
-            float maxWidth = GetMainSectionWidth(presentation);
-
-            var picture = slide.Shapes.AddPicture(filename,
-                MsoTriState.msoTrue,
-                MsoTriState.msoTrue,
-                Top:headerSpace,
-                Left:0);
-            picture.AutoShapeType = MsoAutoShapeType.msoShapeRoundedRectangle;
-            picture.Adjustments[1] = 0.05752f; // rounded corner amount
-            picture.LockAspectRatio = MsoTriState.msoTrue;
-            var size = ImageHelper.GetImageSize(filename);
-            var imageRatio = (double)size.Width / size.Height;
-            // Only one side is set because the aspect ratio is locked. Width wins whenever full
-            // height would overflow the section width.
-            if (mainHeight * imageRatio > maxWidth)
-            {
-                picture.Width = maxWidth;
-            }
-            else
-            {
-                picture.Height = mainHeight;
-            }
-
-            picture.Top = headerSpace;
-            picture.Left = (slideWidth - picture.Width) / 2;
-            // A failed cleanup is logged and ignored, so the slide is kept.
             try
             {
-                if (File.Exists(filename))
+                float mainHeight = GetMainSectionHeight(presentation);
+                float maxWidth = GetMainSectionWidth(presentation);
+
+                var picture = slide.Shapes.AddPicture(filename,
+                    MsoTriState.msoFalse,
+                    MsoTriState.msoTrue,
+                    Top:headerSpace,
+                    Left:0);
+                picture.AutoShapeType = MsoAutoShapeType.msoShapeRoundedRectangle;
+                picture.Adjustments[1] = 0.05752f; // rounded corner amount
+                picture.LockAspectRatio = MsoTriState.msoTrue;
+                var size = ImageHelper.GetImageSize(filename);
+                var imageRatio = (double)size.Width / size.Height;
+                // Only one side is set because the aspect ratio is locked. Width wins whenever full
+                // height would overflow the section width.
+                if (mainHeight * imageRatio > maxWidth)
                 {
-                    File.Delete(filename);
+                    picture.Width = maxWidth;
                 }
+                else
+                {
+                    picture.Height = mainHeight;
+                }
+
+                picture.Top = headerSpace;
+                picture.Left = (slideWidth - picture.Width) / 2;
             }
-            catch (Exception e)
+            finally
             {
-                LogService.LogDebug(e.ToString());
+                // A failed cleanup is logged and ignored, so the slide is kept.
+                try
+                {
+                    if (File.Exists(filename))
+                    {
+                        File.Delete(filename);
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogService.LogDebug(e.ToString());
+                }
             }
         }
 
