@@ -45,7 +45,7 @@ namespace Calvodor2.PowerPoint.Extensions
                 table.Cell(row, column).Shape.TextFrame.TextRange.ParagraphFormat.Alignment = PpParagraphAlignment.ppAlignLeft;
                 // ColorTranslator.ToOle keeps only the RGB components, so the 0 alpha here does
                 // not make the fill transparent.
-                table.Cell(row, column).Shape.Fill.BackColor.RGB = ColorTranslator.ToOle(Color.FromArgb(0, 243, 244, 255));
+                table.Cell(row, column).Shape.Fill.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(0, 243, 244, 255));
             }
         }
     }
