@@ -187,16 +187,16 @@ namespace Calvodor2.PowerPoint.Services
                 
             });
 
-            // Directory.GetFiles gives no guaranteed order, so preview numbers are not guaranteed
-            // to follow slide order.
-            var filePaths = Directory.GetFiles(slidesImagePath).ToList();
+            // Export names the images Slide1, Slide2 ... Slide10; ordering by name length and then
+            // by name keeps the preview numbers in slide order.
+            var filePaths = Directory.GetFiles(slidesImagePath).OrderBy(f => f.Length).ThenBy(f => f).ToList();
             IAwsStorageService awsStorageService = SimpleIoc.Default.GetInstance<IAwsStorageService>();
 
-            // Date and time are taken from two separate UtcNow calls, so a run just across
-            // midnight can pair one day's folder with the next day's time. Together they name one
-            // folder per upload, e.g. 20240101/093005.
-            var folderNameDate = DateTime.UtcNow.ToString("yyyyMMdd");
-            var subFolderNameTime = DateTime.UtcNow.ToString("HHmmss");
+            // Date and time are taken from one UtcNow reading. Together they name one folder per
+            // upload, e.g. 20240101/093005.
+            var now = DateTime.UtcNow;
+            var folderNameDate = now.ToString("yyyyMMdd");
+            var subFolderNameTime = now.ToString("HHmmss");
             var uploadTemplate = new UploadTemplate();
             int index = 1;
             foreach (var p in filePaths)
@@ -220,31 +220,39 @@ namespace Calvodor2.PowerPoint.Services
             try
             {
                 var key2 = $"{folderNameDate}/{subFolderNameTime}/template.pptx";
-                // If this upload fails, PptUrl stays unset and the success payload is still sent
-                // with only the image links.
+                // If this upload fails, PptUrl stays unset: the user is told and no success
+                // payload is sent.
                 var templateFileUrl = await awsStorageService.UploadToS3Bucket(templatePath, "cp-slideslib/" + key2);
                 uploadTemplate.PptUrl = templateFileUrl;
             }
             catch (Exception e)
             {
-                LogService.LogDebug(e.ToString());
+                LogService.LogError("Failed to upload the template file.", e, nameof(UploadTemplate));
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                {
+                    _messageBoxService.CloseAlert();
+                    _messageBoxService.ShowAlert(TranslationHelper.Translate("Failed to upload template"), AlertDialogIcon.Error, PowerpointUtility.GetDocumentWindowHandler(""), true);
+                });
             }
             
 
-            //Send Response
-            var response = new RootPayload()
+            if (uploadTemplate.PptUrl != null)
             {
-                Type = PayloadStatus.UploadTemplateSuccess,
-                Data = ActivityManager.Instance.ToJson(uploadTemplate)
-            };
+                //Send Response
+                var response = new RootPayload()
+                {
+                    Type = PayloadStatus.UploadTemplateSuccess,
+                    Data = ActivityManager.Instance.ToJson(uploadTemplate)
+                };
 
-            //Send Response to server
-            webviewService.PostWebMessage(response, false);
+                //Send Response to server
+                webviewService.PostWebMessage(response, false);
+            }
 
             //Delete Directory
             try
             {
-                // The local template and images are removed only after the message is posted. Any
+                // The local template and images are removed once the uploads are done. Any
                 // failure here is ignored, and files left behind are overwritten by the next save
                 // to the same paths.
                 Directory.Delete(slidesImagePath, true);
@@ -359,10 +367,16 @@ namespace Calvodor2.PowerPoint.Services
             var slidesPathFile = Utility.GetTemplateSlidesFolder();
             // Export writes one image per remaining slide into this folder; UploadTemplate later
             // uploads every file it finds there as a preview.
-            template.Export(slidesPathFile, "jpg");
+            try
+            {
+                template.Export(slidesPathFile, "jpg");
 
-            template.Save();
-            template.Close();
+                template.Save();
+            }
+            finally
+            {
+                template.Close();
+            }
             return (path, slidesPathFile, true);
         }
 
