@@ -45,8 +45,8 @@ namespace Calvodor2.PowerPoint.Services
         }
 
         /// <summary>
-        /// Returns true only when a non-empty file was downloaded and written. A timeout is the
-        /// exception: it is logged and still returns true, without the English fallback.
+        /// Returns true only when a non-empty file was downloaded and written; otherwise the
+        /// English file is copied in and false is returned.
         /// </summary>
         public async Task<bool> SyncLocalLangJsonWithServer(string culture)
         {
@@ -92,6 +92,8 @@ namespace Calvodor2.PowerPoint.Services
                 catch(TaskCanceledException e)
                 {
                     LogService.LogDebug(e.ToString());
+                    CopyDefaultLangJsonToLocalFolder();
+                    return false;
                 }
                 catch (Exception e)
                 {

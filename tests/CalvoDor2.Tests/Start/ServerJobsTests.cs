@@ -189,5 +189,41 @@ namespace CalvoDor2.Tests.Start
                 addIn.OnShutdown();
             }
         }
+
+        [Fact]
+        public void ALanguageDownloadThatTimesOutFallsBackToEnglish()
+        {
+            var application = new Application();
+            var addIn = StartTests.StartAddIn(application);
+            // A server that takes the connection and never answers.
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            var silentUrl = $"http://127.0.0.1:{((System.Net.IPEndPoint)silent.LocalEndpoint).Port}/";
+            var config = SimpleIoc.Default.GetInstance<IConfigService>();
+            var webView = config.GetUrlConfig().WebView;
+            config.GetUrlConfig().WebView = silentUrl;
+            var file = new ConfigService();
+            var fileWebView = file.GetUrlConfig().WebView;
+            file.GetUrlConfig().WebView = silentUrl;
+            file.SaveConfig();
+            try
+            {
+                var localization = new Calvodor2.PowerPoint.Services.LocalizationService();
+                ((System.Net.Http.HttpClient)typeof(Calvodor2.PowerPoint.Services.LocalizationService).GetField("_client", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .GetValue(localization)).Timeout = TimeSpan.FromSeconds(1);
+                File.Delete(Utility.GetLocaleAppDataPath("en"));
+
+                Assert.False(localization.SyncLocalLangJsonWithServer("it").Result);
+                Assert.Equal(File.ReadAllText(Utility.GetLocaleInstallationPath()), File.ReadAllText(Utility.GetLocaleAppDataPath("en")));
+            }
+            finally
+            {
+                silent.Stop();
+                file.GetUrlConfig().WebView = fileWebView;
+                file.SaveConfig();
+                config.GetUrlConfig().WebView = webView;
+                addIn.OnShutdown();
+            }
+        }
     }
 }
