@@ -5,6 +5,8 @@ using System.Text;
 using Calvodor2.Logging;
 using Calvodor2.PowerPoint.Services.Interfaces;
 
+using CalvoDor2.Controls.Helpers;
+using CalvoDor2.Controls.Services.Interfaces;
 using CalvoDor2.Core.DTO;
 
 namespace Calvodor2.PowerPoint.Services;
@@ -14,14 +16,16 @@ internal class GenerateCsvService : IGenerateCsvService
     #region Variables
 
     private IOpenSaveFileDialogService _openSaveFileDialogService;
+    private IMessageBoxService _messageBoxService;
 
     #endregion
 
     #region Constructor
 
-    public GenerateCsvService(IOpenSaveFileDialogService openSaveFileDialogService)
+    public GenerateCsvService(IOpenSaveFileDialogService openSaveFileDialogService, IMessageBoxService messageBoxService)
     {
         _openSaveFileDialogService = openSaveFileDialogService;
+        _messageBoxService = messageBoxService;
     }
 
     #endregion
@@ -47,7 +51,8 @@ internal class GenerateCsvService : IGenerateCsvService
         }
         catch (Exception ex)
         {
-            LogService.LogDebug(ex.ToString());
+            LogService.LogError("Failed to save the CSV file.", ex, nameof(GenerateCsv));
+            _messageBoxService.ShowAlert(TranslationHelper.Translate("Failed to save the CSV file"), AlertDialogIcon.Error);
         }
     }
 
