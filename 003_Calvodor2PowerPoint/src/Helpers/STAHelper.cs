@@ -33,8 +33,8 @@ namespace Calvodor2.PowerPoint.Helpers
 
                 _isInitialized = true;
 
-                // The thread body publishes its own dispatcher and then blocks in Dispatcher.Run
-                // until InvokeShutdown is called; if it throws, the dispatcher is shut down so the
+                // The thread body publishes its own dispatcher and then, unless Dispose has already
+                // run, blocks in Dispatcher.Run until InvokeShutdown is called; if it throws, the dispatcher is shut down so the
                 // thread can end.
                 _staThreaed = new Thread(() =>
                 {
@@ -44,7 +44,10 @@ namespace Calvodor2.PowerPoint.Helpers
                         // so code posted to this thread can await and resume on it.
                         SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
                         _staDispatcher = Dispatcher.CurrentDispatcher;
-                        Dispatcher.Run();
+                        if (!_disposed)
+                        {
+                            Dispatcher.Run();
+                        }
                     }
                     catch (Exception e1)
                     {
