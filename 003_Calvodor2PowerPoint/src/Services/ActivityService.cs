@@ -124,11 +124,11 @@ internal class ActivityService : IActivityService
 
         var activity = Activity.GetActivity(type);
 
-        if (type == ActivityType.MultipleChoice || type == ActivityType.GenerateQuestionAIMCQ)
+        if (type == ActivityType.MultipleChoice || type == ActivityType.GenerateQuestionAIMCQ
+            || type == ActivityType.FillinBlanks || type == ActivityType.GenerateQuestionAIFIB)
         {
-            // Presetting answers only applies to MultipleChoice and GenerateQuestionAIMCQ. An AI
-            // fill-in-the-blank slide is handled here only when the activity built for that type
-            // is a FillinBlanksActivity.
+            // Presetting answers only applies to the multiple-choice and fill-in-the-blank types,
+            // and only when the AI quiz slide's question is of the same kind.
             if (slide.IsAiQuizSlide())
             {
                 var quizData = slide.GetAiQuizSlideMetadata();
@@ -151,10 +151,11 @@ internal class ActivityService : IActivityService
                 }
                 else if (quizData.QuestionType == QuestionType.FillInTheBlanks && activity.ActivityBase is FillinBlanksActivity fibActivity)
                 {
-                    // Splits on commas and on the bare text "and". For example, "red, blue and
-                    // green" gives three blanks. "and" is also split out inside words, and empty
-                    // pieces are dropped, though surrounding spaces are kept.
-                    var answers = quizData.Answer.Split(new string[] { ",", "and" }, StringSplitOptions.RemoveEmptyEntries);
+                    // Splits on commas and on the word "and". For example, "red, blue and
+                    // green" gives three blanks. Each piece is trimmed, and empty pieces are
+                    // dropped.
+                    var answers = quizData.Answer.Split(new string[] { ",", " and " }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(a => a.Trim()).Where(a => a.Length > 0).ToArray();
                     fibActivity.NumberOfBlanks = answers.Length;
 
                     foreach (var answer in answers)
@@ -169,8 +170,7 @@ internal class ActivityService : IActivityService
             }
         }
 
-        // This dereferences UserInfo.User without a null check, unlike the checks above.
-        var playOption = _configService.GetConfig().UserInfo.User.UserPreferences?.PlayOptions;
+        var playOption = _configService.GetConfig().UserInfo?.User?.UserPreferences?.PlayOptions;
 
         if (playOption != null)
         {

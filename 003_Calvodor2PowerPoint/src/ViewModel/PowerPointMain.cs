@@ -1446,7 +1446,7 @@ namespace Calvodor2.PowerPoint.ViewModel
 
                 if (isActivityInserted)
                 {
-                    if (!_configService.GetConfig().UserInfo.User.AddedFirstActivityButton.HasValue)
+                    if (_configService.GetConfig().UserInfo?.User?.AddedFirstActivityButton.HasValue == false)
                     {
                         var rootPayload = new RootPayload { Type = PayloadStatus.FeatureClicked };
                         _webViewService.PostWebMessage(postData: rootPayload);
@@ -1474,7 +1474,8 @@ namespace Calvodor2.PowerPoint.ViewModel
 
         private void ShowOnBoarding(ActivityType type)
         {
-            var user = _configService.GetConfig().UserInfo.User;
+            var user = _configService.GetConfig().UserInfo?.User;
+            if (user == null) return;
 
             switch (type)
             {

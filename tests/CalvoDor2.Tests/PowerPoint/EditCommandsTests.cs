@@ -102,6 +102,32 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void WithNoUserSignedInTheRibbonStillInsertsAnActivity()
+        {
+            // What signing out leaves in the settings.
+            SimpleIoc.Default.GetInstance<IConfigService>().GetConfig().UserInfo = new UserInfo { WebviewSettings = new WebviewSettings() };
+            _presentation.Slides[1].Select();
+
+            _addIn.Ribbon.InsertActivity(ControlsActivityType.WordCloud);
+
+            Assert.Equal(ActivityType.WordCloud, _presentation.Slides[1].GetActivityButton()?.GetActivity().ActivityType);
+        }
+
+        [Fact]
+        public void FillInTheBlanksOnAnAiQuizSlideTakesItsAnswersAsBlanks()
+        {
+            var slide = _presentation.Slides[2];
+            slide.AddAiQuizSlideMetadata(new InsertAiQuizSlideInfo { Question = "What goes into concrete?", QuestionType = QuestionType.FillInTheBlanks, Answer = "cement, sand and water" });
+            slide.Select();
+
+            _addIn.Ribbon.InsertActivity(ControlsActivityType.FillinBlanks);
+
+            var blanks = (FillinBlanksActivity)slide.GetActivityButton().GetActivity().ActivityBase;
+            Assert.Equal(3, blanks.NumberOfBlanks);
+            Assert.Equal(new[] { "cement", "sand", "water" }, blanks.CorrectAnswers.Select(a => Assert.Single(Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(a))));
+        }
+
+        [Fact]
         public void APlayOptionChangedInThePanelIsOnTheButtonsTag()
         {
             var shown = ActivityShownWhenSelected(MultipleChoiceButton());
