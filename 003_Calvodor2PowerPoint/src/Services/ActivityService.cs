@@ -137,16 +137,19 @@ internal class ActivityService : IActivityService
                     try
                     {
                         // The choice list is rebuilt to match the quiz's option count. With 3
-                        // options it becomes the first three translated letters.
+                        // options it becomes the first three translated letters. Both are built
+                        // before the defaults are cleared, so a bad answer leaves them as they were.
+                        var choices = GetChoices(quizData.Options.Count);
+                        var correctAnswer = ConvertNumberToChar(quizData.Answer, quizData.Options.Count);
                         mcActivity.McChoices.Clear();
-                        mcActivity.McChoices.AddRange(GetChoices(quizData.Options.Count));
-                        mcActivity.McCorrectAnswers.Add(ConvertNumberToChar(quizData.Answer, quizData.Options.Count));
+                        mcActivity.McChoices.AddRange(choices);
+                        mcActivity.McCorrectAnswers.Add(correctAnswer);
                         mcActivity.HasCorrectAnswers = true;
 
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        LogService.LogDebug(ex.ToString());
                     }
                 }
                 else if (quizData.QuestionType == QuestionType.FillInTheBlanks && activity.ActivityBase is FillinBlanksActivity fibActivity)
@@ -344,8 +347,12 @@ internal class ActivityService : IActivityService
                                 var slideShapes = new Dictionary<int, SwapShapeData>();
                                 slideShapes.Add(s.SlideID, data);
                                 // presentationFileName may be null here, and the dictionary does
-                                // not accept a null key.
-                                PresentationStatus.SwapShapes.Add(presentationFileName, slideShapes);
+                                // not accept a null key: then no swap is queued, but the data is
+                                // still rewritten below.
+                                if (presentationFileName != null)
+                                {
+                                    PresentationStatus.SwapShapes.Add(presentationFileName, slideShapes);
+                                }
                             }
 
                             activeShape.InsertActivity(activity);
@@ -376,8 +383,10 @@ internal class ActivityService : IActivityService
                 activeShape.InsertActivity(activity);
             }
         }
-        catch (Exception)
-        { }
+        catch (Exception ex)
+        {
+            LogService.LogError("Unable to update the activity button.", ex, nameof(UpdateActivity), PptMode.Editing, CpModule.Tasks);
+        }
     }
 
     /// <summary>
@@ -400,8 +409,6 @@ internal class ActivityService : IActivityService
             {
                 shape.Visible = MsoTriState.msoFalse;
             }
-
-            slide.ProtectPlaceHolder(false);
         }
         catch (COMException ex)
         {
@@ -418,6 +425,10 @@ internal class ActivityService : IActivityService
                     ActivityImage = activityImage,
                     PresentationStatus.IsInSlideShow
                 });
+        }
+        finally
+        {
+            slide.ProtectPlaceHolder(false);
         }
     }
 
@@ -481,19 +492,13 @@ internal class ActivityService : IActivityService
     }
 
     /// <summary>
-    /// The answer is a zero-based index: "0" gives "A" and "2" gives "C". Text that isn't a number,
-    /// or an index outside the options, throws.
+    /// The answer is a zero-based index into the translated choices: "0" gives the first ("A" in
+    /// English) and "2" the third ("C"). Text that isn't a number, or an index outside the options,
+    /// throws.
     /// </summary>
     private string ConvertNumberToChar(string answer, int count)
     {
-        var choices = new List<string>();
-        var choiceCharArray = 65; // 'A'
-
-        for (int i = 0; i < count; i++)
-        {
-            choices.Add(char.ConvertFromUtf32(choiceCharArray));
-            choiceCharArray++;
-        }
+        var choices = GetChoices(count);
 
         var number = int.Parse(answer);
         return choices[number];

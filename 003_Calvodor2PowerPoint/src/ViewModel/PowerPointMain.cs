@@ -264,7 +264,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         {
             var currentSelection = PowerpointUtility.GetCurrentSelection();
 
-            if (currentSelection.Type != PpSelectionType.ppSelectionShapes && (int)currentSelection.Type != 0) return;
+            if (currentSelection.Type != PpSelectionType.ppSelectionShapes) return;
 
             var selectedShapes = currentSelection.ShapeRange.Cast<Shape>();
 
@@ -545,7 +545,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                         _configService.GetConfig().LastManualSignIn = DateTime.Now;
                     }                    
 
-                    OnUserLoadedMessageReceived(new UserLoadedMessage() { IsUserLoaded = true, User = JsonConvert.DeserializeObject<User>(payload.Data) });
+                    await OnUserLoadedMessageReceived(new UserLoadedMessage() { IsUserLoaded = true, User = JsonConvert.DeserializeObject<User>(payload.Data) });
                     if (payload.Type == PayloadStatus.AutoSignIn)
                     {
                         _webViewService.HideWebView();
