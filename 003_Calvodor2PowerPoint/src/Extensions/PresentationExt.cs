@@ -187,8 +187,7 @@ namespace Calvodor2.PowerPoint.Extensions
         /// <returns></returns>
         public static int GetSlidesCount(this Presentation presentation)
         {
-            // A null presentation or unreadable slide list returns 0, but any readable
-            // presentation starts from 1 below.
+            // A null presentation or unreadable slide list returns 0.
             Slides slides = ComSafeExecutor.Execute(
                 operation: () => presentation.Slides,
                 defaultValue: () => null,
@@ -211,8 +210,7 @@ namespace Calvodor2.PowerPoint.Extensions
                 module: CpModule.PowerPoint,
                 maxRetryAttempts: 1,
                 retryDelayMilliseconds: 200);
-            // The count starts at 1, not 0, so three visible, non-ignored slides return 4.
-            int count = 1;
+            int count = 0;
             for (int i = 1; i <= slidesCount; i++)
             {
                 Slide slide = ComSafeExecutor.Execute(
@@ -376,9 +374,9 @@ namespace Calvodor2.PowerPoint.Extensions
                     if (shapeActivity != null)
                     {
                         Activity activity = shapeActivity.GetActivity();
-                        // This dereferences activity and its ActivityBase with no null check on
-                        // either.
-                        if (string.IsNullOrEmpty(activity.ActivityBase.ActivityId) == false &&
+                        // A button whose activity can't be read is skipped.
+                        if (activity?.ActivityBase != null &&
+                             string.IsNullOrEmpty(activity.ActivityBase.ActivityId) == false &&
                              activity.ActivityType == ActivityType.Quiz &&
                              activity.IsQuizMode == true)
                         {

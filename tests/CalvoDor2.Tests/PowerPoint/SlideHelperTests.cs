@@ -46,6 +46,25 @@ namespace CalvoDor2.Tests.PowerPoint
         }
 
         [Fact]
+        public void AButtonWithoutAnActivityIsLeftOutOfTheQuizSummary()
+        {
+            var presentation = PptFixture.NewPresentation(2);
+            PptFixture.AddButton(presentation.Slides[1]);
+            AddActivity(presentation.Slides[2], ActivityType.Quiz, "q2", quizMode: true);
+
+            Assert.Equal(new[] { "q2" }, presentation.GetQuizSummary());
+        }
+
+        [Fact]
+        public void HiddenSlidesAreNotCounted()
+        {
+            var presentation = PptFixture.NewPresentation(3);
+            presentation.Slides[2].SlideShowTransition.Hidden = Microsoft.Office.Core.MsoTriState.msoTrue;
+
+            Assert.Equal(2, presentation.GetSlidesCount());
+        }
+
+        [Fact]
         public void WhiteboardAndAiQuizMarksAreReadBack()
         {
             var presentation = PptFixture.NewPresentation(2);
