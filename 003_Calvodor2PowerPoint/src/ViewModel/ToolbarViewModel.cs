@@ -440,12 +440,9 @@ namespace Calvodor2.PowerPoint.ViewModel
         /// Handles click event for the Show Toolbar button
         ///</summary>
         public RelayCommand ShowToolbarCommand { get; private set; }
-        /// <summary>
-        /// Sets ShowToolbar to false rather than true, whatever the command name suggests.
-        /// </summary>
         public void ExecuteShowToolbarCommand()
         {
-            ShowToolbar = false;
+            ShowToolbar = true;
         }
 
         ///<summary>
