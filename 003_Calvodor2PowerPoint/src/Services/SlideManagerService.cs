@@ -486,11 +486,12 @@ namespace Calvodor2.PowerPoint.Services
         {
             LogService.LogDebug("RestartActivity");
             Activity activity = null;
+            Slide slide = null;
             if (e.ActivityId == _currentActivity?.ActivityBase.ActivityId)
             {
                 activity = _currentActivity;
+                slide = _currentSlide;
             }
-            Slide slide = null;
             if (activity == null)
             {
                 var slides = ComSafeExecutor.Execute<Slides>(() => Globals.ThisAddIn.Application.ActivePresentation.Slides, () => null, "SlideManagerService.RestartActivity.GetSlides", PptMode.SlideShow, CpModule.Activity, 3, 100,
@@ -827,6 +828,8 @@ namespace Calvodor2.PowerPoint.Services
 
 
                     var activity = starterShape.GetActivity();
+                    // A button whose activity can't be read is left as it is.
+                    if (activity == null) continue;
                     // IsLocked is cleared before the image path is looked up, so the button gets
                     // its unlocked image.
                     activity.IsLocked = false;
@@ -936,18 +939,19 @@ namespace Calvodor2.PowerPoint.Services
                     } else {
                         // Image not yet available, try fallback generation
                         LogService.LogDebug($"[SLIDE_UPLOAD] Slide image not ready for slide {_currentSlide?.SlideID}, attempting fallback generation");
-                        // The retry runs in the background after 500 ms. It reads _currentSlide
-                        // and _currentActivity again when it wakes up, so by then it sees whatever
-                        // is current at that moment, not the values at the time of the event.
+                        // The retry runs in the background after 500 ms, with the slide and the
+                        // activity of the time of the event.
+                        var slideId = _currentSlide.SlideID;
+                        var activityId = _currentActivity.ActivityBase.ActivityId;
                         _ = Task.Run(async () => {
                             try {
                                 LogService.LogDebug($"[SLIDE_UPLOAD] Starting fallback image generation for slide: {_currentSlide?.SlideID}");
                                 // Small delay to allow any pending exports to complete
                                 await Task.Delay(500);
-                                string fallbackImage = _slideProcessingService.GetSlideImage(_currentSlide.SlideID);
+                                string fallbackImage = _slideProcessingService.GetSlideImage(slideId);
                                 if (!string.IsNullOrEmpty(fallbackImage)) {
                                     LogService.LogDebug($"[SLIDE_UPLOAD] Fallback image generated successfully for slide: {_currentSlide?.SlideID}");
-                                    UploadSlide(_currentActivity.ActivityBase.ActivityId, fallbackImage);
+                                    UploadSlide(activityId, fallbackImage);
                                     LogService.LogDebug($"[SLIDE_UPLOAD] Fallback slide image uploaded successfully for slide: {_currentSlide?.SlideID}");
                                 } else {
                                     LogService.LogDebug($"[SLIDE_UPLOAD] No slide image available for slide {_currentSlide?.SlideID} - activity submitted without slide context");
@@ -967,14 +971,17 @@ namespace Calvodor2.PowerPoint.Services
             }
 
             // This path is taken only after EndSlideShow, when _currentActivity is null but the
-            // last activity was kept in _tempActivity. It saves that activity once, detaches the
-            // handler and clears the _temp fields.
-            if (e.IsSubmissionClosed && _currentActivity == null && _tempActivity != null)
+            // last activity was kept in _tempActivity. It saves that activity; once its submission
+            // has closed it also detaches the handler and clears the _temp fields.
+            if (_currentActivity == null && _tempActivity != null)
             {
                 _activityService.UpdateActivity(_tempActivity, _tempSlide, e.Action == ActivityUpdateAction.Both || e.IsSubmissionClosed, e.IsSubmissionClosed);
-                _tempActivity.ActivityUpdated -= currentActivity_ActivityUpdated;
-                _tempActivity = null;
-                _tempSlide = null;
+                if (e.IsSubmissionClosed)
+                {
+                    _tempActivity.ActivityUpdated -= currentActivity_ActivityUpdated;
+                    _tempActivity = null;
+                    _tempSlide = null;
+                }
                 return;
             }
 
@@ -1344,6 +1351,7 @@ namespace Calvodor2.PowerPoint.Services
             Messenger.Default.Unregister<ReconnectPresenterMessage>(this, _pptName, OnReconnectPresenterMessageReceived);
             Messenger.Default.Unregister<BackToActivityMessage>(this, _pptName, OnBackToActivityMessageReceived);
             Messenger.Default.Unregister<NavigateToActivitySlideMessage>(this, _pptName, OnNavigateToActivitySlideMessageReceived);
+            Messenger.Default.Unregister<UploadedSlideInfoMessage>(this, _pptName, OnUploadedSlideInfoMessageReceived);
             // This list must stay in step with the constructor's registrations. Any message type
             // added there has to be unregistered and re-registered here too.
             _pptName = fullName;
@@ -1356,6 +1364,11 @@ namespace Calvodor2.PowerPoint.Services
             Messenger.Default.Register<ReconnectPresenterMessage>(this, _pptName, OnReconnectPresenterMessageReceived);
             Messenger.Default.Register<BackToActivityMessage>(this, _pptName, OnBackToActivityMessageReceived);
             Messenger.Default.Register<NavigateToActivitySlideMessage>(this, _pptName, OnNavigateToActivitySlideMessageReceived);
+            // The slide-info handler is registered only during a show, once slide processing exists.
+            if (_Wn != null && _slideProcessingService != null)
+            {
+                Messenger.Default.Register<UploadedSlideInfoMessage>(this, _pptName, OnUploadedSlideInfoMessageReceived);
+            }
         }
 
         #endregion Private methods

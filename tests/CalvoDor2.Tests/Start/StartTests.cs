@@ -235,5 +235,27 @@ namespace CalvoDor2.Tests.Start
                 addIn.OnShutdown();
             }
         }
+
+        [Fact]
+        public void AButtonWithoutAnActivityDoesNotStopTheEndOfAShow()
+        {
+            var application = new Application();
+            var addIn = StartAddIn(application);
+            try
+            {
+                var presentation = PresentationWithButtons(application, ActivityType.MultipleChoice, ActivityType.WordCloud);
+                presentation.Slides[2].GetActivityButton().Tags.Delete("activityModel");
+
+                var window = presentation.SlideShowSettings.Run();
+                window.View.Exit();
+
+                Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
+                Assert.Null(addIn.GetSlideManagerService(presentation)._Wn);
+            }
+            finally
+            {
+                addIn.OnShutdown();
+            }
+        }
     }
 }
