@@ -237,6 +237,33 @@ namespace CalvoDor2.Tests.Start
         }
 
         [Fact]
+        public void AChangeToTheLastActivityAfterTheShowHasEndedIsSavedOnItsButton()
+        {
+            var application = new Application();
+            var addIn = StartAddIn(application);
+            try
+            {
+                var presentation = PresentationWithButtons(application, ActivityType.MultipleChoice);
+                var window = presentation.SlideShowSettings.Run();
+                var slide = presentation.Slides[1];
+                var activity = slide.GetActivityButton().GetActivity();
+                addIn.GetSlideManagerService(presentation).SetCurrentActivityAndSlide(activity, slide);
+                window.View.Exit();
+                Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
+
+                // Its panel can still change the activity the show ended on.
+                activity.ActivityBase.StartWithSlide = true;
+                activity.NotifyActivityChanged(ActivityUpdateAction.PptShape);
+
+                Assert.True(slide.GetActivityButton().GetActivity().ActivityBase.StartWithSlide);
+            }
+            finally
+            {
+                addIn.OnShutdown();
+            }
+        }
+
+        [Fact]
         public void AButtonWithoutAnActivityDoesNotStopTheEndOfAShow()
         {
             var application = new Application();
