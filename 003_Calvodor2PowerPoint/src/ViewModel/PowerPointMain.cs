@@ -264,7 +264,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         {
             var currentSelection = PowerpointUtility.GetCurrentSelection();
 
-            if (currentSelection.Type != PpSelectionType.ppSelectionShapes && (int)currentSelection.Type != 0) return;
+            if (currentSelection.Type != PpSelectionType.ppSelectionShapes) return;
 
             var selectedShapes = currentSelection.ShapeRange.Cast<Shape>();
 
@@ -545,7 +545,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                         _configService.GetConfig().LastManualSignIn = DateTime.Now;
                     }                    
 
-                    OnUserLoadedMessageReceived(new UserLoadedMessage() { IsUserLoaded = true, User = JsonConvert.DeserializeObject<User>(payload.Data) });
+                    await OnUserLoadedMessageReceived(new UserLoadedMessage() { IsUserLoaded = true, User = JsonConvert.DeserializeObject<User>(payload.Data) });
                     if (payload.Type == PayloadStatus.AutoSignIn)
                     {
                         _webViewService.HideWebView();
@@ -1446,7 +1446,7 @@ namespace Calvodor2.PowerPoint.ViewModel
 
                 if (isActivityInserted)
                 {
-                    if (!_configService.GetConfig().UserInfo.User.AddedFirstActivityButton.HasValue)
+                    if (_configService.GetConfig().UserInfo?.User?.AddedFirstActivityButton.HasValue == false)
                     {
                         var rootPayload = new RootPayload { Type = PayloadStatus.FeatureClicked };
                         _webViewService.PostWebMessage(postData: rootPayload);
@@ -1474,7 +1474,8 @@ namespace Calvodor2.PowerPoint.ViewModel
 
         private void ShowOnBoarding(ActivityType type)
         {
-            var user = _configService.GetConfig().UserInfo.User;
+            var user = _configService.GetConfig().UserInfo?.User;
+            if (user == null) return;
 
             switch (type)
             {
