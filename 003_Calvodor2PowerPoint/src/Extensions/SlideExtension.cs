@@ -116,8 +116,8 @@ namespace Calvodor2.PowerPoint.Extensions
         }
 
         /// <summary>
-        /// Adds a picture at left/top, linked and saved with the document, at the given size (-1
-        /// for width or height keeps the native one). It is brought to the front, its aspect ratio is locked and its
+        /// Adds a picture at left/top, linked and saved with the document, at its native size (-1
+        /// for width and height). It is brought to the front, its aspect ratio is locked and its
         /// outline is hidden. Returns null if any step fails.
         /// </summary>
         public static Shape InsertShape(this Slide slide, string imagePath, float left, float top, float width = -1, float height = -1)
@@ -127,7 +127,7 @@ namespace Calvodor2.PowerPoint.Extensions
                 {
                     // Both link and save flags are msoTrue, so the picture is embedded as well as
                     // linked. The shape still shows if the file at imagePath is later moved.
-                    var shape = slide.Shapes.AddPicture(imagePath, MsoTriState.msoTrue, MsoTriState.msoTrue, left, top, width, height);
+                    var shape = slide.Shapes.AddPicture(imagePath, MsoTriState.msoTrue, MsoTriState.msoTrue, left, top, -1, -1);
                     // Z-order is raised before the other settings, so the picture sits above
                     // existing slide content.
                     shape.ZOrder(MsoZOrderCmd.msoBringToFront);

@@ -83,6 +83,9 @@ namespace CalvoDor2.Tests.PowerPoint
             var button = _presentation.Slides[1].GetActivityButton();
             Assert.Equal(MsoShapeType.msoPicture, button.Type);
             Assert.Equal(ActivityType.WordCloud, button.GetActivity().ActivityType);
+            // The square picture keeps its proportions at the button's width.
+            Assert.Equal(175, button.Width, 0);
+            Assert.Equal(button.Width, button.Height);
 
             _addIn.Ribbon.InsertActivity(ControlsActivityType.MultipleChoice);
             Assert.Single(_presentation.Slides[1].Shapes.Cast<Shape>());
