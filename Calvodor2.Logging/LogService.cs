@@ -331,7 +331,7 @@ namespace Calvodor2.Logging
             LogError(log, ex, transactionName, PptMode.Unknown, CpModule.Unknown);
         }
 
-        public static void LogError(string log, Exception ex, string transactionName, PptMode mode, CpModule cPmodule, object details=null)
+        public static void LogError(string log, Exception ex, string transactionName, PptMode mode, CpModule cpModule, object details=null)
         {
             if (!ShouldAllowLog(LogLevelL4N.ERROR)) { return; }
             
@@ -339,7 +339,7 @@ namespace Calvodor2.Logging
             // "s" format.
             var sentrySdkInfo = new SentryInfo()
                 .WithTransactionName(transactionName)
-                .WithTags(("module", cPmodule.ToString()), ("pptMode", mode.ToString()), ("timeStamp",DateTime.UtcNow.ToString("s")))
+                .WithTags(("module", cpModule.ToString()), ("pptMode", mode.ToString()), ("timeStamp",DateTime.UtcNow.ToString("s")))
                 .WithDetails(details);
 
             logger = LogManager.GetLogger("MainLogger");
@@ -373,7 +373,7 @@ namespace Calvodor2.Logging
             var appender = filteredAppenders.FirstOrDefault();
             if (appender != null)
             {
-                var file = ((FileAppender)appender as RollingFileAppender).File;
+                var file = ((RollingFileAppender)appender).File;
                 string filePath = Path.GetDirectoryName(file);
                 var date = DateTime.Now;
                 // Files created seven or more days ago, by local time, are deleted.

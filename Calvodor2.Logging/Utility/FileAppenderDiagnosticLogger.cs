@@ -13,16 +13,16 @@ namespace Calvodor2.Logging.Utility
     public class FileAppenderDiagnosticLogger : IDiagnosticLogger, IDisposable
     {
         private readonly StreamWriter _writer;
-        private readonly Sentry.SentryLevel _minimalLevel;
+        private readonly SentryLevel _minimalLevel;
 
-        public FileAppenderDiagnosticLogger(string filePath, Sentry.SentryLevel minimalLevel)
+        public FileAppenderDiagnosticLogger(string filePath, SentryLevel minimalLevel)
         {
             _writer = new StreamWriter(filePath);
             _minimalLevel = minimalLevel;
         }
 
         public bool IsEnabled(SentryLevel level)
-            => (int)level >= (int)_minimalLevel;
+            => level >= _minimalLevel;
 
         public void Log(SentryLevel logLevel, string message, Exception exception = null, params object[] args)
         {
