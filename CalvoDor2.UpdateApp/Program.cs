@@ -17,17 +17,16 @@ namespace CalvoDor2.UpdateApp
             {
                 WaitForPptToClose();
                 // Get the install location
-                string installFolersLocation = GetInstallFolderLocation();
-                if (installFolersLocation == null)
+                string installFolderLocation = GetInstallFolderLocation();
+                if (installFolderLocation == null)
                     return; // No install found                
-                string myCurrentFolder = "";
-                myCurrentFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fendelix CalvoDor\\Updater\\Fendelix CalvoDor 2");
+                string updaterFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fendelix CalvoDor\\Updater\\Fendelix CalvoDor 2");
                 
-                Console.WriteLine("Working dir: " + myCurrentFolder + "\nInstall Path: " + installFolersLocation);
+                Console.WriteLine("Working dir: " + updaterFolder + "\nInstall Path: " + installFolderLocation);
                 Console.WriteLine("Updating files");
                 try
                 {
-                    CopyDirectory(new DirectoryInfo(myCurrentFolder), new DirectoryInfo(installFolersLocation));
+                    CopyDirectory(new DirectoryInfo(updaterFolder), new DirectoryInfo(installFolderLocation));
                 } 
                 catch (Exception e)
                 {
@@ -125,9 +124,8 @@ namespace CalvoDor2.UpdateApp
         {
             try
             {
-                Assembly ex = Assembly.GetExecutingAssembly();
-                string myInstallLocation = ex.Location;
-                return Path.GetDirectoryName(new Uri(ex.CodeBase).LocalPath.ToString());
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                return Path.GetDirectoryName(new Uri(assembly.CodeBase).LocalPath);
             }
             catch (Exception)
             {
