@@ -48,9 +48,9 @@ namespace CalvoDor2.Core.Model
             return true;
         }
 
-        public bool NotifyActivityChanged(ActivityUpdateAction action, ChangedProperty changedPoperty)
+        public bool NotifyActivityChanged(ActivityUpdateAction action, ChangedProperty changedProperty)
         {
-            return NotifyActivityChanged(action, false, changedPoperty);
+            return NotifyActivityChanged(action, false, changedProperty);
         }
 
         /// <summary>

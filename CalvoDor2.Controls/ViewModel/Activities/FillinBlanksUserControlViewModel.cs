@@ -123,7 +123,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                     if (isClear && !IsRefresh)
                     {
                         Activity.NotifyActivityChanged(ActivityUpdateAction.UpdateActivity,
-                            changedPoperty: ChangedProperty.HasCorrectAnswers);
+                            changedProperty: ChangedProperty.HasCorrectAnswers);
                     }
                 }
                 else
@@ -342,7 +342,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                     if (!IsRefresh)
                     {
                         Activity.NotifyActivityChanged(ActivityUpdateAction.UpdateActivity,
-                            changedPoperty: ChangedProperty.HasCorrectAnswers);
+                            changedProperty: ChangedProperty.HasCorrectAnswers);
                     }
                 }
             }
