@@ -14,9 +14,9 @@ namespace CalvoDor2.Core.DTO
         public string Name { get; set; }
 
         /// <summary>
-        /// The JSON field is "color" while the property is named url.
+        /// The background's color, as the JSON field "color" carries it.
         /// </summary>
         [JsonProperty("color")]
-        public string url { get; set; }
+        public string Color { get; set; }
     }
 }
