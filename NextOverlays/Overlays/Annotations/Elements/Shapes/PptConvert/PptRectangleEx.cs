@@ -97,7 +97,7 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
         public static void AddToSlide(this RectangleJson model, Slide slide, string sessionId)
         {
 
-            var ovalShape = ComSafeExecutor.Execute(
+            var rectShape = ComSafeExecutor.Execute(
                 () => slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, model.Left, model.Top, model.Width, model.Height),
                 onRetryFailed: () => null,
                 featureName: "Slide.Shapes.AddShape Rectangle (RectangleJson.AddToSlide)",
@@ -105,53 +105,53 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert
                 maxRetries: 1, delayMs: 200,
                 shouldContinue: () => slide != null && slide.Shapes != null);
 
-            if (ovalShape == null) return;
+            if (rectShape == null) return;
 
             ComSafeExecutor.Execute(
-                () => ovalShape.Line.Weight = model.StrokeThickness,
+                () => rectShape.Line.Weight = model.StrokeThickness,
                 onRetryFailed: () => { },
                 featureName: "Shape.Line.Weight (RectangleJson.AddToSlide)",
                 mode: PptMode.Slideshow, module: CpModule.Draw,
                 maxRetries: 1, delayMs: 200,
-                shouldContinue: () => ovalShape != null);
+                shouldContinue: () => rectShape != null);
 
             ComSafeExecutor.Execute(
-                () => ovalShape.Line.ForeColor.RGB = model.StrokeColor,
+                () => rectShape.Line.ForeColor.RGB = model.StrokeColor,
                 onRetryFailed: () => { },
                 featureName: "Shape.Line.ForeColor.RGB (RectangleJson.AddToSlide)",
                 mode: PptMode.Slideshow, module: CpModule.Draw,
                 maxRetries: 1, delayMs: 200,
-                shouldContinue: () => ovalShape != null);
+                shouldContinue: () => rectShape != null);
 
             if (model.IsFilled)
             {
                 ComSafeExecutor.Execute(
-                    () => ovalShape.Fill.ForeColor.RGB = model.FillColor,
+                    () => rectShape.Fill.ForeColor.RGB = model.FillColor,
                     onRetryFailed: () => { },
                     featureName: "Shape.Fill.ForeColor.RGB (RectangleJson.AddToSlide)",
                     mode: PptMode.Slideshow, module: CpModule.Draw,
                     maxRetries: 1, delayMs: 200,
-                    shouldContinue: () => ovalShape != null);
+                    shouldContinue: () => rectShape != null);
             }
             else
             {
                 ComSafeExecutor.Execute(
-                    () => ovalShape.Fill.Visible = MsoTriState.msoFalse,
+                    () => rectShape.Fill.Visible = MsoTriState.msoFalse,
                     onRetryFailed: () => { },
                     featureName: "Shape.Fill.Visible (RectangleJson.AddToSlide)",
                     mode: PptMode.Slideshow, module: CpModule.Draw,
                     maxRetries: 1, delayMs: 200,
-                    shouldContinue: () => ovalShape != null);
+                    shouldContinue: () => rectShape != null);
             }
 
             // Tagging comes last, so a failure here leaves an untagged rectangle on the slide.
             ComSafeExecutor.Execute(
-                () => ovalShape.AddAnnotationsTag(sessionId, model.Id),
+                () => rectShape.AddAnnotationsTag(sessionId, model.Id),
                 onRetryFailed: () => { },
                 featureName: "AddAnnotationsTag (RectangleJson.AddToSlide)",
                 mode: PptMode.Slideshow, module: CpModule.Draw,
                 maxRetries: 1, delayMs: 200,
-                shouldContinue: () => ovalShape != null);
+                shouldContinue: () => rectShape != null);
         }
     }
 }

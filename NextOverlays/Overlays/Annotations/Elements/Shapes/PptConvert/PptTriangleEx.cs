@@ -108,13 +108,13 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert {
         /// </summary>
         /// <param name="model">Model to convert</param>
         /// <param name="slide">Slide to add it to</param>
-        /// <param name="sessionId">Session id for this impress</param>
+        /// <param name="sessionId">Session id of this slide show</param>
         public static void AddToSlide( this NextOverlays.Annotations.Elements.Shapes.JsonModels.TriangleJson model, 
             Microsoft.Office.Interop.PowerPoint.Slide slide, string sessionId) {
 
             // Coordinates and size from the model go to AddShape unchanged, so they must already
             // be in slide points.
-            var ovalShape = CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
+            var triangleShape = CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
                 () => slide.Shapes.AddShape(
                     Microsoft.Office.Core.MsoAutoShapeType.msoShapeIsoscelesTriangle, 
                     model.Left, model.Top, model.Width, model.Height),
@@ -124,64 +124,64 @@ namespace Overlays.Annotations.Elements.Shapes.PptConvert {
                 Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
                 () => slide != null && slide.Shapes != null);
 
-            if (ovalShape == null) {
+            if (triangleShape == null) {
                 return;
             }
 
             CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
                 () => {
-                    ovalShape.Line.Weight = model.StrokeThickness;
+                    triangleShape.Line.Weight = model.StrokeThickness;
                 },
                 () => { },
                 "Shape.Line.Weight (TriangleJson.AddToSlide)",
                 Calvodor2.Logging.Model.PptMode.WRITE,
                 Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
-                () => ovalShape != null);
+                () => triangleShape != null);
 
             CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
                 () => {
                     // StrokeColor is assigned as is, with no byte swap, so the saved model must
                     // already hold the value in PowerPoint's red-in-low-byte order.
-                    ovalShape.Line.ForeColor.RGB = model.StrokeColor;
+                    triangleShape.Line.ForeColor.RGB = model.StrokeColor;
                 },
                 () => { },
                 "Shape.Line.ForeColor.RGB (TriangleJson.AddToSlide)",
                 Calvodor2.Logging.Model.PptMode.WRITE,
                 Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
-                () => ovalShape != null);
+                () => triangleShape != null);
 
             if (model.IsFilled) {
                 CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
                     () => {
                         // FillColor goes in unchanged, like StrokeColor, so it must already be in
                         // PowerPoint's colour order.
-                        ovalShape.Fill.ForeColor.RGB = model.FillColor;
+                        triangleShape.Fill.ForeColor.RGB = model.FillColor;
                     },
                     () => { },
                     "Shape.Fill.ForeColor.RGB (TriangleJson.AddToSlide)",
                     Calvodor2.Logging.Model.PptMode.WRITE,
                     Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
-                    () => ovalShape != null);
+                    () => triangleShape != null);
             }
             else {
                 CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
                     () => {
-                        ovalShape.Fill.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
+                        triangleShape.Fill.Visible = Microsoft.Office.Core.MsoTriState.msoFalse;
                     },
                     () => { },
                     "Shape.Fill.Visible (TriangleJson.AddToSlide)",
                     Calvodor2.Logging.Model.PptMode.WRITE,
                     Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
-                    () => ovalShape != null);
+                    () => triangleShape != null);
             }
 
             CalvoDor2.Core.Helpers.ComSafeExecutor.Execute(
-                () => NextOverlays.PptTags.PptShapeExt.AddAnnotationsTag(ovalShape, sessionId, model.Id),
+                () => NextOverlays.PptTags.PptShapeExt.AddAnnotationsTag(triangleShape, sessionId, model.Id),
                 () => { },
                 "AddAnnotationsTag (TriangleJson.AddToSlide)",
                 Calvodor2.Logging.Model.PptMode.WRITE,
                 Calvodor2.Logging.Model.CpModule.PPT_TO_STROKE, 1, 200,
-                () => ovalShape != null);
+                () => triangleShape != null);
         }
 	}
 }
