@@ -90,7 +90,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                     {
                         var b = strokes.GetBounds();
                         CopyStrokes(strokes);
-                        if (Clipboard.GetDataObject().GetDataPresent("Ink Serialized Format"))
+                        if (Clipboard.GetDataObject().GetDataPresent(StrokeCollection.InkSerializedFormat))
                         {
                             shape ??= slide.Shapes.Paste();
                             // The pasted shape takes the stroke bounds, so ink coordinates are
@@ -137,27 +137,27 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                     {
                         var b = stroke.GetBounds();
                         CopyStroke(stroke);
-                        if (Clipboard.GetDataObject().GetDataPresent("Ink Serialized Format"))
+                        if (Clipboard.GetDataObject().GetDataPresent(StrokeCollection.InkSerializedFormat))
                         {
                             var h = stroke.DrawingAttributes.Height;
                             // The line weight is half the tip height and the width trim is one
                             // fifth. For a 30-unit tip that gives a weight of 15, a trim of 6, and
                             // a left shift of 6/1.2 = 5.
-                            var swm = (float)(h / 2.0);
-                            var hwm = (float)(h / 5.0);
+                            var lineWeight = (float)(h / 2.0);
+                            var widthTrim = (float)(h / 5.0);
 
                             shape ??= slide.Shapes.Paste();
-                            shape.Left = (float)b.Left + (float)(hwm / 1.2);
+                            shape.Left = (float)b.Left + (float)(widthTrim / 1.2);
                             shape.Top = (float)b.Top;
-                            shape.Line.Weight = swm;
+                            shape.Line.Weight = lineWeight;
                             // The shape is pushed down by the line weight set just above, so Top
                             // must be assigned before this line.
-                            shape.Top = shape.Top + swm;
+                            shape.Top = shape.Top + lineWeight;
                             shape.LockAspectRatio = Microsoft.Office.Core.MsoTriState.msoTrue;
                             // Aspect ratio is locked first, so the 1.33 height scale from the
                             // top-left also scales the width.
                             shape.ScaleHeight(1.33f, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoScaleFrom.msoScaleFromTopLeft);
-                            shape.Width = shape.Width - hwm;
+                            shape.Width = shape.Width - widthTrim;
                             return shape;
                         }
                         // Another program may have taken the clipboard; the next try copies again.
@@ -190,7 +190,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
             {
                 var b = strokes.GetBounds();
                 var filePath = SaveStrokesToFile(strokes, tempFolderPath);
-                var obj = slide.Shapes.AddPicture2(filePath,
+                var picture = slide.Shapes.AddPicture2(filePath,
                     Microsoft.Office.Core.MsoTriState.msoFalse,
                     Microsoft.Office.Core.MsoTriState.msoTrue,
                     (float)b.Left,
@@ -200,11 +200,11 @@ namespace NextOverlays.Annotations.Elements.Shapes.PptConvert
                     Microsoft.Office.Core.MsoPictureCompress.msoPictureCompressFalse);
                 // The position and size are set again after insertion, so the shape ends exactly
                 // at the stroke bounds.
-                obj.Left = (float)b.Left;
-                obj.Top = (float)b.Top;
-                obj.Width = (float)b.Width;
-                obj.Height = (float)b.Height;
-                obj.AddAnnotationsTag(sessionId, strokesId);
+                picture.Left = (float)b.Left;
+                picture.Top = (float)b.Top;
+                picture.Width = (float)b.Width;
+                picture.Height = (float)b.Height;
+                picture.AddAnnotationsTag(sessionId, strokesId);
             }
         }
 
