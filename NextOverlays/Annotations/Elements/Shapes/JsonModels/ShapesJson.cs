@@ -33,8 +33,7 @@ namespace NextOverlays.Annotations.Elements.Shapes.JsonModels
             {
                 // Passing true stores the ISF compressed.
                 strokes.Save(ms, true);
-                string encoded = System.Convert.ToBase64String(ms.ToArray());
-                this.ISF = encoded;
+                this.ISF = System.Convert.ToBase64String(ms.ToArray());
             }
         }
     }

@@ -41,10 +41,10 @@ namespace NextOverlays.Annotations.Elements.Texts.JsonModels
             {
                 // The fill must be a SolidColorBrush; any other brush makes the cast null and the
                 // next line throws.
-                var tempColor = (hostBase.Fill as SolidColorBrush).Color;
+                var fillColor = (hostBase.Fill as SolidColorBrush).Color;
                 // Channels go in as B, G, R and the alpha byte is masked off, so pure red
                 // (255,0,0) is stored as 0x0000FF, the BGR integer Office uses for RGB.
-                FillColor = System.Drawing.Color.FromArgb(tempColor.B, tempColor.G, tempColor.R).ToArgb() & 0xFFFFFF;
+                FillColor = System.Drawing.Color.FromArgb(fillColor.B, fillColor.G, fillColor.R).ToArgb() & 0xFFFFFF;
                 IsFilled = true;
             }
         }
