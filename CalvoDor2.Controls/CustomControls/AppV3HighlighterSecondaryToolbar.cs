@@ -185,9 +185,9 @@ namespace CalvoDor2.Controls.CustomControls
             // 16 unless some button was already checked.
             switch (_initialHeight)
             {
-                case 16: _smallHighlighterRadioButton.IsChecked = true; break;
-                case 28: _mediumHighlighterRadioButton.IsChecked = true; break;
-                case 40: _largeHighlighterRadioButton.IsChecked = true; break;
+                case HEIGHT_SMALL: _smallHighlighterRadioButton.IsChecked = true; break;
+                case HEIGHT_MEDIUM: _mediumHighlighterRadioButton.IsChecked = true; break;
+                case HEIGHT_LARGE: _largeHighlighterRadioButton.IsChecked = true; break;
             }
         }
     }

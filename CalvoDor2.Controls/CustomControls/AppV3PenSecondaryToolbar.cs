@@ -182,9 +182,9 @@ namespace CalvoDor2.Controls.CustomControls
             // GetPenThickness falls back to 2 unless the template had a button checked.
             switch (_initialThickness)
             {
-                case 2: _smallPenRadioButton.IsChecked = true; break;
-                case 4: _mediumPenRadioButton.IsChecked = true; break;
-                case 8: _largePenRadioButton.IsChecked = true; break;
+                case THICKNESS_SMALL: _smallPenRadioButton.IsChecked = true; break;
+                case THICKNESS_MEDIUM: _mediumPenRadioButton.IsChecked = true; break;
+                case THICKNESS_LARGE: _largePenRadioButton.IsChecked = true; break;
             }
         }
     }

@@ -97,7 +97,7 @@ namespace CalvoDor2.Controls.CustomControls
 
             _rectShapeRadio.Checked += _rectShapeRadio_Checked;
             _ellipseShapeRadio.Checked += _ellipseShapeRadio_Checked;
-            _triangleShapeRadio.Checked += _triangleResizeHost_Checked;
+            _triangleShapeRadio.Checked += _triangleShapeRadio_Checked;
             _lineShapeRadio.Checked += _lineShapeRadio_Checked;
             _arrowShapeRadio.Checked += _arrowShapeRadio_Checked;
 
@@ -141,7 +141,7 @@ namespace CalvoDor2.Controls.CustomControls
                 ShapeAttrsChanged?.Invoke(this, this.GetEventArgs());
         }
 
-        private void _triangleResizeHost_Checked(object sender, RoutedEventArgs e)
+        private void _triangleShapeRadio_Checked(object sender, RoutedEventArgs e)
         {
             if (_isIgnoreChange == false)
                 ShapeAttrsChanged?.Invoke(this, this.GetEventArgs());

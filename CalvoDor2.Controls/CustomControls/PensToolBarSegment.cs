@@ -293,7 +293,6 @@ namespace CalvoDor2.Controls.CustomControls
 
         /// <summary>
         /// Remove the given item.
-        /// (No further simplification possible)
         /// </summary>
         /// <param name="item"></param>
         private void RemoveItem(object item)
