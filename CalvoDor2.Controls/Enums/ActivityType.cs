@@ -26,39 +26,39 @@ namespace CalvoDor2.Controls.Enums
         {
             // Starts as Unsupported, which is what any value outside the eight named members, such
             // as a cast integer 8, comes back as; the factory then returns null for it.
-            CalvoDor2.Core.Model.ActivityType myType = CalvoDor2.Core.Model.ActivityType.Unsupported;
+            CalvoDor2.Core.Model.ActivityType coreType = CalvoDor2.Core.Model.ActivityType.Unsupported;
 
             switch (type)
             {
                 case ActivityType.MultipleChoice:
-                    myType = Core.Model.ActivityType.MultipleChoice;
+                    coreType = Core.Model.ActivityType.MultipleChoice;
                     break;
                 case ActivityType.ShortAnswers:
-                    myType = Core.Model.ActivityType.ShortAnswers;
+                    coreType = Core.Model.ActivityType.ShortAnswers;
                     break;
                 case ActivityType.FillinBlanks:
-                    myType = Core.Model.ActivityType.FillinBlanks;
+                    coreType = Core.Model.ActivityType.FillinBlanks;
                     break;
                 case ActivityType.WordCloud:
-                    myType = Core.Model.ActivityType.WordCloud;
+                    coreType = Core.Model.ActivityType.WordCloud;
                     break;
                 case ActivityType.SlideDrawing:
-                    myType = Core.Model.ActivityType.SlideDrawing;
+                    coreType = Core.Model.ActivityType.SlideDrawing;
                     break;
                 case ActivityType.AudioRecord:
-                    myType = Core.Model.ActivityType.AudioRecord;
+                    coreType = Core.Model.ActivityType.AudioRecord;
                     break;
                 case ActivityType.VideoUpload:
-                    myType = Core.Model.ActivityType.VideoUpload;
+                    coreType = Core.Model.ActivityType.VideoUpload;
                     break;
                 case ActivityType.ImageUpload:
-                    myType = Core.Model.ActivityType.ImageUpload;
+                    coreType = Core.Model.ActivityType.ImageUpload;
                     break;
                 default:
                     break;
             }
 
-            return myType;
+            return coreType;
         }
     }
 }

@@ -86,12 +86,12 @@ namespace CalvoDor2.Controls.Extensions
             // With no occurence every match is replaced; otherwise a match is replaced when
             // IndexOf gives the requested zero-based index. E.g. {"a":{"id":1},"b":[{"id":2}]}
             // with key "id" finds 1 then 2, and occurence 1 replaces b[0].id.
-            foreach (var children in jTokens)
+            foreach (var match in jTokens)
             {
                 if(!occurence.HasValue)
-                    jToken.SetByPath(children.Path, value);
-                else if (occurence.Value == jTokens.IndexOf(children))
-                    jToken.SetByPath(children.Path, value);
+                    jToken.SetByPath(match.Path, value);
+                else if (occurence.Value == jTokens.IndexOf(match))
+                    jToken.SetByPath(match.Path, value);
             }
 
             return jToken;

@@ -177,7 +177,7 @@ namespace CalvoDor2.Controls.Extensions
             var dy = dpr.Item2;
 
             float newHeight;
-            double newWidth, newTop;
+            double newWidth, newClientHeight;
             // ratio is the pop-up's width-to-height ratio and ratioFactor is its share of the
             // slide: 0.85 normally or 0.75 when smaller is set. The timer and onboarding branches
             // override both.
@@ -194,8 +194,8 @@ namespace CalvoDor2.Controls.Extensions
                 double newSlideWidth = newHeight * ratio;
                 w.Left = (rect.Window.Left + (rect.Window.Width - newSlideWidth) / 2) / dx;
                 w.Top = (rect.Window.Top + (rect.Window.Height - newHeight) / 2) / dy;
-                // newTop holds the pop-up's client height in WPF units, not a top coordinate.
-                newTop = newHeight / dy;
+                // newClientHeight holds the pop-up's client height in WPF units.
+                newClientHeight = newHeight / dy;
                 newWidth = newSlideWidth / dx;
             }
             else if (isSlideShowOnBoarding)
@@ -208,7 +208,7 @@ namespace CalvoDor2.Controls.Extensions
                 double newSlideWidth = newHeight * ratio;
                 w.Left = (rect.Window.Left + (rect.Window.Width - newSlideWidth) / 2) / dx;
                 w.Top = (rect.Window.Top + (rect.Window.Height - newHeight) / 2) / dy;
-                newTop = newHeight / dy;
+                newClientHeight = newHeight / dy;
                 newWidth = newSlideWidth / dx;
             }
             else if ((rect.Slide.Width / rect.Slide.Height) > ratio)
@@ -219,7 +219,7 @@ namespace CalvoDor2.Controls.Extensions
                 double newSlideWidth = newHeight * ratio;
                 w.Left = (rect.Window.Left + (rect.Window.Width - newSlideWidth) / 2) / dx;
                 w.Top = (rect.Window.Top + (rect.Window.Height - newHeight) / 2) / dy;
-                newTop = newHeight / dy;
+                newClientHeight = newHeight / dy;
                 newWidth = newSlideWidth / dx;
             }
             else
@@ -231,15 +231,15 @@ namespace CalvoDor2.Controls.Extensions
                 w.Left = (rect.Window.Left + (rect.Window.Width - newWidth) / 2) / dx;
                 w.Top = (rect.Window.Top + (rect.Window.Height - newSlideHeight) / 2) / dy;
                 newWidth = newWidth / dx;
-                newTop = newSlideHeight / dy;
+                newClientHeight = newSlideHeight / dy;
             }
 
-            var size2 = w.GetNonClientSize();
+            var nonClientSize = w.GetNonClientSize();
 
             // The borders are added on top so that the client area, not the outer frame, gets the
             // computed size; Left and Top were centered on that client size.
-            w.Width = newWidth + size2.Width / dx;
-            w.Height = newTop + size2.Height / dy;
+            w.Width = newWidth + nonClientSize.Width / dx;
+            w.Height = newClientHeight + nonClientSize.Height / dy;
             w.Focus();
 
             return true;
