@@ -77,7 +77,7 @@ namespace CalvoDor2.Controls.Helpers
         /// A null name makes ContainsKey throw ArgumentNullException, which is caught and logged,
         /// and nothing is stored.
         /// </summary>
-        public void AddWebviewInstanceJsLoaded(string pptName, bool pptIsJsLoaded)
+        public void AddWebviewInstanceJsLoaded(string pptName, bool isJsLoaded)
         {
             Calvodor2.Logging.LogService.LogDebug("AddWebviewInstanceJsLoaded");
             lock (padlock)
@@ -86,11 +86,11 @@ namespace CalvoDor2.Controls.Helpers
                 {
                     if (_webViewInstancesJsLoaded.ContainsKey(pptName))
                     {
-                        _webViewInstancesJsLoaded[pptName] = pptIsJsLoaded;
+                        _webViewInstancesJsLoaded[pptName] = isJsLoaded;
                     }
                     else
                     {
-                        _webViewInstancesJsLoaded.Add(pptName, pptIsJsLoaded);
+                        _webViewInstancesJsLoaded.Add(pptName, isJsLoaded);
                     }
 
                 }
@@ -106,13 +106,13 @@ namespace CalvoDor2.Controls.Helpers
         /// does nothing. A null old name makes ContainsKey throw ArgumentNullException, and this
         /// method does not catch it.
         /// </summary>
-        public void UpdateWebViewInstanceJsLoadedKey(string old, string newK)
+        public void UpdateWebViewInstanceJsLoadedKey(string old, string newKey)
         {
             lock (padlock)
             {
                 if (_webViewInstancesJsLoaded.ContainsKey(old))
                 {
-                    _webViewInstancesJsLoaded.ChangeKey(old, newK);
+                    _webViewInstancesJsLoaded.ChangeKey(old, newKey);
                 }
             }
         }
@@ -398,10 +398,10 @@ namespace CalvoDor2.Controls.Helpers
 
                         Calvodor2.Logging.LogService.LogDebug($"Starting sequential disposal of {totalWebViews} WebViews across all presentations");
 
-                        // Create a copy of presentation keys to avoid enumeration issues during disposal
-                        var presentationKeys = new List<KeyValuePair<string, Dictionary<string, WebView>>>(_webViewInstances);
+                        // Create a copy of the presentation entries to avoid enumeration issues during disposal
+                        var presentationEntries = new List<KeyValuePair<string, Dictionary<string, WebView>>>(_webViewInstances);
 
-                        foreach (var presentationEntry in presentationKeys)
+                        foreach (var presentationEntry in presentationEntries)
                         {
                             var pptName = presentationEntry.Key;
                             try
