@@ -646,7 +646,7 @@ namespace CalvoDor2.Controls.Services
                 SetWebViewSizeAndMode(rootPayload.Type, status);
             }
 
-            bool isOperationDone = false;
+            bool isCenterScreen = false;
             bool isTimer = false;
 
             if (!string.IsNullOrEmpty(payload.ToString()) && showWebViewWindow)
@@ -654,24 +654,24 @@ namespace CalvoDor2.Controls.Services
                 RootPayload rootPayload = (RootPayload)payload;
                 if (!isSlideShowOnBoarding)
                 {
-                    // True for the listed opening types outside onboarding. PostWebviewMessage
-                    // receives this flag in its isCenterScreen position.
-                    isOperationDone = rootPayload.Type == PayloadStatus.OpenPage ||
-                                      rootPayload.Type == PayloadStatus.RenderPpt ||
-                                      rootPayload.Type == PayloadStatus.OpenBrowser ||
-                                      rootPayload.Type == PayloadStatus.OpenFeedback ||
-                                      rootPayload.Type == PayloadStatus.OpenQuiz ||
-                                      rootPayload.Type == PayloadStatus.OpenTimerConfiguration ||
-                                      rootPayload.Type == PayloadStatus.OpenGiphy ||
-                                      rootPayload.Type == PayloadStatus.OpenTimerSettings ||
-                                      rootPayload.Type == PayloadStatus.OpenFlashcards ||
-                                      rootPayload.Type == PayloadStatus.OpenWhiteBoard ||
-                                      rootPayload.Type == PayloadStatus.OpenVotes ||
-                                      rootPayload.Type == PayloadStatus.OpenVotesDraw ||
-                                      rootPayload.Type == PayloadStatus.OpenUserAccount ||
-                                      rootPayload.Type == PayloadStatus.OpenExport ||
-                                      rootPayload.Type == PayloadStatus.OpenMoreTools ||
-                                      rootPayload.Type == PayloadStatus.OpenGoSolo;
+                    // True for the listed opening types outside onboarding; PostWebviewMessage
+                    // receives it as isCenterScreen.
+                    isCenterScreen = rootPayload.Type == PayloadStatus.OpenPage ||
+                                     rootPayload.Type == PayloadStatus.RenderPpt ||
+                                     rootPayload.Type == PayloadStatus.OpenBrowser ||
+                                     rootPayload.Type == PayloadStatus.OpenFeedback ||
+                                     rootPayload.Type == PayloadStatus.OpenQuiz ||
+                                     rootPayload.Type == PayloadStatus.OpenTimerConfiguration ||
+                                     rootPayload.Type == PayloadStatus.OpenGiphy ||
+                                     rootPayload.Type == PayloadStatus.OpenTimerSettings ||
+                                     rootPayload.Type == PayloadStatus.OpenFlashcards ||
+                                     rootPayload.Type == PayloadStatus.OpenWhiteBoard ||
+                                     rootPayload.Type == PayloadStatus.OpenVotes ||
+                                     rootPayload.Type == PayloadStatus.OpenVotesDraw ||
+                                     rootPayload.Type == PayloadStatus.OpenUserAccount ||
+                                     rootPayload.Type == PayloadStatus.OpenExport ||
+                                     rootPayload.Type == PayloadStatus.OpenMoreTools ||
+                                     rootPayload.Type == PayloadStatus.OpenGoSolo;
                 }
 
                 // RestoreWebView is the only type that sets the timer flag used when showing the
@@ -718,7 +718,7 @@ namespace CalvoDor2.Controls.Services
                 mode,
                 status,
                 isInEditMode,
-                isOperationDone,
+                isCenterScreen,
                 isTimer,
                 addToDebugLog,
                 jsonMessage,
@@ -817,11 +817,11 @@ namespace CalvoDor2.Controls.Services
                         type == PayloadStatus.OpenWhiteBoard)
                     {
                         // Among these seven types, the third argument is true only for OpenExport.
-                        bool isGoogleSignIn = type == PayloadStatus.OpenExport;
+                        bool canMaximize = type == PayloadStatus.OpenExport;
                         _webView.SetWidthAndHeight(
                             920,
                             580,
-                            isGoogleSignIn, false, true);
+                            canMaximize, false, true);
                     }
                     else if (type == PayloadStatus.OpenGiphy)
                     {
@@ -1044,7 +1044,7 @@ namespace CalvoDor2.Controls.Services
         /// <summary>
         /// Replaces the native owner set by Initialize; ignored when no window exists.
         /// </summary>
-        public void SetParent(System.IntPtr handler)
+        public void SetParent(System.IntPtr handle)
         {
             if (_webView == null)
             {
@@ -1052,7 +1052,7 @@ namespace CalvoDor2.Controls.Services
             }
 
             WindowInteropHelper helper = new WindowInteropHelper(_webView);
-            helper.Owner = handler;
+            helper.Owner = handle;
         }
 
         /// <summary>
