@@ -201,8 +201,8 @@ namespace CalvoDor2.Controls.View
             webView.Width = double.NaN;
             webView.Height = double.NaN;
 
-            MinWidth = width * 1;
-            Height = height * 1;
+            MinWidth = width;
+            Height = height;
 
             // Here width and height are client sizes and the window chrome is added. Example: 400
             // by 300 with, say, 16 px of side borders and 39 px of top and bottom borders gives a
@@ -876,16 +876,16 @@ namespace CalvoDor2.Controls.View
         {
             LogService.LogDebug("LoadStaticPage");
             // Offline page inside the install folder.
-            string controlsPath = System.IO.Path.Combine(Utility.GetInstallFolder(), @"wvbrowser_ui\internet-not-available.html");
+            string staticPagePath = System.IO.Path.Combine(Utility.GetInstallFolder(), @"wvbrowser_ui\internet-not-available.html");
            
             // Uri equality: when this page is already the source, navigation is skipped.
-            if(webView.Source == new Uri(controlsPath))
+            if(webView.Source == new Uri(staticPagePath))
             {
                 return;
             }
 
             ComSafeExecutor.Execute(
-                () => webView.CoreWebView2.Navigate(controlsPath),
+                () => webView.CoreWebView2.Navigate(staticPagePath),
                 () => { }, // Empty callback if it fails
                 "CoreWebView2.Navigate",
                 _mode,
