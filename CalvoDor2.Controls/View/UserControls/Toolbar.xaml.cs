@@ -149,7 +149,7 @@ namespace CalvoDor2.Controls.View.UserControls
             double xWithScale = item.TranslatePoint(new System.Windows.Point(0, 0), rootGrid).X + item.ActualWidth / 2;
             var margin = this.GetMarginForSecondaryToolbarBorder(xWithScale);
             // Only the four panel tools reach here, so the lookup finds a panel.
-            var ctrl = this.GeSecondaryToolbarProps(sender);
+            var ctrl = this.GetSecondaryToolbar(sender);
             // Only a right margin is set on the stretched viewbox, so a margin of 2d moves its
             // centre left by d.
             this.secondaryViewBox.Margin = new System.Windows.Thickness(0, 0, margin, 1
@@ -158,7 +158,7 @@ namespace CalvoDor2.Controls.View.UserControls
             this.secondaryBorder.Visibility = System.Windows.Visibility.Visible;
         }
 
-        private Control GeSecondaryToolbarProps(object item)
+        private Control GetSecondaryToolbar(object item)
         {
             if (item == this.penToolbarItem)
             {
@@ -311,7 +311,7 @@ namespace CalvoDor2.Controls.View.UserControls
 
         /// <summary>
         /// Colours are stored with Color.ToString, which gives the #AARRGGBB form that
-        /// GetStringFromColor parses back; the shape is stored as its integer value.
+        /// GetColorFromString parses back; the shape is stored as its integer value.
         /// </summary>
         public ToolbarState GetState()
         {
@@ -343,10 +343,10 @@ namespace CalvoDor2.Controls.View.UserControls
 
         private void SetupToolbarStateInternal()
         {
-            this.penSecondaryToolbar.SetInitialState(GetStringFromColor(_toolbarState.PenColor), _toolbarState.PenThickness);
-            this.highlighterSecondaryToolbar.SetInitialState(GetStringFromColor(_toolbarState.HighlighterColor), _toolbarState.HighlighterHeight);
-            this.shapesSecondaryToolbar.SetInitialState((ToolBarShape)_toolbarState.Shape, GetStringFromColor(_toolbarState.ShapeColor), _toolbarState.ShapeIsFilled);
-            this.textSecondaryToolbar.SetInitialState(GetStringFromColor(_toolbarState.TextForeground), GetStringFromColor(_toolbarState.TextBackground));
+            this.penSecondaryToolbar.SetInitialState(GetColorFromString(_toolbarState.PenColor), _toolbarState.PenThickness);
+            this.highlighterSecondaryToolbar.SetInitialState(GetColorFromString(_toolbarState.HighlighterColor), _toolbarState.HighlighterHeight);
+            this.shapesSecondaryToolbar.SetInitialState((ToolBarShape)_toolbarState.Shape, GetColorFromString(_toolbarState.ShapeColor), _toolbarState.ShapeIsFilled);
+            this.textSecondaryToolbar.SetInitialState(GetColorFromString(_toolbarState.TextForeground), GetColorFromString(_toolbarState.TextBackground));
 
             // Cleared so that a later Loaded does not apply the old values over the user's
             // changes.
@@ -357,7 +357,7 @@ namespace CalvoDor2.Controls.View.UserControls
         /// Parses named colours or hex strings, such as "#FFFF0000" or "Red". Any string that fails
         /// to convert gives null instead of an exception.
         /// </summary>
-        private Color? GetStringFromColor(string color)
+        private Color? GetColorFromString(string color)
         {
             Color? c = null;
             try
