@@ -50,7 +50,7 @@ namespace CalvoDor2.Controls.View.UserControls
         /// Handle supplied by the caller, handed to the multiple choice and fill in the blanks view
         /// models.
         /// </summary>
-        private IntPtr _handler;
+        private IntPtr _handle;
         /// <summary>
         /// Type of the last activity message, so a language change retitles the view it shows,
         /// a Pro upgrade prompt included.
@@ -63,7 +63,7 @@ namespace CalvoDor2.Controls.View.UserControls
         /// model is read from DataContext right after InitializeComponent, so the XAML must set it.
         /// The token is copied onto it and later passed to child view models.
         /// </summary>
-        public ActivityPanelControl(IShowWebViewService showWebViewService, IShowWebViewService tutorialWebviewService, string token,IntPtr intPtr)
+        public ActivityPanelControl(IShowWebViewService showWebViewService, IShowWebViewService tutorialWebviewService, string token,IntPtr handle)
         {
             LogService.LogDebug("Ctor: ActivityPanelControl(): " + token);
             InitializeComponent();
@@ -73,7 +73,7 @@ namespace CalvoDor2.Controls.View.UserControls
             viewmodel.RegisterWebviewService(showWebViewService, tutorialWebviewService);
             viewmodel.Token = token;
             owner = WindowHelper.GetCurrentParent().Handle;
-            _handler = intPtr;
+            _handle = handle;
             // Text direction is applied once the control is loaded and again on every language
             // change.
             Loaded += ActivityPanelControl_Loaded;
@@ -248,7 +248,7 @@ namespace CalvoDor2.Controls.View.UserControls
                 if (isNew)
                 {
                     _currentSlideId = obj.CurrentSlideId;
-                    var mcuserControlViewModel = new MultipleChoiceUserControlViewModel(obj.Activity, obj.IsPro, viewmodel.ShowWebViewService, _handler);
+                    var mcuserControlViewModel = new MultipleChoiceUserControlViewModel(obj.Activity, obj.IsPro, viewmodel.ShowWebViewService, _handle);
                     mcActvityControl.DataContext = mcuserControlViewModel;
                     viewmodel.ActivityViewModel = mcuserControlViewModel;
                     mcuserControlViewModel.Refresh();
@@ -406,7 +406,7 @@ namespace CalvoDor2.Controls.View.UserControls
                 }
                 viewmodel.FillinBlanksControlVisible = true;
                 // Fill in the blanks also receives the caller's handle.
-                var fbActvityControlViewModel = new FillinBlanksUserControlViewModel(obj.Activity, _handler);
+                var fbActvityControlViewModel = new FillinBlanksUserControlViewModel(obj.Activity, _handle);
                 fbActvityControl.DataContext = fbActvityControlViewModel;
                 viewmodel.ActivityViewModel = fbActvityControlViewModel;
                 fbActvityControlViewModel.Refresh();

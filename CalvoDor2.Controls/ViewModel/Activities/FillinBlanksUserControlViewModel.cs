@@ -27,7 +27,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
         /// <summary>
         /// Window handle passed to the alert dialog; the constructor replaces this default.
         /// </summary>
-        private IntPtr _handler = new IntPtr();
+        private IntPtr _handle = new IntPtr();
         /// <summary>
         /// Options for the blanks picker, read from translation keys and converted to int.
         /// </summary>
@@ -60,7 +60,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                 {
                     SimpleIoc.Default.GetInstance<IMessageBoxService>()
                         .ShowAlert(TranslationHelper.Translate("lang_alerts_text.change_prop_not_allowed"),
-                            AlertDialogIcon.Info, _handler, true);
+                            AlertDialogIcon.Info, _handle, true);
                     CancelModification = true;
                     return;
                 }
@@ -146,7 +146,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
         /// </summary>
         public bool CancelModification { get; internal set; } = false;
 
-        public FillinBlanksUserControlViewModel(Activity activity, IntPtr handler)
+        public FillinBlanksUserControlViewModel(Activity activity, IntPtr handle)
         {
             ActivityBase = activity.ActivityBase;
             Activity = activity;
@@ -161,7 +161,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             };
 
             CorrectAnswers = new ObservableCollection<Answer>();
-            _handler = handler;
+            _handle = handle;
         }
 
         internal void Refresh()

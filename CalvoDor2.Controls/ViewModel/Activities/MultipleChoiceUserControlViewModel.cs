@@ -32,7 +32,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// </summary>
         bool _calledOnRefresh;
         Activity _activity;
-        IntPtr _handler;
+        IntPtr _handle;
 
         public ObservableCollection<int> NumberOfChoices { get; set; }
 
@@ -373,7 +373,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// The option counts offered in NumberOfChoices come from translation lookups; Choices
         /// stays empty until Choice is set, normally by Refresh.
         /// </summary>
-        public MultipleChoiceUserControlViewModel(Activity activity, bool isPro, IShowWebViewService showWebViewService, IntPtr handler) {
+        public MultipleChoiceUserControlViewModel(Activity activity, bool isPro, IShowWebViewService showWebViewService, IntPtr handle) {
             this.ActivityBase = activity.ActivityBase;
             this.Activity = activity;
             this._activity = activity;
@@ -393,7 +393,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             this.IsMultiDropDownOpen = false;
             _webviewService = showWebViewService;
             this.IsPro = isPro;
-            _handler = handler;
+            _handle = handle;
         }
 
         /// <summary>
@@ -597,7 +597,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
                 }
 
                 if (prompt) {
-                    SimpleIoc.Default.GetInstance<IMessageBoxService>().ShowAlert(alertText, AlertDialogIcon.Info, _handler, true);
+                    SimpleIoc.Default.GetInstance<IMessageBoxService>().ShowAlert(alertText, AlertDialogIcon.Info, _handle, true);
                     return true;
                 }
             }
