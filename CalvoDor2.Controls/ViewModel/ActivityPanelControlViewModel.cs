@@ -222,14 +222,14 @@ namespace CalvoDor2.Controls.ViewModel
                 RaisePropertyChanged(() => ActivityId);
             }
         }
-        private bool _idDropDownOpen;
+        private bool _isDropDownOpen;
         public bool IsDropDownOpen
         {
-            get => _idDropDownOpen;
+            get => _isDropDownOpen;
 
             set
             {
-                _idDropDownOpen = value;
+                _isDropDownOpen = value;
                 RaisePropertyChanged(() => IsDropDownOpen);
             }
         }

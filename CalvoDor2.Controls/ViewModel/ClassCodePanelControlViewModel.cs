@@ -197,7 +197,7 @@ namespace CalvoDor2.Controls.ViewModel
             // and ais true.
             var startPayload = new { ts = slideDetail.TotalSlideCount, ais = slideDetail.IsAudienceSlideViewerEnabled };
 
-            string jsonStart = ActivityManager.Instance.ToJson(startPayload as object);
+            string jsonStart = ActivityManager.Instance.ToJson(startPayload);
             Core.DTO.RootPayload payloadStart = new Core.DTO.RootPayload()
             {
                 Type = Core.Model.PayloadStatus.StartSession,

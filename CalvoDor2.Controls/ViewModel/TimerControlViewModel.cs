@@ -116,13 +116,13 @@ namespace CalvoDor2.Controls.ViewModel
             IsTimer = false;
             _isStopWatch = false;
 
-            var broadCastMessage = obj.Info;
+            var timerInfo = obj.Info;
 
             _startTime = DateTime.Now;
-            if (broadCastMessage.IsTimer)
+            if (timerInfo.IsTimer)
             {
                 IsTimer = true;
-                _time = TimeSpan.FromSeconds(broadCastMessage.TimeInSeconds);
+                _time = TimeSpan.FromSeconds(timerInfo.TimeInSeconds);
             }
             else
             {
@@ -130,12 +130,12 @@ namespace CalvoDor2.Controls.ViewModel
                 // earlier countdown.
                 this.IsTimerApproachingZero = false;
                 _isStopWatch = true;
-                _time = TimeSpan.FromSeconds(broadCastMessage.TimeInSeconds);
+                _time = TimeSpan.FromSeconds(timerInfo.TimeInSeconds);
             }
 
             // When paused, one frame is drawn at roughly the given time and nothing more runs
             // until the next message.
-            if (broadCastMessage.IsPaused)
+            if (timerInfo.IsPaused)
             {
                 CompositionTarget.Rendering -= UpdateUI;
                 UpdateUI(null, null);
@@ -204,7 +204,7 @@ namespace CalvoDor2.Controls.ViewModel
                     CompositionTarget.Rendering -= UpdateUI;
                     // The payload holds the truncated remaining seconds and whether that value is
                     // exactly 0. It requires SetTimerWebViewServie to have been called first.
-                    _timerWebViewService.PostWebMessage(new RootPayload { Type = PayloadStatus.TimerExpiredMessage, Data = ActivityManager.Instance.ToJson((this.CurrentTimeInSeconds, this.CurrentTimeInSeconds == 0 ? true : false)) }, false, WebViewOpenMode.Window, NetworkStatus.Online, false, false);
+                    _timerWebViewService.PostWebMessage(new RootPayload { Type = PayloadStatus.TimerExpiredMessage, Data = ActivityManager.Instance.ToJson((this.CurrentTimeInSeconds, this.CurrentTimeInSeconds == 0)) }, false, WebViewOpenMode.Window, NetworkStatus.Online, false, false);
 
                 }
                 else if (expireTime.TotalSeconds < 10)

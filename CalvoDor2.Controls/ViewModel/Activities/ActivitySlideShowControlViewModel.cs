@@ -311,11 +311,11 @@ namespace CalvoDor2.Controls.ViewModel.Activities
                 // Refreshes the slide URL or image on the activity before it is serialized, so the
                 // result view gets the current slide.
                 await UpdateSlideUrl();
-                var deserializeObject = ActivityManager.Instance.ToJson(Activity);
+                var serializedActivity = ActivityManager.Instance.ToJson(Activity);
                 var rootPayload = new RootPayload
                 {
                     Type = PayloadStatus.RetrieveResult,
-                    Data = deserializeObject
+                    Data = serializedActivity
                 };
                 LogService.LogInfo($"[S] Clicked \"{Activity.ActivityType}\" button (green)");
                 _webViewService.PostWebMessage(rootPayload);
@@ -330,11 +330,11 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             LogService.LogInfo($"[S] Clicked \"{Activity.ActivityType}\" button (blue)");
             if (!Utility.IsInternetConnectionAvailable())
             {
-                var deserializeObject = ActivityManager.Instance.ToJson(Activity);
+                var serializedActivity = ActivityManager.Instance.ToJson(Activity);
                 var rootPayload = new RootPayload
                 {
                     Type = PayloadStatus.ShowCountDown,
-                    Data = deserializeObject
+                    Data = serializedActivity
                 };
                 _webViewService.PostWebMessage(rootPayload);
                 return;
@@ -440,11 +440,11 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             // The slide URL or image must be set before ToJson, because the ShowCountDown payload
             // carries the serialized activity.
             await UpdateSlideUrl();
-            var deserializeObject = ActivityManager.Instance.ToJson(Activity);
+            var serializedActivity = ActivityManager.Instance.ToJson(Activity);
             var rootPayload = new RootPayload
             {
                 Type = PayloadStatus.ShowCountDown,
-                Data = deserializeObject
+                Data = serializedActivity
             };
 
             ShowTimer = true;
