@@ -52,8 +52,7 @@ namespace CalvoDor2.Controls.FontExt
     {
       if (!string.IsNullOrEmpty(FontName) && FontCache.Instance.ContainsKey(FontName))
       {
-        var fontFamily = FontCache.Instance[FontName];
-        return fontFamily;
+        return FontCache.Instance[FontName];
       }
 
       // default to this font

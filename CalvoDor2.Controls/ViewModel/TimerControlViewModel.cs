@@ -154,7 +154,7 @@ namespace CalvoDor2.Controls.ViewModel
                 // Example: a base of 90 s plus 45 s since the message gives 135 s, shown as 02:15.
                 var difference = DateTime.Now - _startTime;
                 var stopWatchTime = _time + difference;
-                String timeString = "";
+                String timeString;
                 if (stopWatchTime.Hours > 0)
                 {
                     timeString = string.Format("{0:00}:{1:00}:{2:00}", stopWatchTime.Hours, stopWatchTime.Minutes, stopWatchTime.Seconds);
@@ -178,7 +178,7 @@ namespace CalvoDor2.Controls.ViewModel
                 var expireTime = _time - difference;
 
 
-                String timeString = "";
+                String timeString;
 
                 if (expireTime.Hours > 0)
                 {

@@ -192,7 +192,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
 	        // seeds _time at one second, so the ticks show 00:01, 00:02 and so on.
 	        if (_isStopWatch)
 	        {
-		        string value = "";
+		        string value;
 		        // Hours are shown only once the elapsed time reaches an hour, and the timer is
 		        // widened to fit. For example, 3725 seconds shows 01:02:05 at width 54, while 125
 		        // seconds shows 02:05 at width 36.
@@ -214,8 +214,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
 	        // goes below, the timer stops and the display is pinned to 00:00.
 	        if (_isTimer)
 	        {
-		        string value = string.Format("{0:00}:{1:00}", _time.Minutes, _time.Seconds);
-		        TimeValue = value;
+		        TimeValue = string.Format("{0:00}:{1:00}", _time.Minutes, _time.Seconds);
 		        if (_time == TimeSpan.Zero || _time.TotalSeconds < 0)
 		        {
 			        dispatcherTimer.Stop();
@@ -550,8 +549,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             // Takes the remaining seconds as given and shows minutes and seconds. For example, 125
             // shows 02:05; zero or a negative value shows 00:00 at the normal width.
             _time = TimeSpan.FromSeconds(obj.RemainingSeconds);
-            string value = string.Format("{0:00}:{1:00}", _time.Minutes, _time.Seconds);
-            TimeValue = value;
+            TimeValue = string.Format("{0:00}:{1:00}", _time.Minutes, _time.Seconds);
             if (_time == TimeSpan.Zero ||  _time.TotalSeconds < 0)
             {
                 TimeValue = "00:00";
