@@ -36,7 +36,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
 
         public ObservableCollection<int> NumberOfChoices { get; set; }
 
-        int _choice { get; set; }
+        int _choice;
         public int Choice {
             get => _choice;
             set {
@@ -73,7 +73,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        bool _allowSelectingMultiple { get; set; }
+        bool _allowSelectingMultiple;
         public bool AllowSelectingMultiple {
             get => _allowSelectingMultiple;
             set {
@@ -135,7 +135,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        int _selectedPoint { get; set; }
+        int _selectedPoint;
         public int SelectedPoint {
             get => _selectedPoint;
             set {
@@ -173,7 +173,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        SpeedBonusPoint _selectedSpeedBonusPoint { get; set; }
+        SpeedBonusPoint _selectedSpeedBonusPoint;
         public SpeedBonusPoint SelectedSpeedBonusPoint {
             get => _selectedSpeedBonusPoint;
             set {
@@ -254,7 +254,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// </summary>
         public bool IsCalledByUI { get; private set; } = false;
 
-        bool _hasCorrectAnswers { get; set; }
+        bool _hasCorrectAnswers;
         public bool HasCorrectAnswers {
             get => _hasCorrectAnswers;
             set {
