@@ -1,4 +1,4 @@
-// Stands in for 001's ShowWebViewService (a WebView2 page in a WPF window), which can't run under
+// Stands in for CalvoDor2.Controls' ShowWebViewService (a WebView2 page in a WPF window), which can't run under
 // Mono: it shows nothing and keeps, per web view, the payload types the add-in posts to it; its
 // snapshot is a blank picture.
 using System;
