@@ -189,13 +189,13 @@ namespace CalvoDor2.Controls.View.UserControls
         private double GetMarginForSecondaryToolbarBorder(double x, bool isSettingMenu = false)
         {
             var distanceCenterFromXpoint = rootGrid.ActualWidth / 2 - x;
-            var distanceFromCenterToXpoint = (distanceCenterFromXpoint * 2);
+            var margin = (distanceCenterFromXpoint * 2);
             if (isSettingMenu)
             {
-                distanceFromCenterToXpoint = (distanceCenterFromXpoint * 1.8);
+                margin = (distanceCenterFromXpoint * 1.8);
             }
 
-            return distanceFromCenterToXpoint;
+            return margin;
         }
 
         /// <summary>
