@@ -32,11 +32,11 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// </summary>
         bool _calledOnRefresh;
         Activity _activity;
-        IntPtr _handler;
+        IntPtr _handle;
 
         public ObservableCollection<int> NumberOfChoices { get; set; }
 
-        int _choice { get; set; }
+        int _choice;
         public int Choice {
             get => _choice;
             set {
@@ -73,7 +73,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        bool _allowSelectingMultiple { get; set; }
+        bool _allowSelectingMultiple;
         public bool AllowSelectingMultiple {
             get => _allowSelectingMultiple;
             set {
@@ -135,7 +135,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        int _selectedPoint { get; set; }
+        int _selectedPoint;
         public int SelectedPoint {
             get => _selectedPoint;
             set {
@@ -173,7 +173,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             }
         }
 
-        SpeedBonusPoint _selectedSpeedBonusPoint { get; set; }
+        SpeedBonusPoint _selectedSpeedBonusPoint;
         public SpeedBonusPoint SelectedSpeedBonusPoint {
             get => _selectedSpeedBonusPoint;
             set {
@@ -254,7 +254,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// </summary>
         public bool IsCalledByUI { get; private set; } = false;
 
-        bool _hasCorrectAnswers { get; set; }
+        bool _hasCorrectAnswers;
         public bool HasCorrectAnswers {
             get => _hasCorrectAnswers;
             set {
@@ -373,7 +373,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
         /// The option counts offered in NumberOfChoices come from translation lookups; Choices
         /// stays empty until Choice is set, normally by Refresh.
         /// </summary>
-        public MultipleChoiceUserControlViewModel(Activity activity, bool isPro, IShowWebViewService showWebViewService, IntPtr handler) {
+        public MultipleChoiceUserControlViewModel(Activity activity, bool isPro, IShowWebViewService showWebViewService, IntPtr handle) {
             this.ActivityBase = activity.ActivityBase;
             this.Activity = activity;
             this._activity = activity;
@@ -393,7 +393,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
             this.IsMultiDropDownOpen = false;
             _webviewService = showWebViewService;
             this.IsPro = isPro;
-            _handler = handler;
+            _handle = handle;
         }
 
         /// <summary>
@@ -597,7 +597,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities {
                 }
 
                 if (prompt) {
-                    SimpleIoc.Default.GetInstance<IMessageBoxService>().ShowAlert(alertText, AlertDialogIcon.Info, _handler, true);
+                    SimpleIoc.Default.GetInstance<IMessageBoxService>().ShowAlert(alertText, AlertDialogIcon.Info, _handle, true);
                     return true;
                 }
             }
