@@ -26,7 +26,7 @@ namespace CalvoDor2.Controls.CustomControls
 {
     [TemplatePart(Name = "PART_RectShapeRadio", Type = typeof(RadioButton))]
     [TemplatePart(Name = "PART_EllipseShapeRadio", Type = typeof(RadioButton))]
-    [TemplatePart(Name = "PART_TrianlgeShapeRadio", Type = typeof(RadioButton))]
+    [TemplatePart(Name = "PART_TriangleShapeRadio", Type = typeof(RadioButton))]
     [TemplatePart(Name = "PART_LineShapeRadio", Type = typeof(RadioButton))]
     [TemplatePart(Name = "PART_ArrowShapeRadio", Type = typeof(RadioButton))]
 
@@ -87,7 +87,7 @@ namespace CalvoDor2.Controls.CustomControls
             // provide all eight parts with these names and types.
             _rectShapeRadio = GetTemplateChild("PART_RectShapeRadio") as RadioButton;
             _ellipseShapeRadio = GetTemplateChild("PART_EllipseShapeRadio") as RadioButton;
-            _triangleShapeRadio = GetTemplateChild("PART_TrianlgeShapeRadio") as RadioButton;
+            _triangleShapeRadio = GetTemplateChild("PART_TriangleShapeRadio") as RadioButton;
             _lineShapeRadio = GetTemplateChild("PART_LineShapeRadio") as RadioButton;
             _arrowShapeRadio = GetTemplateChild("PART_ArrowShapeRadio") as RadioButton;
 

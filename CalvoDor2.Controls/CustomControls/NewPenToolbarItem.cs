@@ -26,7 +26,7 @@ namespace CalvoDor2.Controls.CustomControls
 
         public static readonly DependencyProperty SelectedColorProperty =
             DependencyProperty.Register("SelectedColor", typeof(Color), typeof(NewPenToolbarItem),
-                new PropertyMetadata(System.Windows.Media.Colors.Black, (d, e) => ((NewPenToolbarItem)d).Run(((NewPenToolbarItem)d).ColorChangedCommand, ((NewPenToolbarItem)d).ColorChangedCommandParamter)));
+                new PropertyMetadata(System.Windows.Media.Colors.Black, (d, e) => ((NewPenToolbarItem)d).Run(((NewPenToolbarItem)d).ColorChangedCommand, ((NewPenToolbarItem)d).ColorChangedCommandParameter)));
 
         public static readonly DependencyProperty ThicknessProperty =
             DependencyProperty.Register("Thickness", typeof(double), typeof(NewPenToolbarItem),
@@ -95,7 +95,7 @@ namespace CalvoDor2.Controls.CustomControls
         }
 
         public ICommand ColorChangedCommand { get; set; }
-        public object ColorChangedCommandParamter { get; set; }
+        public object ColorChangedCommandParameter { get; set; }
         public ICommand ThicknessChangedCommand { get; set; }
         public object ThicknessChangedCommandParameter { get; set; }
 

@@ -449,7 +449,7 @@ namespace CalvoDor2.Controls.CustomControls
             // thickness properties get separate but equivalent commands. The item passes itself as
             // the parameter so the command knows which item changed.
             penToolbarItem.ColorChangedCommand = PenAttributesCommand;
-            penToolbarItem.ColorChangedCommandParamter = penToolbarItem;
+            penToolbarItem.ColorChangedCommandParameter = penToolbarItem;
 
             penToolbarItem.ThicknessChangedCommand = PenAttributesCommand;
             penToolbarItem.ThicknessChangedCommandParameter = penToolbarItem;
@@ -616,7 +616,7 @@ namespace CalvoDor2.Controls.CustomControls
             // Same wiring as BindPenCommands but with the highlighter command, colours and
             // thickness limits. Changes to one method usually need matching changes in the other.
             highlighterItem.ColorChangedCommand = HighlighterAttributesCommand;
-            highlighterItem.ColorChangedCommandParamter = highlighterItem;
+            highlighterItem.ColorChangedCommandParameter = highlighterItem;
 
             highlighterItem.ThicknessChangedCommand = HighlighterAttributesCommand;
             highlighterItem.ThicknessChangedCommandParameter = highlighterItem;

@@ -15,7 +15,7 @@ namespace CalvoDor2.Controls.Extensions
         /// <typeparam name="T"></typeparam>
         /// <param name="current"></param>
         /// <returns></returns>
-        public static T FindAnchestor<T>(DependencyObject current) where T : DependencyObject
+        public static T FindAncestor<T>(DependencyObject current) where T : DependencyObject
         {
             // The starting element is tested first, so it is returned itself when it already is a
             // T; the loop stops with null once GetParent passes the root.

@@ -39,22 +39,22 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "iu_locked.png";
+                return packFolder + "iu_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
-                if (isActivityInProgress) return folderPth + "iu_blue_disabled.png";
-                else if (isLocked) return folderPth + "iu_locked.png";
-                return folderPth + "iu_blue.png";
+                if (isActivityInProgress) return packFolder + "iu_blue_disabled.png";
+                else if (isLocked) return packFolder + "iu_locked.png";
+                return packFolder + "iu_blue.png";
             }
 
-            if (isActivityInProgress) return folderPth + "iu_green_disabled.png";
-            else if (isLocked) return folderPth + "iu_locked.png";
-            else if (isInEditMode) return folderPth + "iu_green_edit.png";
-            return folderPth + "iu_green.png";
+            if (isActivityInProgress) return packFolder + "iu_green_disabled.png";
+            else if (isLocked) return packFolder + "iu_locked.png";
+            else if (isInEditMode) return packFolder + "iu_green_edit.png";
+            return packFolder + "iu_green.png";
         }
     }
 }

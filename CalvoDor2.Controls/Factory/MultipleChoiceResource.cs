@@ -52,33 +52,33 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "mc_locked.png";
+                return packFolder + "mc_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
                 // Here isCompetition plays the part that isQuizMode plays in GetFullImagePath.
                 if (isActivityInProgress)
-                    if (isCompetition) return folderPth + "mc_blue_comp_disabled.png";
-                    else return folderPth + "mc_blue_disabled.png";
-                else if (isLocked) return folderPth + "mc_locked.png";
-                else if (isCompetition) return folderPth + "mc_blue_comp.png";
-                return folderPth + "mc_blue.png";
+                    if (isCompetition) return packFolder + "mc_blue_comp_disabled.png";
+                    else return packFolder + "mc_blue_disabled.png";
+                else if (isLocked) return packFolder + "mc_locked.png";
+                else if (isCompetition) return packFolder + "mc_blue_comp.png";
+                return packFolder + "mc_blue.png";
             }
 
             if (isActivityInProgress)
             {
-                if (isCompetition) return folderPth + "mc_green_comp_disabled.png";
-                else return folderPth + "mc_green_disabled.png";
+                if (isCompetition) return packFolder + "mc_green_comp_disabled.png";
+                else return packFolder + "mc_green_disabled.png";
             }
-            else if (isLocked) return folderPth + "mc_locked.png";
+            else if (isLocked) return packFolder + "mc_locked.png";
             else if (isCompetition)
-                if (isInEditMode) return folderPth + "mc_green_comp_edit.png";
-                else return folderPth + "mc_green_comp.png";
-            else if (isInEditMode) return folderPth + "mc_green_edit.png";
-            return folderPth + "mc_green.png";
+                if (isInEditMode) return packFolder + "mc_green_comp_edit.png";
+                else return packFolder + "mc_green_comp.png";
+            else if (isInEditMode) return packFolder + "mc_green_edit.png";
+            return packFolder + "mc_green.png";
         }
     }
 }

@@ -37,22 +37,22 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "sa_locked.png";
+                return packFolder + "sa_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
-                if (isActivityInProgress) return folderPth + "sa_blue_disabled.png";
-                else if (isLocked) return folderPth + "sa_locked.png";
-                return folderPth + "sa_blue.png";
+                if (isActivityInProgress) return packFolder + "sa_blue_disabled.png";
+                else if (isLocked) return packFolder + "sa_locked.png";
+                return packFolder + "sa_blue.png";
             }
 
-            if (isActivityInProgress) return folderPth + "sa_green_disabled.png";
-            else if (isLocked) return folderPth + "sa_locked.png";
-            else if (isInEditMode) return folderPth + "sa_green_edit.png";
-            return folderPth + "sa_green.png";
+            if (isActivityInProgress) return packFolder + "sa_green_disabled.png";
+            else if (isLocked) return packFolder + "sa_locked.png";
+            else if (isInEditMode) return packFolder + "sa_green_edit.png";
+            return packFolder + "sa_green.png";
         }
     }
 }

@@ -38,22 +38,22 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "sd_locked.png";
+                return packFolder + "sd_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
-                if (isActivityInProgress) return folderPth + "sd_blue_disabled.png";
-                else if (isLocked) return folderPth + "sd_locked.png";
-                return folderPth + "sd_blue.png";
+                if (isActivityInProgress) return packFolder + "sd_blue_disabled.png";
+                else if (isLocked) return packFolder + "sd_locked.png";
+                return packFolder + "sd_blue.png";
             }
 
-            if (isActivityInProgress) return folderPth + "sd_green_disabled.png";
-            else if (isLocked) return folderPth + "sd_locked.png";
-            else if (isInEditMode) return folderPth + "sd_green_edit.png";
-            return folderPth + "sd_green.png";
+            if (isActivityInProgress) return packFolder + "sd_green_disabled.png";
+            else if (isLocked) return packFolder + "sd_locked.png";
+            else if (isInEditMode) return packFolder + "sd_green_edit.png";
+            return packFolder + "sd_green.png";
         }
     }
 }

@@ -37,22 +37,22 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "vu_locked.png";
+                return packFolder + "vu_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
-                if (isActivityInProgress) return folderPth + "vu_blue_disabled.png";
-                else if (isLocked) return folderPth + "vu_locked.png";
-                return folderPth + "vu_blue.png";
+                if (isActivityInProgress) return packFolder + "vu_blue_disabled.png";
+                else if (isLocked) return packFolder + "vu_locked.png";
+                return packFolder + "vu_blue.png";
             }
 
-            if (isActivityInProgress) return folderPth + "vu_green_disabled.png";
-            else if (isLocked) return folderPth + "vu_locked.png";
-            else if (isInEditMode) return folderPth + "vu_green_edit.png";
-            return folderPth + "vu_green.png";
+            if (isActivityInProgress) return packFolder + "vu_green_disabled.png";
+            else if (isLocked) return packFolder + "vu_locked.png";
+            else if (isInEditMode) return packFolder + "vu_green_edit.png";
+            return packFolder + "vu_green.png";
         }
     }
 }

@@ -37,22 +37,22 @@ namespace CalvoDor2.Controls.Factory
 
         public string GetImage(string activityId, bool isLocked, bool isCompetition, bool isActivityInProgress, bool isInEditMode)
         {
-            var folderPth = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
+            var packFolder = "pack://application:,,,/CalvoDor2.Controls;component/Resources/";
             if (isActivityInProgress && isLocked)
-                return folderPth + "wc_locked.png";
+                return packFolder + "wc_locked.png";
 
             //If activity not started
             if (string.IsNullOrEmpty(activityId))
             {
-                if (isActivityInProgress) return folderPth + "wc_blue_disabled.png";
-                else if (isLocked) return folderPth + "wc_locked.png";
-                return folderPth + "wc_blue.png";
+                if (isActivityInProgress) return packFolder + "wc_blue_disabled.png";
+                else if (isLocked) return packFolder + "wc_locked.png";
+                return packFolder + "wc_blue.png";
             }
 
-            if (isActivityInProgress) return folderPth + "wc_green_disabled.png";
-            else if (isLocked) return folderPth + "wc_locked.png";
-            else if (isInEditMode) return folderPth + "wc_green_edit.png";
-            return folderPth + "wc_green.png";
+            if (isActivityInProgress) return packFolder + "wc_green_disabled.png";
+            else if (isLocked) return packFolder + "wc_locked.png";
+            else if (isInEditMode) return packFolder + "wc_green_edit.png";
+            return packFolder + "wc_green.png";
         }
     }
 }

@@ -77,7 +77,7 @@ namespace CalvoDor2.Controls.Messages
     public class InsertSlideMessage { public string Data { get; set; } }
     public class InsertWhiteboardMessage { public string EncodedImage { get; set; } }
 
-    public class LangaugeChangeMessage { }
+    public class LanguageChangeMessage { }
     public class LeaderboardMessage { }
 
     public class NavigateToActivitySlideMessage { public string ActivityId { get; set; } }

@@ -3,7 +3,7 @@
  * created it. Initialize builds the window, hooks its state, closing and core-ready events,
  * registers it with WebViewManager under the presentation name, and then waits until the browser
  * core is ready. PostWebMessage chooses how to queue each payload on the captured dispatcher.
- * DipatchWebviewMessage then sizes and shows the window for the payload type, masks sign-in
+ * DispatchWebviewMessage then sizes and shows the window for the payload type, masks sign-in
  * passwords for the log and forwards the text to the page. A close by the user only hides the
  * window, while CloseWebView and Dispose really close it and remove it from the manager.
  */
@@ -288,11 +288,11 @@ namespace CalvoDor2.Controls.Services
         /// <summary>
         /// Sends the text to the page first, and only then, when asked, shows, positions and raises
         /// the window. It must run on the window's thread, as it does when called from
-        /// DipatchWebviewMessage.
+        /// DispatchWebviewMessage.
         /// </summary>
         private void PostWebviewMessage(string message, bool showWebViewWindow, WebViewOpenMode mode,
             NetworkStatus status, bool isInEditMode, bool isCenterScreen, bool isTimer = false, bool addToDebugLog = true,
-            string customLogMessage = "", bool slideShowOnbarding = false)
+            string customLogMessage = "", bool slideShowOnboarding = false)
         {
             if (_webView == null)
             {
@@ -306,7 +306,7 @@ namespace CalvoDor2.Controls.Services
             if (showWebViewWindow)
             {
                 _webView.ShowInTaskbar = true;
-                _webView.ShowOwnerCenter(_size, false, isInEditMode, isCenterScreen, isTimer, slideShowOnbarding);
+                _webView.ShowOwnerCenter(_size, false, isInEditMode, isCenterScreen, isTimer, slideShowOnboarding);
 
                 // Forces the inner browser control to lay itself out again for the new window
                 // size.
@@ -321,7 +321,7 @@ namespace CalvoDor2.Controls.Services
 
                 // Onboarding keeps the window above all others. Every other show turns topmost off
                 // and reports the window as shown.
-                if (!slideShowOnbarding)
+                if (!slideShowOnboarding)
                 {
                     _webView.Topmost = false;
                     WebViewVisibilityChanged?.Invoke(new WebviewVisibilityChanged() { IsVisible = false });
@@ -525,7 +525,7 @@ namespace CalvoDor2.Controls.Services
                     // Invoke blocks the caller until the message has been handed to the page.
                     _dispatcher.Invoke(new Action(() =>
                     {
-                        DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
+                        DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
                     }));
                 }
                 else if (rootPayload.Type == PayloadStatus.PromptForTutorial)
@@ -534,21 +534,21 @@ namespace CalvoDor2.Controls.Services
                     // queued at a lower priority.
                     _dispatcher.BeginInvoke(new Action(() =>
                     {
-                        DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
+                        DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
                     }), System.Windows.Threading.DispatcherPriority.Send);
                 }
                 else if (rootPayload.Type == PayloadStatus.OpenSignIn)
                 {
                     _dispatcher.BeginInvoke(new Action(() =>
                     {
-                        DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
+                        DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
                     }), System.Windows.Threading.DispatcherPriority.Send);
                 }
                 else if (rootPayload.Type == PayloadStatus.DisplayMultiSlideControlsUpdated)
                 {
                     _dispatcher.Invoke(new Action(() =>
                     {
-                        DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
+                        DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode);
                     }));
                 }
                 else
@@ -557,17 +557,17 @@ namespace CalvoDor2.Controls.Services
                     // branches use its default of false.
                     _dispatcher.BeginInvoke(new Action(() =>
                     {
-                        DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode, isSlideShowOnBoarding);
+                        DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode, isSlideShowOnBoarding);
                     }));
                 }
             }
             else
             {
-                // A payload whose string form is empty still goes to DipatchWebviewMessage, which
+                // A payload whose string form is empty still goes to DispatchWebviewMessage, which
                 // skips its sizing and flag blocks for it.
                 _dispatcher.BeginInvoke(new Action(() =>
                 {
-                    DipatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode, isSlideShowOnBoarding);
+                    DispatchWebviewMessage(payload, showWebViewWindow, mode, status, isInEditMode, isSlideShowOnBoarding);
                 }));
             }
         }
@@ -601,7 +601,7 @@ namespace CalvoDor2.Controls.Services
         {
             _dispatcher?.Invoke(new Action(() =>
             {
-                DipatchWebviewMessage(payload,
+                DispatchWebviewMessage(payload,
                     // Don't modify showWebViewWindow
                     false,
                     mode: WebViewOpenMode.Window,
@@ -616,7 +616,7 @@ namespace CalvoDor2.Controls.Services
         /// window. It then works out the extra flags and, for sign-in, builds a log copy with the
         /// password masked. Finally it passes everything to PostWebviewMessage.
         /// </summary>
-        private void DipatchWebviewMessage(object payload, bool showWebViewWindow,
+        private void DispatchWebviewMessage(object payload, bool showWebViewWindow,
             WebViewOpenMode mode, NetworkStatus status, bool isInEditMode, bool isSlideShowOnBoarding = false)
         {
             // After CloseWebView the dispatcher is kept but the window is gone, so there is

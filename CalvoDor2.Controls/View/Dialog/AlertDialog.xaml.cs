@@ -82,18 +82,18 @@ namespace CalvoDor2.Controls.View.Dialog
                 alertImage.Source = new BitmapImage(new Uri("/CalvoDor2.Controls;component/Resources/alert_16.png", UriKind.Relative));
                 actionButton.Content = TranslationHelper.Translate("lang_common.btn_yes");
                 actionButton.Tag = "Yes";
-                cancelLernMoreBtn.Content = TranslationHelper.Translate("lang_common.btn_no");
-                cancelLernMoreBtn.Tag = "No";
-                cancelLernMoreBtn.Visibility = Visibility.Visible;
+                cancelLearnMoreBtn.Content = TranslationHelper.Translate("lang_common.btn_no");
+                cancelLearnMoreBtn.Tag = "No";
+                cancelLearnMoreBtn.Visibility = Visibility.Visible;
             }
             else if (icon == AlertDialogIcon.QuestionLock)
             {
                 alertImage.Source = new BitmapImage(new Uri("/CalvoDor2.Controls;component/Resources/lock_16.png", UriKind.Relative));
                 actionButton.Content = TranslationHelper.Translate("lang_common.btn_yes");
                 actionButton.Tag = "Yes";
-                cancelLernMoreBtn.Content = TranslationHelper.Translate("lang_common.btn_no");
-                cancelLernMoreBtn.Tag = "No";
-                cancelLernMoreBtn.Visibility = Visibility.Visible;
+                cancelLearnMoreBtn.Content = TranslationHelper.Translate("lang_common.btn_no");
+                cancelLearnMoreBtn.Tag = "No";
+                cancelLearnMoreBtn.Visibility = Visibility.Visible;
             }
             else if (icon == AlertDialogIcon.Error)
             {
@@ -213,7 +213,7 @@ namespace CalvoDor2.Controls.View.Dialog
             // This button only becomes visible with the No tag, so a modal click yields No and
             // closes the window.
             DialogResult = false;
-            if (cancelLernMoreBtn.Tag.ToString() == "No")
+            if (cancelLearnMoreBtn.Tag.ToString() == "No")
             {
                 Result = AlertDialogResult.No;
             }

@@ -15,20 +15,20 @@ namespace CalvoDor2.Controls.View.Dialog
     /// </summary>
     public partial class UpdateDialog : Window
     {
-        private string _relaseNotesUrl;
+        private string _releaseNotesUrl;
 
         public UpdateDialog(string text, UpdateInfo info)
         {
             InitializeComponent();
 
-            upateText.Text = text;
+            updateText.Text = text;
 
             // The button is shown and the URL stored together. The Learn More handler therefore
             // only becomes reachable once a URL from the info is in place.
             if (info.PromptReleaseNote)
             {
-                cancelLernMoreBtn.Visibility = Visibility.Visible;
-                _relaseNotesUrl = info.ReleaseNoteUrl;
+                cancelLearnMoreBtn.Visibility = Visibility.Visible;
+                _releaseNotesUrl = info.ReleaseNoteUrl;
             }
         }
 
@@ -51,7 +51,7 @@ namespace CalvoDor2.Controls.View.Dialog
         private void cancelLernMoreBtn_Click(object sender, RoutedEventArgs e)
         {
             //Open Url
-            Process.Start(new ProcessStartInfo(_relaseNotesUrl));
+            Process.Start(new ProcessStartInfo(_releaseNotesUrl));
             Close();
         }
 

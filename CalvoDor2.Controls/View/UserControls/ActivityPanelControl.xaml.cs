@@ -105,7 +105,7 @@ namespace CalvoDor2.Controls.View.UserControls
                     viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_mc");
                     // Multiple choice also re-registers its control's events after the language
                     // switch.
-                    mcActvityControl.RegisterEvent();
+                    mcActivityControl.RegisterEvent();
                     break;
                 case ActivityType.ShortAnswer:
                     viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_sa");
@@ -249,16 +249,16 @@ namespace CalvoDor2.Controls.View.UserControls
                 {
                     _currentSlideId = obj.CurrentSlideId;
                     var mcuserControlViewModel = new MultipleChoiceUserControlViewModel(obj.Activity, obj.IsPro, viewmodel.ShowWebViewService, _handle);
-                    mcActvityControl.DataContext = mcuserControlViewModel;
+                    mcActivityControl.DataContext = mcuserControlViewModel;
                     viewmodel.ActivityViewModel = mcuserControlViewModel;
                     mcuserControlViewModel.Refresh();
                     // RegisterEvent runs after the new DataContext is set, so the control hooks up
                     // the new view model.
-                    mcActvityControl.RegisterEvent();
+                    mcActivityControl.RegisterEvent();
                 }
                 else
                 {
-                    if(mcActvityControl.DataContext is MultipleChoiceUserControlViewModel viewModel)
+                    if(mcActivityControl.DataContext is MultipleChoiceUserControlViewModel viewModel)
                     {
                         viewModel.ReInitialize(obj.Activity);
                         // After ReInitialize, the incoming activity id is written to both the
@@ -275,10 +275,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 viewmodel.ShortAnswerControlVisible = true;
                 viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_sa");
                 viewmodel.VideoId = "short_answer";
-                var saActvityControlViewModel = new ShortAnswerUserControlViewModel(obj.Activity);
-                saActvityControl.DataContext = saActvityControlViewModel;
-                viewmodel.ActivityViewModel = saActvityControlViewModel;
-                saActvityControlViewModel.Refresh();
+                var saActivityControlViewModel = new ShortAnswerUserControlViewModel(obj.Activity);
+                saActivityControl.DataContext = saActivityControlViewModel;
+                viewmodel.ActivityViewModel = saActivityControlViewModel;
+                saActivityControlViewModel.Refresh();
             }
             else if (obj.Type == ActivityType.WordCloud)
             {
@@ -286,10 +286,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 viewmodel.WordCloudControlVisible = true;
                 viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_wc");
                 viewmodel.VideoId = "word_cloud";
-                var wcActvityControlViewModel = new WordCloudUserControlViewModel(obj.Activity);
-                wcActvityControl.DataContext = wcActvityControlViewModel;
-                viewmodel.ActivityViewModel = wcActvityControlViewModel;
-                wcActvityControlViewModel.Refresh();
+                var wcActivityControlViewModel = new WordCloudUserControlViewModel(obj.Activity);
+                wcActivityControl.DataContext = wcActivityControlViewModel;
+                viewmodel.ActivityViewModel = wcActivityControlViewModel;
+                wcActivityControlViewModel.Refresh();
             }
             else if (obj.Type == ActivityType.SlideDrawing)
             {
@@ -297,10 +297,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 viewmodel.SlideDrawingControlVisible = true;
                 viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_sd");
                 viewmodel.VideoId = "slide_drawing";
-                var sdActvityControlViewModel = new SlideDrawingUserControlViewModel(obj.Activity);
-                sdActvityControl.DataContext = sdActvityControlViewModel;
-                viewmodel.ActivityViewModel = sdActvityControlViewModel;
-                sdActvityControlViewModel.Refresh();
+                var sdActivityControlViewModel = new SlideDrawingUserControlViewModel(obj.Activity);
+                sdActivityControl.DataContext = sdActivityControlViewModel;
+                viewmodel.ActivityViewModel = sdActivityControlViewModel;
+                sdActivityControlViewModel.Refresh();
             }
             else if (obj.Type == ActivityType.ImageUpload)
             {
@@ -308,10 +308,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 viewmodel.ImageUploadControlVisible = true;
                 viewmodel.Title = TranslationHelper.Translate("lang_activity_common.lbl_iu");
                 viewmodel.VideoId = "image_upload";
-                var imActvityControlViewModel = new ImageUploadUserControlViewModel(obj.Activity);
-                imActvityControl.DataContext = imActvityControlViewModel;
-                viewmodel.ActivityViewModel = imActvityControlViewModel;
-                imActvityControlViewModel.Refresh();
+                var imActivityControlViewModel = new ImageUploadUserControlViewModel(obj.Activity);
+                imActivityControl.DataContext = imActivityControlViewModel;
+                viewmodel.ActivityViewModel = imActivityControlViewModel;
+                imActivityControlViewModel.Refresh();
             }
             else if (obj.Type == ActivityType.AudioRecord)
             {
@@ -342,10 +342,10 @@ namespace CalvoDor2.Controls.View.UserControls
                     return;
                 }
                 viewmodel.AudioRecordControlVisible = true;
-                var arActvityControlViewModel = new AudioRecordUserControlViewModel(obj.Activity);
-                arActvityControl.DataContext = arActvityControlViewModel;
-                viewmodel.ActivityViewModel = arActvityControlViewModel;
-                arActvityControlViewModel.Refresh();
+                var arActivityControlViewModel = new AudioRecordUserControlViewModel(obj.Activity);
+                arActivityControl.DataContext = arActivityControlViewModel;
+                viewmodel.ActivityViewModel = arActivityControlViewModel;
+                arActivityControlViewModel.Refresh();
 
             }
             else if (obj.Type == ActivityType.VideoUpload)
@@ -375,10 +375,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 }
 
                 viewmodel.VideoRecordControlVisible = true;
-                var vrActvityControlViewModel = new VideoRecordUserControlViewModel(obj.Activity);
-                vrActvityControl.DataContext = vrActvityControlViewModel;
-                viewmodel.ActivityViewModel = vrActvityControlViewModel;
-                vrActvityControlViewModel.Refresh();
+                var vrActivityControlViewModel = new VideoRecordUserControlViewModel(obj.Activity);
+                vrActivityControl.DataContext = vrActivityControlViewModel;
+                viewmodel.ActivityViewModel = vrActivityControlViewModel;
+                vrActivityControlViewModel.Refresh();
             }
             else if (obj.Type == ActivityType.FillinBlanks)
             {
@@ -406,10 +406,10 @@ namespace CalvoDor2.Controls.View.UserControls
                 }
                 viewmodel.FillinBlanksControlVisible = true;
                 // Fill in the blanks also receives the caller's handle.
-                var fbActvityControlViewModel = new FillinBlanksUserControlViewModel(obj.Activity, _handle);
-                fbActvityControl.DataContext = fbActvityControlViewModel;
-                viewmodel.ActivityViewModel = fbActvityControlViewModel;
-                fbActvityControlViewModel.Refresh();
+                var fbActivityControlViewModel = new FillinBlanksUserControlViewModel(obj.Activity, _handle);
+                fbActivityControl.DataContext = fbActivityControlViewModel;
+                viewmodel.ActivityViewModel = fbActivityControlViewModel;
+                fbActivityControlViewModel.Refresh();
             }
             // Copies the message's activity id onto the view model the branch above just set, then
             // mirrors it onto the panel view model.

@@ -65,7 +65,7 @@ namespace CalvoDor2.Controls.View.UserControls
             {
                 myClassToolbarItem, indexToolbarItem, previousToolbarItem, nextToolbarItem, cursorToolbarItem, laserToolbarItem, penToolbarItem,
                 highlighterToolbarItem, eraserToolbarItem, shapesToolbarItem, textToolbarItem, whiteboardToolbarItem, movableAssetToolbarItem,
-                aiQuizToolbarItem, stopwatchToolbarItem, quickpoolToolbarItem,pickNameToolbarItem, leaderboardToolbarItem, exitToolbarItem, qnaToolbarItem, hideToolbarToggle
+                aiQuizToolbarItem, stopwatchToolbarItem, quickPollToolbarItem,pickNameToolbarItem, leaderboardToolbarItem, exitToolbarItem, qnaToolbarItem, hideToolbarToggle
             };
 
 

@@ -467,7 +467,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             }
 
             // StartTimer only starts ticking in stopwatch mode. In countdown mode the display is
-            // updated by OnSycnCountDownMessageReceived.
+            // updated by OnSyncCountDownMessageReceived.
             StartTimer();
 
             // Activities that allow minimizing hide the web view while they run; the rest bring it
@@ -507,7 +507,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             Messenger.Default.Register<ResetActivityMessage>(this, _pptName,
                 OnResetActivityMessageReceived);
             Messenger.Default.Register<SyncCountDownMessage>(this, _pptName,
-                OnSycnCountDownMessageReceived);
+                OnSyncCountDownMessageReceived);
             Messenger.Default.Register<ResetControlsMessage>(this, _pptName,
                 OnResetControlsMessageReceived);
             Messenger.Default.Register<UpdateParticipantCountMessage>(this, _pptName,
@@ -525,7 +525,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             Messenger.Default.Unregister<ResetActivityMessage>(this, _pptName,
                 OnResetActivityMessageReceived);
             Messenger.Default.Unregister<SyncCountDownMessage>(this, _pptName,
-                OnSycnCountDownMessageReceived);  
+                OnSyncCountDownMessageReceived);  
             Messenger.Default.Unregister<ResetControlsMessage>(this, _pptName,
                 OnResetControlsMessageReceived);
             Messenger.Default.Unregister<UpdateParticipantCountMessage>(this, _pptName,
@@ -544,7 +544,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
             Reset();
         }
 
-        private void OnSycnCountDownMessageReceived(SyncCountDownMessage obj)
+        private void OnSyncCountDownMessageReceived(SyncCountDownMessage obj)
         {
             // Takes the remaining seconds as given and shows minutes and seconds. For example, 125
             // shows 02:05; zero or a negative value shows 00:00 at the normal width.
