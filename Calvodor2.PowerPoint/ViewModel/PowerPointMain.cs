@@ -209,7 +209,7 @@ namespace Calvodor2.PowerPoint.ViewModel
             {
                 if (_currentSlideID != -1)
                 {
-                    var slideBeforeLastSelectionType = ComSafeExecutor.Execute(
+                    var lastSelectedSlide = ComSafeExecutor.Execute(
                                   () => Wn.Presentation.Slides.FindBySlideID(_currentSlideID),
                                   () => null,
                                   "PptEventsWrapper_SlideShowBegin.FindBySlideID",
@@ -219,10 +219,10 @@ namespace Calvodor2.PowerPoint.ViewModel
                                   retryDelay: 50,
                                   precondition: () => Wn?.Presentation?.Slides != null);
 
-                    if (slideBeforeLastSelectionType != null)
+                    if (lastSelectedSlide != null)
                     {
                         MovableAssetsHelper.SaveMovablesLastLocation(
-                            slideBeforeLastSelectionType.Shapes
+                            lastSelectedSlide.Shapes
                                 .OfType<Shape>()
                                 .ToList()
                         );
@@ -387,7 +387,7 @@ namespace Calvodor2.PowerPoint.ViewModel
 
         private void AddDragableIndicator(Slide slide, Shape shape)
         {
-            Shape dummyShape = ComSafeExecutor.Execute(
+            Shape indicatorShape = ComSafeExecutor.Execute(
                                  () => slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, shape.Left - 1.5f, shape.Top - 1.5f, shape.Width + 3, shape.Height + 3),
                                  () => null,
                                  "AddDragableIndicator.AddShape",
@@ -397,15 +397,15 @@ namespace Calvodor2.PowerPoint.ViewModel
                                  retryDelay: 25,
                                  precondition: () => slide?.Shapes != null);
 
-            if (dummyShape != null)
+            if (indicatorShape != null)
             {
-                dummyShape.Line.Weight = 2;
-                dummyShape.Line.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
-                dummyShape.Line.Transparency = 0.3f;
-                dummyShape.Fill.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
-                dummyShape.Fill.Transparency = 0.7f;
-                dummyShape.Rotation = shape.Rotation;
-                _indicatorShapes.Add(dummyShape);
+                indicatorShape.Line.Weight = 2;
+                indicatorShape.Line.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
+                indicatorShape.Line.Transparency = 0.3f;
+                indicatorShape.Fill.ForeColor.RGB = ColorTranslator.ToOle(Color.FromArgb(255, 120, 99));
+                indicatorShape.Fill.Transparency = 0.7f;
+                indicatorShape.Rotation = shape.Rotation;
+                _indicatorShapes.Add(indicatorShape);
             }
         }
 
@@ -421,10 +421,10 @@ namespace Calvodor2.PowerPoint.ViewModel
         {
             while (_indicatorShapes.Count > 0)
             {
-                _indicatorShapes.TryTake(out var dummyShape);
+                _indicatorShapes.TryTake(out var indicatorShape);
                 try
                 {
-                    dummyShape.Delete();
+                    indicatorShape.Delete();
                 }
                 catch (Exception)
                 {
@@ -626,11 +626,11 @@ namespace Calvodor2.PowerPoint.ViewModel
                 else if (payload.Type == PayloadStatus.UpdateUserSettings)
                 {
                     var settings = JsonConvert.DeserializeObject<WebviewSettings>(payload.Data);
-                    var templateConfig = _configService.GetConfig();
+                    var config = _configService.GetConfig();
 
-                    if (templateConfig.UserInfo != null)
+                    if (config.UserInfo != null)
                     {
-                        templateConfig.UserInfo.WebviewSettings = settings;
+                        config.UserInfo.WebviewSettings = settings;
                         _configService.SaveConfig();
                     }
                 }
@@ -694,8 +694,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                 }
                 else if (payload.Type == PayloadStatus.InsertAsSlide)
                 {
-                    var data = payload.Data;
-                    await InsertAsSlide(data);
+                    await InsertAsSlide(payload.Data);
                 }
                 else if (payload.Type == PayloadStatus.CloseSnapshot)
                 {
@@ -712,8 +711,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                 }
                 else if (payload.Type == PayloadStatus.GoToActivity)
                 {
-                    var activityId = payload.Data;
-                    NavigateToActivity(activityId);
+                    NavigateToActivity(payload.Data);
                 }
                 else if (payload.Type == PayloadStatus.GenerateCSV)
                 {
@@ -749,8 +747,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                 }
                 else if (payload.Type == PayloadStatus.ShowTutorial)
                 {
-                    var videoId = payload.Data;
-                    ShowTutorial(videoId);
+                    ShowTutorial(payload.Data);
                 }
                 else if (payload.Type == PayloadStatus.SyncTutorialData)
                 {
@@ -1596,7 +1593,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         private void SendCurrentShapeAsMoveableObject()
         {
             LogService.LogDebug(nameof(SendCurrentShapeAsMoveableObject));
-            Selection Sel = ComSafeExecutor.Execute(
+            Selection selection = ComSafeExecutor.Execute(
                                   () => Globals.ThisAddIn.Application.ActiveWindow.Selection,
                                   () => null,
                                   "ActiveWindow.Selection",
@@ -1609,17 +1606,17 @@ namespace Calvodor2.PowerPoint.ViewModel
 
             bool shouldRunOperation = true;
 
-            if (Sel == null)
+            if (selection == null)
             {
                 shouldRunOperation = false;
             }
-            else if ((int)Sel.Type == 0)
+            else if (selection.Type == PpSelectionType.ppSelectionNone)
             {
                 shouldRunOperation = false;
             }
-            else if (Sel.Type == PpSelectionType.ppSelectionShapes && Sel.ShapeRange.Count == 1)
+            else if (selection.Type == PpSelectionType.ppSelectionShapes && selection.ShapeRange.Count == 1)
             {
-                if (Sel.ShapeRange.Name == "btnFendelixActivityCp2" || Sel.ShapeRange.Name == "btnFendelixActivity")
+                if (selection.ShapeRange.Name == "btnFendelixActivityCp2" || selection.ShapeRange.Name == "btnFendelixActivity")
                 {
                     shouldRunOperation = false;
                 }
@@ -1629,14 +1626,14 @@ namespace Calvodor2.PowerPoint.ViewModel
             {
                 base64Img = ImageHelper.ConvertImageToBase64String(StepExporter.SaveShapeImageExport(
                                   ComSafeExecutor.Execute(
-                                      () => Sel.ShapeRange[1],
+                                      () => selection.ShapeRange[1],
                                       () => null,
                                       "SendCurrentShapeAsMoveableObject.GetShape",
                                       PptMode.Unknown,
                                       CpModule.UI,
                                       maxRetries: 1,
                                       retryDelay: 25,
-                                      precondition: () => Sel?.ShapeRange != null && Sel.ShapeRange.Count > 0)));
+                                      precondition: () => selection?.ShapeRange != null && selection.ShapeRange.Count > 0)));
             }
 
             var rootPayload = new RootPayload
@@ -2119,15 +2116,15 @@ namespace Calvodor2.PowerPoint.ViewModel
 
         private Shape GetTextRangeParentShape(TextRange range)
         {
-            dynamic temp = range;
-            Shape temp2 = null;
+            dynamic parent = range;
+            Shape shape = null;
 
-            while (temp2 == null && temp != null)
+            while (shape == null && parent != null)
             {
-                temp2 = temp as Shape;
-                temp = temp.Parent;
+                shape = parent as Shape;
+                parent = parent.Parent;
             }
-            return temp2;
+            return shape;
         }
 
         internal async Task ShowReferFriend()
