@@ -37,9 +37,9 @@ namespace Calvodor2.PowerPoint.Helpers
                         // With several slides selected the last one in the range counts as
                         // current; a single-slide range reads its index directly.
                         if (slideRangeCount > 1)
-                            return (int)slideRange[slideRangeCount].SlideIndex;
+                            return slideRange[slideRangeCount].SlideIndex;
                         else
-                            return (int)slideRange.SlideIndex;
+                            return slideRange.SlideIndex;
                     }
                     catch (COMException ex) when (ex.HResult == -2147188160) // 0x80048240
                     {
@@ -100,12 +100,12 @@ namespace Calvodor2.PowerPoint.Helpers
                 int count = 0;
                 SlideRange slideRange = Globals.ThisAddIn.Application.ActiveWindow.Selection.SlideRange;
                 int slideRangeCount = slideRange.Count;
-                int idx_1 = 1;
+                int idx = 1;
                 // Each selected slide is fetched and counted one by one, so the result equals the
                 // range count unless a fetch throws, which yields 0.
-                for (int i = slideRangeCount; idx_1 <= i; ++idx_1)
+                for (int i = slideRangeCount; idx <= i; ++idx)
                 {
-                    Slide slide = slideRange[idx_1];
+                    Slide slide = slideRange[idx];
                     ++count;
                 }
 
@@ -123,14 +123,14 @@ namespace Calvodor2.PowerPoint.Helpers
             return ComSafeExecutor.Execute(() =>
             {
                 int buttonCount = 0;
-                int num1 = presentation.Slides.Count;
-                for (int idx_1 = 1; idx_1 <= num1; ++idx_1)
+                int slideCount = presentation.Slides.Count;
+                for (int slideIdx = 1; slideIdx <= slideCount; ++slideIdx)
                 {
-                    Slide slide = presentation.Slides[idx_1];
-                    int num2 = slide.Shapes.Count;
-                    for (int idx_2 = 1; idx_2 <= num2; ++idx_2)
+                    Slide slide = presentation.Slides[slideIdx];
+                    int shapeCount = slide.Shapes.Count;
+                    for (int shapeIdx = 1; shapeIdx <= shapeCount; ++shapeIdx)
                     {
-                        Shape shape = slide.Shapes[idx_2];
+                        Shape shape = slide.Shapes[shapeIdx];
                         if (shape.Name == "btnFendelixActivityCp2" || shape.Name == "btnFendelixActivity")
                         {
                             shape.Visible = MsoTriState.msoTrue;
@@ -160,8 +160,8 @@ namespace Calvodor2.PowerPoint.Helpers
             return ComSafeExecutor.Execute(() =>
             {
                 int buttonCount = 0;
-                int num = s.Shapes.Count;
-                for (int idx = 1; idx <= num; ++idx)
+                int shapeCount = s.Shapes.Count;
+                for (int idx = 1; idx <= shapeCount; ++idx)
                 {
                     Shape shape = s.Shapes[idx];
                     if (shape.Name == "btnFendelixActivityCp2" || shape.Name == "btnFendelixActivity")
@@ -193,8 +193,8 @@ namespace Calvodor2.PowerPoint.Helpers
         /// </summary>
         internal static SizeF GetDocumentWindowSize(string name = "")
         {
-            Rectangle c = Screen.FromHandle(GetDocumentWindowHandler(name)).Bounds;
-            return new SizeF(c.Width, c.Height);
+            Rectangle bounds = Screen.FromHandle(GetDocumentWindowHandler(name)).Bounds;
+            return new SizeF(bounds.Width, bounds.Height);
         }
 
         internal static string GetActivePresentationName()
@@ -224,8 +224,8 @@ namespace Calvodor2.PowerPoint.Helpers
 
                 DocumentWindows documentWindows = Globals.ThisAddIn.Application.Windows;
                 {
-                    int num = documentWindows.Count;
-                    for (int idx = 1; idx <= num; ++idx)
+                    int windowCount = documentWindows.Count;
+                    for (int idx = 1; idx <= windowCount; ++idx)
                     {
                         DocumentWindow documentWindow = documentWindows[idx];
                         // Match is by short Name, so two open files with the same name resolve to
@@ -245,7 +245,7 @@ namespace Calvodor2.PowerPoint.Helpers
         /// Inserts a blank slide right after the one shown in the slideshow and returns it, or null
         /// if the current slide can't be read.
         /// </summary>
-        internal static Slide AddNewSlide(SlideShowWindow _Wn)
+        internal static Slide AddNewSlide(SlideShowWindow slideShowWindow)
         {
             return ComSafeExecutor.Execute(() =>
             {
@@ -253,13 +253,13 @@ namespace Calvodor2.PowerPoint.Helpers
 
                 try
                 {
-                    targetIndex = _Wn.View.Slide.SlideIndex + 1;
+                    targetIndex = slideShowWindow.View.Slide.SlideIndex + 1;
                 }
                 catch (Exception)
                 {
                     // The replacement window is fetched, but targetIndex stays -1, so the next
                     // check returns null.
-                    _Wn = GetActiveSlideShowWindow();
+                    slideShowWindow = GetActiveSlideShowWindow();
                 }
 
                 if (targetIndex == -1)
@@ -267,7 +267,7 @@ namespace Calvodor2.PowerPoint.Helpers
                     return null;
                 }
 
-                Slide newSlide = _Wn.Presentation.Slides.Add(targetIndex, PpSlideLayout.ppLayoutBlank);
+                Slide newSlide = slideShowWindow.Presentation.Slides.Add(targetIndex, PpSlideLayout.ppLayoutBlank);
 
                 SlideShowTransition transition = newSlide.SlideShowTransition;
                 transition.EntryEffect = PpEntryEffect.ppEffectPushLeft;
@@ -282,7 +282,7 @@ namespace Calvodor2.PowerPoint.Helpers
 
                 return newSlide;
             }, () => null, "PowerpointUtility.AddNewSlide", PptMode.Slideshow, CpModule.FendeLix,
-                condition: () => _Wn != null && _Wn.Presentation != null && _Wn.Presentation.Slides != null);
+                condition: () => slideShowWindow != null && slideShowWindow.Presentation != null && slideShowWindow.Presentation.Slides != null);
         }
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace Calvodor2.PowerPoint.Helpers
             string localData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 
             // for the purpose of keeping things tidy
-            string cpLocalDataFolder = "";
-            cpLocalDataFolder = Path.Combine(localData, "Fendelix CalvoDor");
+            string cpLocalDataFolder = Path.Combine(localData, "Fendelix CalvoDor");
             cpLocalDataFolder = Path.Combine(cpLocalDataFolder, "Images");
 
             // create if not exist

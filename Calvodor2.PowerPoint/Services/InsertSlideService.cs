@@ -36,7 +36,7 @@ namespace Calvodor2.PowerPoint.Services
                 var view = (Microsoft.Office.Interop.PowerPoint.View)(object)View;
                 data.View = view;
                 objectInstance.InsertResponseSlide(presentation, index, slideInfo, data, imgPath);
-                ((Microsoft.Office.Interop.PowerPoint.View)(object)View).GotoSlide(index);
+                view.GotoSlide(index);
             }
         }
 
@@ -66,10 +66,9 @@ namespace Calvodor2.PowerPoint.Services
             float height = presentation.PageSetup.SlideHeight;
             float top = 0;
 
-            string imageSlidePath = imgPath;
             // Passing -1 for width and height keeps the picture's native size so the fit can be
             // worked out below.
-            var shape = slide.Shapes.AddPicture2(imageSlidePath, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoTrue, marginX, top, -1, -1, Microsoft.Office.Core.MsoPictureCompress.msoPictureCompressFalse);
+            var shape = slide.Shapes.AddPicture2(imgPath, Microsoft.Office.Core.MsoTriState.msoTrue, Microsoft.Office.Core.MsoTriState.msoTrue, marginX, top, -1, -1, Microsoft.Office.Core.MsoPictureCompress.msoPictureCompressFalse);
 
             // With marginX at 0 both limits equal the full slide size.
             float maxImageHeight = height - (marginX * 3.5F);

@@ -55,8 +55,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
 
             //Adding Question TextBxMultipleChoiceQuestionTypeInfo
             InsertAiQuizSlideInfo qa = slideInfo;
-            float eightPercentHeight = 0.16266f * currentPageHeight;
-            var question = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, lefetMargin, quizImgShape.Top + quizImgShape.Height, currentPageWidth - (lefetMargin * 2), eightPercentHeight);
+            float questionHeight = 0.16266f * currentPageHeight;
+            var question = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, lefetMargin, quizImgShape.Top + quizImgShape.Height, currentPageWidth - (lefetMargin * 2), questionHeight);
 
             question.Fill.Visible = MsoTriState.msoFalse;
 
@@ -68,7 +68,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             question.TextFrame.WordWrap = MsoTriState.msoTrue;
             question.TextFrame.AutoSize = PpAutoSize.ppAutoSizeShapeToFitText;
             question.Width = currentPageWidth - (lefetMargin * 2);
-            question.Height = eightPercentHeight;
+            question.Height = questionHeight;
             question.TextFrame.TextRange.Font.Color.RGB = System.Drawing.Color.Black.ToArgb();
             question.TextFrame.TextRange.Font.Name = "Calibri (Body)";
 
@@ -81,7 +81,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             }
             else { question.TextFrame2.AutoSize = MsoAutoSize.msoAutoSizeNone; }
             question.TextFrame2.VerticalAnchor = MsoVerticalAnchor.msoAnchorMiddle;
-            question.Height = eightPercentHeight;
+            question.Height = questionHeight;
 
             float qbt = question.TextFrame.TextRange.BoundTop;
             float qmt = question.TextFrame.MarginTop;
@@ -168,7 +168,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             string hideShowImg = ResourceHelper.GetImagePath("hide_answer.svg");
             string revealImg = ResourceHelper.GetImagePath("reveal_answer.svg");
             // Indented 0.75% of page width past the margin. On a 960pt slide that is 7.2pt.
-            float xpos = lefetMargin + ((0.75f / 100) * (float)currentPageWidth);
+            float xpos = lefetMargin + ((0.75f / 100) * currentPageWidth);
             // For non-multiple-choice questions anLBoundHeight stays 0, so the image sits just
             // below the divider line.
             var qTypeOverlayShape = ConvertImageToShape(slideRef, revealImg, xpos, startAnsPosTop + anLBoundHeight + offset, qtvImgWidth, qtvImgHeight);

@@ -56,7 +56,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 // is the real text height.
                 captionTextbox.TextFrame.AutoSize = PpAutoSize.ppAutoSizeShapeToFitText;
                 captionTextbox.TextFrame.TextRange.Font.Name = FONTNAME;
-                captionTextbox.TextFrame.TextRange.Font.Size = (float)slideWidth / 720f * 12f;
+                captionTextbox.TextFrame.TextRange.Font.Size = slideWidth / 720f * 12f;
                 captionTextbox.TextFrame.TextRange.Font.Italic = MsoTriState.msoCTrue;
                 captionTextbox.TextFrame.TextRange.Font.Color.RGB = System.Drawing.ColorTranslator.ToOle(System.Drawing.Color.Black);
                 captionTextbox.TextFrame.TextRange.ParagraphFormat.Alignment = PpParagraphAlignment.ppAlignCenter;
@@ -67,7 +67,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 captionTextbox.TextFrame.TextRange.Text = response.Caption;
                 captionTextbox.Fill.Visible = MsoTriState.msoFalse;
                 captionTextbox.Line.Visible = MsoTriState.msoFalse;
-                captionTextbox.Width = 262.2f * (float)slideWidth / DEFAULTSLIDEWIDTH;
+                captionTextbox.Width = 262.2f * slideWidth / DEFAULTSLIDEWIDTH;
                 captionTextbox.Left = (slideWidth - captionTextbox.Width) / 2;
                 // Anchors the caption to the bottom margin using its fitted height.
                 captionTextbox.Top = slideHeigth - bottomMargin - captionTextbox.Height;

@@ -21,10 +21,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var headerHeight = GetHeaderHeight(presentation);
 
             var slideRatio = CalculateSlideAspectRatio(presentation);
-            var chartImagePath = imgPath;
-            var title = slideInfo.Title;
 
-            var imgName = "";
+            string imgName;
             if (slideInfo.ActivityType == ActivityType.MultipleChoice)
             {
                 imgName = "multiple_choice.png";
@@ -41,9 +39,9 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             {
                 imgName = "browser.png";
             }
-            AddTitle(presentation, slide, slideRatio, title, imgName);
+            AddTitle(presentation, slide, slideRatio, slideInfo.Title, imgName);
 
-            var shape = slide.Shapes.AddPicture2(chartImagePath,
+            var shape = slide.Shapes.AddPicture2(imgPath,
              Microsoft.Office.Core.MsoTriState.msoTrue,
              Microsoft.Office.Core.MsoTriState.msoTrue,
              15, headerHeight, -1, -1, Microsoft.Office.Core.MsoPictureCompress.msoPictureCompressFalse);

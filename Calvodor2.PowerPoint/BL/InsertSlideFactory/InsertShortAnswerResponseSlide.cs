@@ -276,7 +276,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var table = result.Table;
             // The table style is picked by its GUID string.
             table.ApplyStyle("{2D5ABB26-0587-4C30-8999-92F81FD0307C}", false);
-            table.Columns[1].Width = (float)width / 4;
+            table.Columns[1].Width = width / 4;
             table.Columns[2].Width = table.Columns[1].Width * 3;
 
             result.Left = (slideWidth - result.Width) / 2;
