@@ -52,7 +52,7 @@ namespace Calvodor2.PowerPoint.Services
         private Activity _currentActivity;
         private Slide _currentSlide;
         private string _pptName;
-        public SlideShowWindow _Wn { get; private set; }
+        public SlideShowWindow SlideShowWindow { get; private set; }
         private Calvodor2.PowerPoint.Helpers.STAHelper _staHelper;
 
 
@@ -177,11 +177,11 @@ namespace Calvodor2.PowerPoint.Services
         {
             LogService.LogDebug("OnInsertAiQuizSlideMessageReceived");
             try {
-                if (_Wn == null) {
+                if (SlideShowWindow == null) {
                     LogService.LogDebug("Wn is null. Retrive from active presentation");
-                    _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                    SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
                     
-                    if (_Wn == null) {
+                    if (SlideShowWindow == null) {
                         LogService.LogWarning("GetActiveSlideShowWindow failed. Skipping AiQuiz insertion.");
                         return;
                     }
@@ -191,7 +191,7 @@ namespace Calvodor2.PowerPoint.Services
                 try {
                     // The new slide goes straight after the current one: on slide 3, index is 4.
                     // -1 is the failure sentinel, because a real result is always at least 2.
-                    index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertAiQuizSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
+                    index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertAiQuizSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                     if (index == -1) {
                         LogService.LogWarning("Failed to get slide index. Skipping AiQuiz insertion.");
                         return;
@@ -199,14 +199,14 @@ namespace Calvodor2.PowerPoint.Services
                 } catch (System.Runtime.InteropServices.COMException comEx) {
                     LogService.LogDebug(comEx.ToString());
                     LogService.LogDebug("Retrive index from active window via Application object");
-                    _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                    SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
                     
-                    if (_Wn == null) {
+                    if (SlideShowWindow == null) {
                         LogService.LogWarning("GetActiveSlideShowWindow failed in catch. Skipping AiQuiz insertion.");
                         return;
                     }
                     
-                    index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertAiQuizSlideMessageReceived, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
+                    index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertAiQuizSlideMessageReceived, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                     if (index == -1) {
                         LogService.LogWarning("Failed to get slide index in catch. Skipping AiQuiz insertion.");
                         return;
@@ -221,7 +221,7 @@ namespace Calvodor2.PowerPoint.Services
                 bool success = true;
                 ComSafeExecutor.Execute(() =>
                 {
-                    _insertSlideService.InsertSlide(aiQuizSlideInfo, _Wn.Presentation, index, _Wn.View);
+                    _insertSlideService.InsertSlide(aiQuizSlideInfo, SlideShowWindow.Presentation, index, SlideShowWindow.View);
                 }, () => { success = false; }, "InsertSlide (OnInsertAiQuizSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                 
                 if (!success)
@@ -262,12 +262,12 @@ namespace Calvodor2.PowerPoint.Services
             try
             {
                 LogService.LogDebug("OnInsertBrowserPageAsSlideMessageReceived");
-                if (_Wn == null)
+                if (SlideShowWindow == null)
                 {
                     LogService.LogDebug("Wn is null. Retrive from active presentation");
-                    _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                    SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
                     
-                    if (_Wn == null)
+                    if (SlideShowWindow == null)
                     {
                         LogService.LogWarning("GetActiveSlideShowWindow failed. Skipping browser page insertion.");
                         return;
@@ -289,7 +289,7 @@ namespace Calvodor2.PowerPoint.Services
                 insertActivityAsSlideInfo.Title = TranslationHelper.Translate("lang_new.lbl_browser");
 
                 int index;
-                if (_Wn == null)
+                if (SlideShowWindow == null)
                 {
                     index = PowerpointUtility.GetCurrentSlideIdx() + 1;
                     if (index == -1)
@@ -326,7 +326,7 @@ namespace Calvodor2.PowerPoint.Services
                     {
                         // Same rule as the AI quiz path: the slide goes after the current one, and
                         // -1 marks a failed read.
-                        index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertBrowserPageAsSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
+                        index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertBrowserPageAsSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                         if (index == -1)
                         {
                             LogService.LogWarning("Failed to get slide index. Skipping browser page insertion.");
@@ -337,15 +337,15 @@ namespace Calvodor2.PowerPoint.Services
                     {
                         LogService.LogDebug(ex.ToString());
                         LogService.LogDebug("Retrive index from active window via Application object");
-                        _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                        SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
                         
-                        if (_Wn == null)
+                        if (SlideShowWindow == null)
                         {
                             LogService.LogWarning("GetActiveSlideShowWindow failed in catch. Skipping browser page insertion.");
                             return;
                         }
                         
-                        index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertBrowserPageAsSlideMessageReceived, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
+                        index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => -1, "View.Slide.SlideIndex (OnInsertBrowserPageAsSlideMessageReceived, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                         if (index == -1)
                         {
                             LogService.LogWarning("Failed to get slide index in catch. Skipping browser page insertion.");
@@ -357,7 +357,7 @@ namespace Calvodor2.PowerPoint.Services
                     bool success = true;
                     ComSafeExecutor.Execute(() =>
                     {
-                        _insertSlideService.InsertSlide(insertActivityAsSlideInfo, _Wn.Presentation, index, _Wn.View, path);
+                        _insertSlideService.InsertSlide(insertActivityAsSlideInfo, SlideShowWindow.Presentation, index, SlideShowWindow.View, path);
                     }, () => { success = false; }, "InsertSlide (OnInsertBrowserPageAsSlideMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200, null);
                     
                     if (!success)
@@ -413,12 +413,12 @@ namespace Calvodor2.PowerPoint.Services
         private void OnStartSlideshowAgainMessageReceived(StartSlideshowAgainMessage startSlideshowAgainMessage)
         {
             ISlideShowBackendService backendService = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<ISlideShowBackendService>();
-            if (_Wn != null)
+            if (SlideShowWindow != null)
             {
                 // On failure the count falls back to 0. The show is still restarted with that
                 // count, and a warning is logged.
-                int slideCount = ComSafeExecutor.Execute<int>(() => _Wn.Presentation.Slides.Count, () => 0, "Presentation.Slides.Count (OnStartSlideshowAgainMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                    () => _Wn?.Presentation?.Slides != null);
+                int slideCount = ComSafeExecutor.Execute<int>(() => SlideShowWindow.Presentation.Slides.Count, () => 0, "Presentation.Slides.Count (OnStartSlideshowAgainMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                    () => SlideShowWindow?.Presentation?.Slides != null);
                 
                 if (slideCount == 0)
                 {
@@ -432,11 +432,11 @@ namespace Calvodor2.PowerPoint.Services
         private void OnReconnectPresenterMessageReceived(ReconnectPresenterMessage obj)
         {
             ISlideShowBackendService backendService = SimpleIoc.Default.GetInstance<ISlideShowBackendService>();
-            if (_Wn != null)
+            if (SlideShowWindow != null)
             {
                 // Same fallback as the restart path: a failed read reconnects with a count of 0.
-                int slideCount = ComSafeExecutor.Execute<int>(() => _Wn.Presentation.Slides.Count, () => 0, "Presentation.Slides.Count (OnReconnectPresenterMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                    () => _Wn?.Presentation?.Slides != null);
+                int slideCount = ComSafeExecutor.Execute<int>(() => SlideShowWindow.Presentation.Slides.Count, () => 0, "Presentation.Slides.Count (OnReconnectPresenterMessageReceived)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                    () => SlideShowWindow?.Presentation?.Slides != null);
                 
                 if (slideCount == 0)
                 {
@@ -455,7 +455,7 @@ namespace Calvodor2.PowerPoint.Services
         {
             LogService.LogDebug("RegisterWebViewService");
             _showWebviewService = showWebviewService;
-            _Wn = wn;
+            SlideShowWindow = wn;
 
             var application = Globals.ThisAddIn.Application;
 
@@ -843,7 +843,7 @@ namespace Calvodor2.PowerPoint.Services
                 PresentationStatus.SwapShapes[presentation.FullName].Clear();
             }
 
-            _Wn = null;
+            SlideShowWindow = null;
             MessengerHelper.BroadcastMessage(new SlideShowMessage());
             // The last activity and slide are kept in the _temp fields. A submission-closed update
             // that arrives after the show has ended can then still be saved by
@@ -1050,15 +1050,15 @@ namespace Calvodor2.PowerPoint.Services
 
         public void FocusSlideShowWin()
         {
-            if (_Wn != null)
+            if (SlideShowWindow != null)
             {
                 try
                 {
                     // If the handle cannot be read, the fallback is IntPtr.Zero and focus is
                     // skipped. If reading throws, the window is fetched again from the active
                     // presentation and one more attempt is made.
-                    IntPtr hWnd = ComSafeExecutor.Execute<IntPtr>(() => new IntPtr(_Wn.HWND), () => IntPtr.Zero, "SlideShowWindow.HWND (FocusSlideShowWin)", PptMode.SlideShow, CpModule.General, 1, 200,
-                        () => _Wn != null);
+                    IntPtr hWnd = ComSafeExecutor.Execute<IntPtr>(() => new IntPtr(SlideShowWindow.HWND), () => IntPtr.Zero, "SlideShowWindow.HWND (FocusSlideShowWin)", PptMode.SlideShow, CpModule.General, 1, 200,
+                        () => SlideShowWindow != null);
                     
                     if (hWnd != IntPtr.Zero)
                     {
@@ -1073,12 +1073,12 @@ namespace Calvodor2.PowerPoint.Services
                 {
                     LogService.LogDebug("Wn.HWND is null. Retrive from active presentation");
                     Presentation presentation = PptComSafe.GetActivePresentationSafe();
-                    _Wn = presentation?.SlideShowWindow;
+                    SlideShowWindow = presentation?.SlideShowWindow;
                     
-                    if (_Wn != null)
+                    if (SlideShowWindow != null)
                     {
-                        IntPtr hWnd = ComSafeExecutor.Execute<IntPtr>(() => new IntPtr(_Wn.HWND), () => IntPtr.Zero, "SlideShowWindow.HWND (FocusSlideShowWin, catch)", PptMode.SlideShow, CpModule.General, 1, 200,
-                            () => _Wn != null);
+                        IntPtr hWnd = ComSafeExecutor.Execute<IntPtr>(() => new IntPtr(SlideShowWindow.HWND), () => IntPtr.Zero, "SlideShowWindow.HWND (FocusSlideShowWin, catch)", PptMode.SlideShow, CpModule.General, 1, 200,
+                            () => SlideShowWindow != null);
                         
                         if (hWnd != IntPtr.Zero)
                         {
@@ -1100,13 +1100,13 @@ namespace Calvodor2.PowerPoint.Services
             string fileName = Utility.GetWhiteboardImagePath();
             System.IO.File.WriteAllBytes(fileName, imageBytes);
             LogService.LogDebug("Adding slide now");
-            if (_Wn == null)
+            if (SlideShowWindow == null)
             {
                 LogService.LogDebug("Wn is null. Retrive from active presentation");
-                _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
             }
             // When no slide can be added, the temporary image file is left on disk.
-            var newSlide = PowerpointUtility.AddNewSlide(_Wn);
+            var newSlide = PowerpointUtility.AddNewSlide(SlideShowWindow);
 
             if (newSlide == null)
             {
@@ -1137,8 +1137,8 @@ namespace Calvodor2.PowerPoint.Services
             // is already in place when the jump happens.
             NavigationNotification.AddIgnoredSlide(newSlide.SlideID);
             
-            bool navigationSuccess = ComSafeExecutor.Execute<bool>(() => { _Wn.View.GotoSlide(newSlide.SlideIndex, Office.MsoTriState.msoTrue); return true; }, () => false, "View.GotoSlide (InsertWhiteboardAsSlide)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                () => _Wn?.View != null);
+            bool navigationSuccess = ComSafeExecutor.Execute<bool>(() => { SlideShowWindow.View.GotoSlide(newSlide.SlideIndex, Office.MsoTriState.msoTrue); return true; }, () => false, "View.GotoSlide (InsertWhiteboardAsSlide)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                () => SlideShowWindow?.View != null);
             
             if (!navigationSuccess)
             {
@@ -1153,18 +1153,18 @@ namespace Calvodor2.PowerPoint.Services
         private async Task InsertAsSlide(string data)
         {
             LogService.LogDebug("InsertAsSlide");
-            if (_Wn == null)
+            if (SlideShowWindow == null)
             {
                 LogService.LogDebug("Wn is null. Retrive from active presentation");
-                _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
             }
             int index;
             try
             {
                 // Here the fallback is 1, not -1, so a failed read still inserts, at position 1.
                 // Because a real value is always at least 2, a result of 1 means the read failed.
-                index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => 1, "View.Slide.SlideIndex (InsertAsSlide)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                    () => _Wn?.View?.Slide != null);
+                index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => 1, "View.Slide.SlideIndex (InsertAsSlide)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                    () => SlideShowWindow?.View?.Slide != null);
                 
                 if (index == 1)
                 {
@@ -1175,10 +1175,10 @@ namespace Calvodor2.PowerPoint.Services
             {
                 LogService.LogDebug(comEx.ToString());
                 LogService.LogDebug("Retrive index from active window via Application object");
-                _Wn = PowerpointUtility.GetActiveSlideShowWindow();
+                SlideShowWindow = PowerpointUtility.GetActiveSlideShowWindow();
                 
-                index = ComSafeExecutor.Execute<int>(() => _Wn.View.Slide.SlideIndex + 1, () => 1, "View.Slide.SlideIndex (InsertAsSlide, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                    () => _Wn?.View?.Slide != null);
+                index = ComSafeExecutor.Execute<int>(() => SlideShowWindow.View.Slide.SlideIndex + 1, () => 1, "View.Slide.SlideIndex (InsertAsSlide, catch)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                    () => SlideShowWindow?.View?.Slide != null);
                 
                 if (index == 1)
                 {
@@ -1220,10 +1220,10 @@ namespace Calvodor2.PowerPoint.Services
             // Safe execution with retry and cleanup
             bool success = ComSafeExecutor.Execute<bool>(() =>
             {
-                _insertSlideService.InsertSlide(slideInfo, _Wn.Presentation, index, _Wn.View, path);
+                _insertSlideService.InsertSlide(slideInfo, SlideShowWindow.Presentation, index, SlideShowWindow.View, path);
                 return true;
             }, () => false, "InsertSlide (InsertAsSlide)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                () => _Wn?.Presentation != null && _Wn?.View != null);
+                () => SlideShowWindow?.Presentation != null && SlideShowWindow?.View != null);
             
             if (!success)
             {
@@ -1293,8 +1293,8 @@ namespace Calvodor2.PowerPoint.Services
         private void NavigateToActivity(string activityId)
         {
             LogService.LogDebug("NavigateToActivity: " + activityId);
-            var presentation = ComSafeExecutor.Execute<Presentation>(() => _Wn.Presentation, () => null, "SlideShowWindow.Presentation (NavigateToActivity)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                () => _Wn != null);
+            var presentation = ComSafeExecutor.Execute<Presentation>(() => SlideShowWindow.Presentation, () => null, "SlideShowWindow.Presentation (NavigateToActivity)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                () => SlideShowWindow != null);
             
             if (presentation == null)
             {
@@ -1306,8 +1306,8 @@ namespace Calvodor2.PowerPoint.Services
             int slideIndex = presentation.GetActivitySlideIndex(activityId);
             if (slideIndex > -1)
             {
-                var view = ComSafeExecutor.Execute<SlideShowView>(() => _Wn.View, () => null, "SlideShowWindow.View (NavigateToActivity)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
-                    () => _Wn != null);
+                var view = ComSafeExecutor.Execute<SlideShowView>(() => SlideShowWindow.View, () => null, "SlideShowWindow.View (NavigateToActivity)", PptMode.SlideShow, CpModule.SlideShow, 1, 200,
+                    () => SlideShowWindow != null);
                 
                 if (view != null)
                 {
@@ -1334,7 +1334,7 @@ namespace Calvodor2.PowerPoint.Services
             try { _slideShowOverlaysService.ShowToolbarAndActivityView(); } catch (Exception ex) { LogService.LogDebug("UpdateView(), _slideShowOverlaysService, " + ex.ToString()); }
             // Slide processing starts only when the audience slide viewer is enabled. Each step
             // has its own try, so one failure does not skip the steps after it.
-            try { if (_configService.GetConfig().UserInfo.WebviewSettings.IsShowAudienceSlideViewer) _slideProcessingService.StartProcessing(_Wn); } catch (Exception ex) { LogService.LogDebug(ex.ToString()); }
+            try { if (_configService.GetConfig().UserInfo.WebviewSettings.IsShowAudienceSlideViewer) _slideProcessingService.StartProcessing(SlideShowWindow); } catch (Exception ex) { LogService.LogDebug(ex.ToString()); }
             try { SendQuizSummaryProps(); } catch (Exception ex) { LogService.LogDebug(ex.ToString()); }
         }
 
@@ -1365,7 +1365,7 @@ namespace Calvodor2.PowerPoint.Services
             Messenger.Default.Register<BackToActivityMessage>(this, _pptName, OnBackToActivityMessageReceived);
             Messenger.Default.Register<NavigateToActivitySlideMessage>(this, _pptName, OnNavigateToActivitySlideMessageReceived);
             // The slide-info handler is registered only during a show, once slide processing exists.
-            if (_Wn != null && _slideProcessingService != null)
+            if (SlideShowWindow != null && _slideProcessingService != null)
             {
                 Messenger.Default.Register<UploadedSlideInfoMessage>(this, _pptName, OnUploadedSlideInfoMessageReceived);
             }

@@ -61,7 +61,7 @@ namespace ExampleHost
 
             Console.WriteLine("PowerPoint: runs the slide show");
             var window = presentation.SlideShowSettings.Run();
-            Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, slide manager on the show's window: {addIn.GetSlideManagerService(presentation)._Wn == window}, overlays: "
+            Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, slide manager on the show's window: {addIn.GetSlideManagerService(presentation).SlideShowWindow == window}, overlays: "
                 + (addIn.GetSlideShowInstance(presentation) != null ? "started" : "not started (they need WPF's dispatcher thread; the add-in's log says why)"));
             PrintButtons(presentation);
 
@@ -74,7 +74,7 @@ namespace ExampleHost
             Console.WriteLine("PowerPoint: ends the slide show");
             window.View.Exit();
             SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000);
-            Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, slide manager on a show's window: {addIn.GetSlideManagerService(presentation)._Wn != null}");
+            Console.WriteLine($"Add-in: in slide show: {PresentationStatus.IsInSlideShow}, slide manager on a show's window: {addIn.GetSlideManagerService(presentation).SlideShowWindow != null}");
             PrintButtons(presentation);
 
             Console.WriteLine("Add-in posted to its web views:");

@@ -238,7 +238,7 @@ namespace CalvoDor2.Tests.Start
 
                 var window = presentation.SlideShowSettings.Run();
                 Assert.True(PresentationStatus.IsInSlideShow);
-                Assert.Same(window, addIn.GetSlideManagerService(presentation)._Wn);
+                Assert.Same(window, addIn.GetSlideManagerService(presentation).SlideShowWindow);
                 // FIB is locked wherever it is; after the first five activities every one is.
                 Assert.Equal(new[] { false, true, false, false, false, true, true },
                     presentation.Slides.Cast<Slide>().Select(s => s.GetActivityButton().GetActivity().IsLocked).ToArray());
@@ -248,7 +248,7 @@ namespace CalvoDor2.Tests.Start
                 MessengerHelper.BroadcastMessage(new CloseSlideShowViewMessage { IsKickedOut = true });
                 Assert.Equal(PpSlideShowState.ppSlideShowDone, window.View.State);
                 Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
-                Assert.Null(addIn.GetSlideManagerService(presentation)._Wn);
+                Assert.Null(addIn.GetSlideManagerService(presentation).SlideShowWindow);
                 foreach (Slide slide in presentation.Slides)
                 {
                     // Each button is swapped for a fresh, unlocked and visible one.
@@ -305,7 +305,7 @@ namespace CalvoDor2.Tests.Start
                 window.View.Exit();
 
                 Assert.True(SpinWait.SpinUntil(() => !PresentationStatus.IsInSlideShow, 10000));
-                Assert.Null(addIn.GetSlideManagerService(presentation)._Wn);
+                Assert.Null(addIn.GetSlideManagerService(presentation).SlideShowWindow);
             }
             finally
             {
