@@ -26,11 +26,11 @@ namespace Calvodor2.PowerPoint.Services
         /// </summary>
         private void CopyDefaultLangJsonToLocalFolder()
         {
-            var getEnLocale = Utility.GetLocaleInstallationPath();
+            var enLocalePath = Utility.GetLocaleInstallationPath();
             var installEnLocale = Utility.GetLocaleAppDataPath("en");
             try
             {
-                File.Copy(getEnLocale, installEnLocale, true);
+                File.Copy(enLocalePath, installEnLocale, true);
             }
             catch(Exception ex)
             {

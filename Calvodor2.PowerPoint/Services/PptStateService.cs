@@ -542,13 +542,13 @@ namespace Calvodor2.PowerPoint.Services
                     if (currentSlide == null)
                     {
                         LogService.LogWarning("Unable to recover slide view after multiple attempts");
-                        var emptyReturnString = new SlideInfo
+                        var emptySlideInfo = new SlideInfo
                         {
                             CurrentSlideId = 0,
                             CurrentSlideText = string.Empty,
                             CurrentSlideNote = string.Empty
                         };
-                        return emptyReturnString;
+                        return emptySlideInfo;
                     }
                 }
             }
@@ -571,13 +571,13 @@ namespace Calvodor2.PowerPoint.Services
                 // If still null, return empty slide info
                 if (currentSlide == null)
                 {
-                    var emptyReturnString = new SlideInfo
+                    var emptySlideInfo = new SlideInfo
                     {
                         CurrentSlideId = 0,
                         CurrentSlideText = string.Empty,
                         CurrentSlideNote = string.Empty
                     };
-                    return emptyReturnString;
+                    return emptySlideInfo;
                 }
             }
 
@@ -617,13 +617,13 @@ namespace Calvodor2.PowerPoint.Services
 
             // SlideID is read outside any executor, so a COM failure here propagates to the
             // caller.
-            var slideInfoString = new SlideInfo
+            var slideInfo = new SlideInfo
             {
                 CurrentSlideId = currentSlide.SlideID,
                 CurrentSlideText = slideText,
                 CurrentSlideNote = notesText
             };
-            return slideInfoString;
+            return slideInfo;
         }
     }
 }

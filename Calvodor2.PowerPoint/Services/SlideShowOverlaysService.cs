@@ -136,8 +136,8 @@ namespace Calvodor2.PowerPoint.Services
         /// <summary>
         /// Creates the overlay windows on the given STA thread and shows them for the current slide.
         /// </summary>
-        /// <param name="sTAHelper">The STA thread that owns the overlay windows.</param>
-        public async Task Initialize(STAHelper sTAHelper)
+        /// <param name="staHelper">The STA thread that owns the overlay windows.</param>
+        public async Task Initialize(STAHelper staHelper)
         {
             LogService.LogDebug(nameof(SlideShowOverlaysService) + ": Initialize");
 
@@ -154,7 +154,7 @@ namespace Calvodor2.PowerPoint.Services
                     LogService.LogError("[MEMORY] Failed to get memory usage at start", ex, "Initialize.MemoryStart", PptMode.SlideShow, CpModule.PptOverlays);
                 }
                 
-                this._staHelper = sTAHelper;
+                this._staHelper = staHelper;
 
                 var app = Globals.ThisAddIn.Application;
                 var hWnd = ComSafeExecutor.Execute(() => (IntPtr)_slideShowWindow.HWND,
