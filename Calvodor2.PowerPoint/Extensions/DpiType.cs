@@ -1,7 +1,6 @@
 using Calvodor2.PowerPoint.Models;
 using Microsoft.Office.Interop.PowerPoint;
 using MSPowerPoint = Microsoft.Office.Interop.PowerPoint;
-#region SlidesXml
 namespace Calvodor2.PowerPoint.Extensions
 {
     /// <summary>
@@ -14,4 +13,3 @@ namespace Calvodor2.PowerPoint.Extensions
         Raw
     }
 }
-#endregion

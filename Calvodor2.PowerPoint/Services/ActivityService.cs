@@ -77,7 +77,7 @@ internal class ActivityService : IActivityService
     {
         // Returns (inserted, blocked because AI activities need Pro). (false, false) covers every
         // other refusal, including no slide, an existing button or the quota.
-        var index = 0;
+        int index;
         if (isDuringSlideShow)
         {
             index = PowerpointUtility.GetActiveSlideShowWindow().View.Slide.SlideIndex;
