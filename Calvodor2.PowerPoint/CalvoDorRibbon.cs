@@ -86,9 +86,9 @@ namespace Calvodor2.PowerPoint
 
         public void DeleteAllResponses() => Main?.DeleteAllResponses();
 
-        public void DeleteAnnotationsAndWhiteboards() => Main?.DeleteAllAnnotaionsAndWhitebaords();
+        public void DeleteAnnotationsAndWhiteboards() => Main?.DeleteAllAnnotationsAndWhiteboards();
 
-        public void ResetMovableObjects() => Main?.ResetMovalbeObjects();
+        public void ResetMovableObjects() => Main?.ResetMovableObjects();
 
         public void ShowHelp() => Main?.ShowHelp();
 

@@ -289,7 +289,7 @@ namespace Calvodor2.PowerPoint
         {
             try
             {
-                parts.PowerPointMain.IsOtherInstancesIntialized = true;
+                parts.PowerPointMain.IsOtherInstancesInitialized = true;
                 _ = parts.SlideShowWebviewService.Initialize(
                     PowerpointUtility.GetDocumentWindowHandler(),
                     PowerpointUtility.GetDocumentWindowSize(),

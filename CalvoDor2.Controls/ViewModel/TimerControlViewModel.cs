@@ -6,7 +6,7 @@
  * works out elapsed time from the wall clock rather than by counting ticks, formats it as mm:ss or
  * hh:mm:ss and widens the display when hours are shown. When a countdown reaches zero, UpdateUI
  * unhooks itself and posts a timer-expired payload through the web view service, which
- * SetTimerWebViewServie must have supplied beforehand.
+ * SetTimerWebViewService must have supplied beforehand.
  */
 using CalvoDor2.Controls.Helpers;
 using CalvoDor2.Controls.Messages;
@@ -203,7 +203,7 @@ namespace CalvoDor2.Controls.ViewModel
                     TimerWidth = 55;
                     CompositionTarget.Rendering -= UpdateUI;
                     // The payload holds the truncated remaining seconds and whether that value is
-                    // exactly 0. It requires SetTimerWebViewServie to have been called first.
+                    // exactly 0. It requires SetTimerWebViewService to have been called first.
                     _timerWebViewService.PostWebMessage(new RootPayload { Type = PayloadStatus.TimerExpiredMessage, Data = ActivityManager.Instance.ToJson((this.CurrentTimeInSeconds, this.CurrentTimeInSeconds == 0)) }, false, WebViewOpenMode.Window, NetworkStatus.Online, false, false);
 
                 }
@@ -230,7 +230,7 @@ namespace CalvoDor2.Controls.ViewModel
         /// Must be called before any countdown can expire, because expiry posts through this
         /// service.
         /// </summary>
-        public void SetTimerWebViewServie(IShowWebViewService timerWebViewService)
+        public void SetTimerWebViewService(IShowWebViewService timerWebViewService)
         {
             _timerWebViewService = timerWebViewService;
         }

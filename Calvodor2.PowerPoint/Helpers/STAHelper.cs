@@ -12,7 +12,7 @@ namespace Calvodor2.PowerPoint.Helpers
     /// </summary>
     public class STAHelper
     {
-        private Thread _staThreaed;
+        private Thread _staThread;
         private Dispatcher _staDispatcher;
         private bool _isInitialized = false;
         private bool _disposed = false;
@@ -36,7 +36,7 @@ namespace Calvodor2.PowerPoint.Helpers
                 // The thread body publishes its own dispatcher and then, unless Dispose has already
                 // run, blocks in Dispatcher.Run until InvokeShutdown is called; if it throws, the dispatcher is shut down so the
                 // thread can end.
-                _staThreaed = new Thread(() =>
+                _staThread = new Thread(() =>
                 {
                     try
                     {
@@ -59,9 +59,9 @@ namespace Calvodor2.PowerPoint.Helpers
 
                 // The apartment state must be set before Start; after the thread has started, the
                 // call throws.
-                _staThreaed.SetApartmentState(ApartmentState.STA);
-                _staThreaed.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
-                _staThreaed.Start();
+                _staThread.SetApartmentState(ApartmentState.STA);
+                _staThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+                _staThread.Start();
             }
 
             // Wait for dispatcher to be ready with timeout
@@ -130,12 +130,12 @@ namespace Calvodor2.PowerPoint.Helpers
                         _staDispatcher = null;
                     }
 
-                    if (_staThreaed != null)
+                    if (_staThread != null)
                     {
-                        if (_staThreaed.IsAlive)
+                        if (_staThread.IsAlive)
                         {
                             // Wait for thread to end gracefully (max 2 seconds)
-                            bool joined = _staThreaed.Join(2000);
+                            bool joined = _staThread.Join(2000);
                             if (!joined)
                             {
                                 LogService.LogError("STA thread did not shutdown gracefully within timeout");
@@ -149,7 +149,7 @@ namespace Calvodor2.PowerPoint.Helpers
                 }
                 finally
                 {
-                    _staThreaed = null;
+                    _staThread = null;
                     _isInitialized = false;
                 }
             }

@@ -195,18 +195,18 @@ internal class ActivityService : IActivityService
         // data is attached.
         slide.ProtectPlaceHolder(true);
 
-        var presenationWidth = slide.Master.Width;
+        var presentationWidth = slide.Master.Width;
         var presentationHeight = slide.Master.Height;
         // Width scales with the master width relative to 959.976. For example, a 960-wide master
         // gives about 175 and a 720-wide master gives about 131.
-        var buttonWidth = 174.96f * (presenationWidth / 959.976f);
+        var buttonWidth = 174.96f * (presentationWidth / 959.976f);
         // Centred when editing. During a slideshow, (W - w) / 1.2 moves the button right of
         // centre.
-        var buttonLeft = presenationWidth / 2 - buttonWidth / 2;
+        var buttonLeft = presentationWidth / 2 - buttonWidth / 2;
 
         if (isDuringSlideShow)
         {
-            buttonLeft = presenationWidth / 1.2f - buttonWidth / 1.2f;
+            buttonLeft = presentationWidth / 1.2f - buttonWidth / 1.2f;
         }
 
         // This is only a first placement. Top is recomputed once the picture's real height is

@@ -176,7 +176,7 @@ namespace Calvodor2.PowerPoint.Services
 
             // Returns before any upload when no slides were selected or the save failed; the paths
             // are null in that case.
-            if (!saveTemplate.IsSucess)
+            if (!saveTemplate.IsSuccess)
             {
                 return;
             }
@@ -269,12 +269,12 @@ namespace Calvodor2.PowerPoint.Services
         /// Saves the Template to the including the images to the local path in both formats (pptx, jpg)
         /// </summary>
         /// <returns></returns>
-        private async Task<(string TemplatePath, string SlidesPath, bool IsSucess)> SaveTemplateAndImagesToLocal()
+        private async Task<(string TemplatePath, string SlidesPath, bool IsSuccess)> SaveTemplateAndImagesToLocal()
         {
             var application = Globals.ThisAddIn.Application;
             var path = Utility.GetTemplatePresentationPath();
 
-            // With nothing selected, the user is alerted and the tuple returns IsSucess false,
+            // With nothing selected, the user is alerted and the tuple returns IsSuccess false,
             // which UploadTemplate checks before uploading.
             if (PowerpointUtility.GetSelectSlidesCount() == 0)
             {

@@ -163,7 +163,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         {
             _childControlViewModel = childControlViewModel;
             // Now its hooked give the control access
-            _childControlViewModel.SetTimerWebViewServie(_timerWebViewService);
+            _childControlViewModel.SetTimerWebViewService(_timerWebViewService);
         }
 
         /// <summary>

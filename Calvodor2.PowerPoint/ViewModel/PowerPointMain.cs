@@ -68,7 +68,7 @@ namespace Calvodor2.PowerPoint.ViewModel
         public string Avatar { get; set; }
         public bool IsJavascriptLoaded { get; set; }
         public bool IsExportingPdf { get; private set; } = false;
-        public bool IsOtherInstancesIntialized { get; set; } = false;
+        public bool IsOtherInstancesInitialized { get; set; } = false;
         public event EventHandler OnAutoSignInSuccess;
         public event EventHandler EditModeWebViewOnlineMessageReceivedEvent;
 
@@ -114,7 +114,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                 _webViewService.RegisterEvent();
                 InitializeWebView(Dispatcher.CurrentDispatcher);
                 _ = _tutorialWebviewService.Initialize(owner, size, PptMode.Edit, pptName, "TutorialWebViewInstance");
-                RegiterTutorialWebviewMessages();
+                RegisterTutorialWebviewMessages();
             }
             catch (Exception ex)
             {
@@ -464,14 +464,14 @@ namespace Calvodor2.PowerPoint.ViewModel
         {
             LogService.LogDebug("WebViewCoreInitialized");
 
-            if (!IsOtherInstancesIntialized && !Utility.IsInternetConnectionAvailable())
+            if (!IsOtherInstancesInitialized && !Utility.IsInternetConnectionAvailable())
             {
-                IsOtherInstancesIntialized = true;
+                IsOtherInstancesInitialized = true;
                 EditModeWebViewOnlineMessageReceivedEvent?.Invoke(this, new EventArgs());
             }
         }
 
-        public void RegiterTutorialWebviewMessages()
+        public void RegisterTutorialWebviewMessages()
         {
             _tutorialWebviewService.WebMessageReceived -= TutorialWebviewService_WebMessageReceived;
             _tutorialWebviewService.UnRegisterEvent();
@@ -657,7 +657,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                                 LogService.LogDebug("Notify UI that user signed in with user info");
 
                                 OnUserLoadedMessageReceived(new UserLoadedMessage() { IsUserLoaded = true, User = user });
-                                IsOtherInstancesIntialized = true;
+                                IsOtherInstancesInitialized = true;
                                 EditModeWebViewOnlineMessageReceivedEvent?.Invoke(this, new EventArgs());
                                 return;
                             }
@@ -1222,7 +1222,7 @@ namespace Calvodor2.PowerPoint.ViewModel
             }
         }
 
-        public void DeleteAllAnnotaionsAndWhitebaords()
+        public void DeleteAllAnnotationsAndWhiteboards()
         {
             LogService.LogDebug("DeleteAllAnnotaions");
             var presentation = PptComSafe.GetActivePresentationSafe();
@@ -1230,7 +1230,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                 ? ComSafeExecutor.Execute(
                                   () => presentation.Slides.Cast<Slide>(),
                                   () => Enumerable.Empty<Slide>(),
-                                  "Presentation.Slides (DeleteAllAnnotaionsAndWhitebaords)",
+                                  "Presentation.Slides (DeleteAllAnnotationsAndWhiteboards)",
                                   PptMode.Unknown,
                                   CpModule.UI,
                                   maxRetries: 1,
@@ -1256,7 +1256,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                     int shapeCount = ComSafeExecutor.Execute(
                                                       () => slide.Shapes.Count,
                                                       () => 0,
-                                                      "DeleteAllAnnotaionsAndWhitebaords.GetShapeCount",
+                                                      "DeleteAllAnnotationsAndWhiteboards.GetShapeCount",
                                                       PptMode.Unknown,
                                                       CpModule.UI,
                                                       maxRetries: 1,
@@ -1268,7 +1268,7 @@ namespace Calvodor2.PowerPoint.ViewModel
                         var shape = ComSafeExecutor.Execute(
                                                       () => slide.Shapes[j],
                                                       () => null,
-                                                      $"DeleteAllAnnotaionsAndWhitebaords.GetShape[{j}]",
+                                                      $"DeleteAllAnnotationsAndWhiteboards.GetShape[{j}]",
                                                       PptMode.Unknown,
                                                       CpModule.UI,
                                                       maxRetries: 1,
@@ -1288,15 +1288,15 @@ namespace Calvodor2.PowerPoint.ViewModel
             }
         }
 
-        public void ResetMovalbeObjects()
+        public void ResetMovableObjects()
         {
-            LogService.LogDebug(nameof(ResetMovalbeObjects));
+            LogService.LogDebug(nameof(ResetMovableObjects));
             var presentation = PptComSafe.GetActivePresentationSafe();
             var slides = presentation != null
                 ? ComSafeExecutor.Execute(
                                   () => presentation.Slides.Cast<Slide>(),
                                   () => Enumerable.Empty<Slide>(),
-                                  "Presentation.Slides (ResetMovalbeObjects)",
+                                  "Presentation.Slides (ResetMovableObjects)",
                                   PptMode.Unknown,
                                   CpModule.UI,
                                   maxRetries: 1,

@@ -33,7 +33,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             float currentPageWidth = presentation.PageSetup.SlideWidth;
             float currentPageHeight = presentation.PageSetup.SlideHeight;
             // Margins are fractions of the page. On a 960×540 slide: left ≈ 65.5pt, top ≈ 41.7pt.
-            float lefetMargin = 0.0682f * currentPageWidth;
+            float leftMargin = 0.0682f * currentPageWidth;
             float topMargin = 0.0773f * currentPageHeight;
             int baseHeight = 0;
             int baseWidth = 0;
@@ -41,7 +41,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
 
             //Adding Ai quiz image
             string bgImgPath = ResourceHelper.GetImagePath("CalvoDor_AI_Quiz.svg");
-            var quizImgShape = slideRef.Shapes.AddPicture(bgImgPath, MsoTriState.msoFalse, MsoTriState.msoTrue, lefetMargin, topMargin, baseWidth, baseHeight);
+            var quizImgShape = slideRef.Shapes.AddPicture(bgImgPath, MsoTriState.msoFalse, MsoTriState.msoTrue, leftMargin, topMargin, baseWidth, baseHeight);
             quizImgShape.LockAspectRatio = MsoTriState.msoCTrue;
             // Scaling by 1 relative to the original size restores the picture file's native
             // dimensions.
@@ -56,7 +56,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             //Adding Question TextBxMultipleChoiceQuestionTypeInfo
             InsertAiQuizSlideInfo qa = slideInfo;
             float questionHeight = 0.16266f * currentPageHeight;
-            var question = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, lefetMargin, quizImgShape.Top + quizImgShape.Height, currentPageWidth - (lefetMargin * 2), questionHeight);
+            var question = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, leftMargin, quizImgShape.Top + quizImgShape.Height, currentPageWidth - (leftMargin * 2), questionHeight);
 
             question.Fill.Visible = MsoTriState.msoFalse;
 
@@ -67,7 +67,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
 
             question.TextFrame.WordWrap = MsoTriState.msoTrue;
             question.TextFrame.AutoSize = PpAutoSize.ppAutoSizeShapeToFitText;
-            question.Width = currentPageWidth - (lefetMargin * 2);
+            question.Width = currentPageWidth - (leftMargin * 2);
             question.Height = questionHeight;
             question.TextFrame.TextRange.Font.Color.RGB = System.Drawing.Color.Black.ToArgb();
             question.TextFrame.TextRange.Font.Name = "Calibri (Body)";
@@ -99,7 +99,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
 
 
             //Adding Line1
-            var l1 = slideRef.Shapes.AddLine(lefetMargin, question.Top + question.Height, currentPageWidth - (lefetMargin), question.Top + question.Height);
+            var l1 = slideRef.Shapes.AddLine(leftMargin, question.Top + question.Height, currentPageWidth - (leftMargin), question.Top + question.Height);
             // ToOle drops the alpha component. The line is hidden but still fixes where the answer
             // area starts.
             l1.Line.ForeColor.RGB = ColorTranslator.ToOle(System.Drawing.Color.FromArgb(0, 207, 213, 255));
@@ -118,7 +118,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             {
                 //Adding Answer Options
                 float height = (0.44f * currentPageHeight) - qtvImgHeight;
-                var aOpt = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, lefetMargin, startAnsPosTop, currentPageWidth - (lefetMargin * 2), height);
+                var aOpt = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, leftMargin, startAnsPosTop, currentPageWidth - (leftMargin * 2), height);
                 TextRange textRng = aOpt.TextFrame.TextRange;
                 textRng.ParagraphFormat.Bullet.Type = PpBulletType.ppBulletNumbered;
                 textRng.ParagraphFormat.Bullet.Style = PpNumberedBulletStyle.ppBulletAlphaUCPeriod;
@@ -168,12 +168,12 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             string hideShowImg = ResourceHelper.GetImagePath("hide_answer.svg");
             string revealImg = ResourceHelper.GetImagePath("reveal_answer.svg");
             // Indented 0.75% of page width past the margin. On a 960pt slide that is 7.2pt.
-            float xpos = lefetMargin + ((0.75f / 100) * currentPageWidth);
+            float xpos = leftMargin + ((0.75f / 100) * currentPageWidth);
             // For non-multiple-choice questions anLBoundHeight stays 0, so the image sits just
             // below the divider line.
             var qTypeOverlayShape = ConvertImageToShape(slideRef, revealImg, xpos, startAnsPosTop + anLBoundHeight + offset, qtvImgWidth, qtvImgHeight);
             float attextHeight = 0.068f * currentPageHeight;
-            var txt = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, lefetMargin, qTypeOverlayShape.Top + qTypeOverlayShape.Height + offset, currentPageWidth - (lefetMargin * 2), attextHeight);
+            var txt = slideRef.Shapes.AddTextbox(MsoTextOrientation.msoTextOrientationHorizontal, leftMargin, qTypeOverlayShape.Top + qTypeOverlayShape.Height + offset, currentPageWidth - (leftMargin * 2), attextHeight);
 
             if (qa.QuestionType == QuestionType.MultipleChoice)
             {

@@ -43,10 +43,10 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var tmp = new List<FibCorrectAnswerStat>();
 
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
             var headerHeight = GetHeaderHeight(presentation);
 
-            var tableHeight = slideHeigth - headerHeight;
+            var tableHeight = slideHeight - headerHeight;
             // Row height scales with slide width from a 720-point base, so a 960-wide slide gets
             // 51.12 * 960 / 720 = 68.16 points.
             var cellHeight = 51.12 * slideWidth / 720d;
@@ -105,7 +105,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         {
             var currentSlide = slide;
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
 
             var slideRatio = slide.Master.Width / slide.Master.Height;
             var headerHeight = GetHeaderHeight(presentation);
@@ -177,10 +177,10 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var tmp = new List<Response>();
 
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
             var headerHeight = GetHeaderHeight(presentation);
 
-            var tableHeight = slideHeigth - headerHeight;
+            var tableHeight = slideHeight - headerHeight;
             var cellHeight = 51.12 * slideWidth / 720d;
             int headerHeightCount = 10;
             var rowPerPage = (int)Math.Floor(tableHeight / cellHeight);
@@ -226,7 +226,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         {
             var currentSlide = slide;
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
 
             var slideRatio = slide.Master.Width / slide.Master.Height;
             var headerHeight = GetHeaderHeight(presentation);

@@ -21,10 +21,10 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var customLayout = GetCustomLayout(presentation, FendelixCustomLayouts.FullWhiteBackground);
             var slide = presentation.Slides.AddSlide(slideIndex, customLayout);
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
             var headerHeight = GetHeaderHeight(presentation);
 
-            var bottomMargin = 0.05f * slideHeigth;
+            var bottomMargin = 0.05f * slideHeight;
             var slideRatio = CalculateSlideAspectRatio(presentation);
 
             // Only the first response is used; an empty list throws here.
@@ -70,7 +70,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
                 captionTextbox.Width = 262.2f * slideWidth / DEFAULTSLIDEWIDTH;
                 captionTextbox.Left = (slideWidth - captionTextbox.Width) / 2;
                 // Anchors the caption to the bottom margin using its fitted height.
-                captionTextbox.Top = slideHeigth - bottomMargin - captionTextbox.Height;
+                captionTextbox.Top = slideHeight - bottomMargin - captionTextbox.Height;
 
                 // Reduces the image's allowed height by the caption box's so it does not run into
                 // the caption.

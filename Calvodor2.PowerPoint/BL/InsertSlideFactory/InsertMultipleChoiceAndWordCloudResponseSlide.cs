@@ -17,7 +17,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var customLayout = GetCustomLayout(presentation, FendelixCustomLayouts.FullWhiteBackground);
             var slide = presentation.Slides.AddSlide(slideIndex, customLayout);
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
             var headerHeight = GetHeaderHeight(presentation);
 
             var slideRatio = CalculateSlideAspectRatio(presentation);

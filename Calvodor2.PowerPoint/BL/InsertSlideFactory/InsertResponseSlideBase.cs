@@ -20,7 +20,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
     public abstract class InsertResponseSlideBase
     {
         protected const float DEFAULTSLIDEWIDTH = 960;
-        protected const float DEFAULTSLIDEHEIGTH = 540;
+        protected const float DEFAULTSLIDEHEIGHT = 540;
 
         protected const float DEFAULTTABLEFONT = 15;
         protected const float DEFAULTHEADERFONT = 24;
@@ -46,7 +46,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         {
             if (layouts == FendelixCustomLayouts.WhiteHeader)
             {
-                return this.CreateCutomLayout(
+                return this.CreateCustomLayout(
                     presentation,
                     "CP2_WHITE_HEADER_LAYOUT",
                     Color.FromArgb(0x0, 0xf3, 0xf4, 0xff),
@@ -54,7 +54,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             }
             else if (layouts == FendelixCustomLayouts.PurpleHeader)
             {
-                return this.CreateCutomLayout(
+                return this.CreateCustomLayout(
                     presentation,
                     "CP2_PURPLE_HEADER_LAYOUT",
                     Color.White,
@@ -63,7 +63,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             }
             else
             {
-                return this.CreateCutomLayout(
+                return this.CreateCustomLayout(
                     presentation,
                     "CP2_WHITE_BACKGROUND_LAYOUT",
                     Color.White,
@@ -76,7 +76,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         /// Reuses a layout with this name if one exists, so each layout is built only once per
         /// presentation.
         /// </summary>
-        private CustomLayout CreateCutomLayout(Presentation presentation, string layoutName, Color layoutColor, Color shapeColor, Color shadowColor)
+        private CustomLayout CreateCustomLayout(Presentation presentation, string layoutName, Color layoutColor, Color shapeColor, Color shadowColor)
         {
             var customLayout = presentation.GetCustomLayout(layoutName);
             if (customLayout == null)
@@ -107,8 +107,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         protected float CalculateSlideAspectRatio(Microsoft.Office.Interop.PowerPoint.Presentation presentation)
         {
             var slideWidth = presentation.PageSetup.SlideWidth;
-            var slideHeigth = presentation.PageSetup.SlideHeight;
-            return slideWidth / slideHeigth;
+            var slideHeight = presentation.PageSetup.SlideHeight;
+            return slideWidth / slideHeight;
         }
 
         /// <summary>
@@ -172,16 +172,16 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         // Get removable header height
         protected float GetHeaderHeight(Presentation presentation)
         {
-            var slideHeigth = presentation.PageSetup.SlideHeight;
+            var slideHeight = presentation.PageSetup.SlideHeight;
             // 15% of slide height, e.g. 81 points on a 540-high slide.
-            return 0.15f * slideHeigth;
+            return 0.15f * slideHeight;
         }
 
         // Get Table's bottom margin value
         protected float GetBottomMarginOfMainSection(Presentation presentation)
         {
-            var slideHeigth = presentation.PageSetup.SlideHeight;
-            return 0.08f * slideHeigth;
+            var slideHeight = presentation.PageSetup.SlideHeight;
+            return 0.08f * slideHeight;
         }
 
         // Get Table's height
@@ -189,8 +189,8 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
         {
             var headerHeight = GetHeaderHeight(presentation);
             var marginOfMainSection = GetBottomMarginOfMainSection(presentation);
-            var slideHeigth = presentation.PageSetup.SlideHeight;
-            return slideHeigth - (headerHeight + marginOfMainSection);
+            var slideHeight = presentation.PageSetup.SlideHeight;
+            return slideHeight - (headerHeight + marginOfMainSection);
         }
 
         // Get the combined left and right margin

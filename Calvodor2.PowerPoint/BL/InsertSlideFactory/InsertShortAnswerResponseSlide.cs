@@ -140,9 +140,9 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             var innerCardWidth = card1Pos.Width - (0.13 * card1Pos.Width);
             // The answer box height leaves room for the quote mark shape and a 13% margin of the
             // card height.
-            var innerCardHeigth = card1Pos.Height - text1.Height - (0.13 * card1Pos.Height);
+            var innerCardHeight = card1Pos.Height - text1.Height - (0.13 * card1Pos.Height);
 
-            var text2 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, (float)innerCardWidth, (float)innerCardHeigth);
+            var text2 = slide.Shapes.AddShape(MsoAutoShapeType.msoShapeRectangle, 0, 0, (float)innerCardWidth, (float)innerCardHeight);
 
             text2.Name = "text2";
             text2.Left = card1Pos.Left + (card1Pos.Width - text2.Width) / 2;
@@ -159,7 +159,7 @@ namespace Calvodor2.PowerPoint.BL.InsertSlideFactory
             text2.Fill.Visible = MsoTriState.msoFalse;
             text2.Line.Visible = MsoTriState.msoFalse;
 
-            var height1 = (float)innerCardHeigth;
+            var height1 = (float)innerCardHeight;
             var height2 = text2.TextFrame.TextRange.BoundHeight;
             
             // First grow the font until the text no longer fits, then shrink it back until it
