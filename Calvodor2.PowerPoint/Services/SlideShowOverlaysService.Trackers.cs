@@ -22,8 +22,8 @@ namespace Calvodor2.PowerPoint.Services
 
             _slideShowTracker.SlideIdChanged += slideShowTracker_SlideIdChanged;
             _slideShowTracker.SlideShowNextSlide += slideShowTracker_SlideShowNextSlide;
-            _slideShowTracker.PpChildClassExistenseChanged += SlideShowTracker_PpChildClassExistenseChanged;
-            _slideShowTracker.PpOpticalZoomClassExistenseChanged += SlideShowTracker_PpOpticalZoomClassExistenseChanged;
+            _slideShowTracker.PpChildClassExistenceChanged += SlideShowTracker_PpChildClassExistenceChanged;
+            _slideShowTracker.PpOpticalZoomClassExistenceChanged += SlideShowTracker_PpOpticalZoomClassExistenceChanged;
         }
     }
 }

@@ -1450,11 +1450,11 @@ namespace Calvodor2.PowerPoint.Services
             }
         }
 
-        private void SlideShowTracker_PpChildClassExistenseChanged(object sender, bool isExist)
+        private void SlideShowTracker_PpChildClassExistenceChanged(object sender, bool isExist)
         {
             if (isExist)
             {
-                LogService.LogDebug($"{nameof(SlideShowTracker_PpChildClassExistenseChanged)}: HideOverlays()");
+                LogService.LogDebug($"{nameof(SlideShowTracker_PpChildClassExistenceChanged)}: HideOverlays()");
                 // A PowerPoint child window such as a dialog has appeared, so the overlays hide to
                 // avoid covering it and show again when it closes.
                 try
@@ -1468,7 +1468,7 @@ namespace Calvodor2.PowerPoint.Services
             }
             else
             {
-                LogService.LogDebug($"{nameof(SlideShowTracker_PpChildClassExistenseChanged)}: ShowOverlays()");
+                LogService.LogDebug($"{nameof(SlideShowTracker_PpChildClassExistenceChanged)}: ShowOverlays()");
                 try
                 {
                     ShowOverlays(calledByIsChildClassExistenceChangedEvent: true);
@@ -1483,7 +1483,7 @@ namespace Calvodor2.PowerPoint.Services
                 }
             }
         }
-        private void SlideShowTracker_PpOpticalZoomClassExistenseChanged(object sender, bool isExist)
+        private void SlideShowTracker_PpOpticalZoomClassExistenceChanged(object sender, bool isExist)
         {
             if (isExist)
             {

@@ -46,8 +46,8 @@ namespace NextOverlays.Trackers.SlideShow
         public event EventHandler SlideShowWindowInvalid;
         public event EventHandler<int> SlideIdChanged;
         public event EApplication_SlideShowNextSlideEventHandler SlideShowNextSlide;
-        public event EventHandler<bool> PpChildClassExistenseChanged;
-        public event EventHandler<bool> PpOpticalZoomClassExistenseChanged;
+        public event EventHandler<bool> PpChildClassExistenceChanged;
+        public event EventHandler<bool> PpOpticalZoomClassExistenceChanged;
 
         public SlideShowWindow SlideShowWindow { get; }
 
@@ -89,8 +89,8 @@ namespace NextOverlays.Trackers.SlideShow
             SlideShowWindowInvalid = null;
             SlideIdChanged = null;
             SlideShowNextSlide = null;
-            PpChildClassExistenseChanged = null;
-            PpOpticalZoomClassExistenseChanged = null;
+            PpChildClassExistenceChanged = null;
+            PpOpticalZoomClassExistenceChanged = null;
         }
 
         private void ApplicationEvents_SlideShowNextSlide(SlideShowWindow Wn)
@@ -120,13 +120,13 @@ namespace NextOverlays.Trackers.SlideShow
                 if (isChildClassPresent != _isChildClassPresent)
                 {
                     _isChildClassPresent = isChildClassPresent;
-                    PpChildClassExistenseChanged?.Invoke(this, isChildClassPresent);
+                    PpChildClassExistenceChanged?.Invoke(this, isChildClassPresent);
                 }
 
                 if (isOpticalZoomClassPresent != _isOpticalZoomClassPresent)
                 {
                     _isOpticalZoomClassPresent = isOpticalZoomClassPresent;
-                    PpOpticalZoomClassExistenseChanged?.Invoke(this, isOpticalZoomClassPresent);
+                    PpOpticalZoomClassExistenceChanged?.Invoke(this, isOpticalZoomClassPresent);
                 }
             }
             catch (Exception ex)
