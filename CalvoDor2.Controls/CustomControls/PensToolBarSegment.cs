@@ -480,7 +480,7 @@ namespace CalvoDor2.Controls.CustomControls
         }
 
         /// <summary>
-        /// Pen Chekced Event
+        /// Pen Checked Event
         /// </summary> 
         private void PenToolbar_Checked(object sender, RoutedEventArgs e)
         {

@@ -1224,7 +1224,7 @@ namespace Calvodor2.PowerPoint.ViewModel
 
         public void DeleteAllAnnotationsAndWhiteboards()
         {
-            LogService.LogDebug("DeleteAllAnnotaions");
+            LogService.LogDebug("DeleteAllAnnotations");
             var presentation = PptComSafe.GetActivePresentationSafe();
             var slides = presentation != null
                 ? ComSafeExecutor.Execute(
@@ -1238,10 +1238,10 @@ namespace Calvodor2.PowerPoint.ViewModel
                                   precondition: () => presentation != null)
                 : Enumerable.Empty<Slide>();
 
-            bool hasAnotaions = slides.Any(t => t.Shapes.Cast<Shape>().Any(c => c.HasAnnotationsTag()));
+            bool hasAnnotations = slides.Any(t => t.Shapes.Cast<Shape>().Any(c => c.HasAnnotationsTag()));
             bool hasWhiteboards = slides.Any(t => t.IsWhiteboardSlide());
 
-            if (!hasAnotaions && !hasWhiteboards)
+            if (!hasAnnotations && !hasWhiteboards)
             {
                 _messageBoxService.ShowAlert(TranslationHelper.Translate("lang_alerts_text.delete_all_annotations_no_annotation_wb"), AlertDialogIcon.Info, PowerpointUtility.GetDocumentWindowHandler(), isShowdialog: true);
                 return;

@@ -319,7 +319,7 @@ namespace CalvoDor2.Controls.ViewModel.Activities
         /// Like AnswerUpdated, but it serializes each row's Answers collection instead of parsing
         /// Text. Empty rows are stored the same way as filled ones.
         /// </summary>
-        public void UpdateAnswesCollection()
+        public void UpdateAnswersCollection()
         {
             {
                 var fillInActivity = ((FillinBlanksActivity)ActivityBase);
